@@ -1,8 +1,6 @@
 using System;
-using Fenriro.Toolkit;
 using System.Security.Cryptography;
 using System.Security;
-using Fenriro.Common.Toolkit;
 using Microsoft.Win32;
 using System.Runtime.Serialization;
 using System.Windows.Forms;

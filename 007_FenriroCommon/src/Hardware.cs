@@ -6,7 +6,6 @@ using System.Xml.Serialization;
 using System.Text;
 using System.IO;
 using System.Threading;
-using WhDelta;
 
 namespace Fenriro.Common {
     /// <summary>

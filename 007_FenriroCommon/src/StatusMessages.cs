@@ -4,7 +4,6 @@ using System.IO;
 using System.Collections.Generic;
 using System.Xml.Serialization;
 using System.Management;
-using TorviNix.Delta;
 using System.Runtime;
 using Microsoft.Win32;
 

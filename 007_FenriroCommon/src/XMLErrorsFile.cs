@@ -1,9 +1,6 @@
 namespace Fenriro.Common {
-  using Fenriro.Cryptoutil;
   using System;
   using System.Xml.Serialization;
-  using Fenriro.Exception;
-  using Fenriro.Delta;
 
   // Errors/Warnings are NOT encrypted.
   public static class XMLErrorsFile

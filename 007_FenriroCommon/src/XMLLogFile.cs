@@ -1,9 +1,6 @@
 namespace Fenriro.Common {
-  using Fenriro.Cryptoutil;
   using System;
   using System.Xml.Serialization;
-  using Fenriro.Exception;
-  using Fenriro.Delta;
 
   // Changes Logs are NOT encrypted.
   public static class XMLLogFile {

@@ -1,11 +1,8 @@
 namespace Fenriro.Common {
-  using Fenriro.Cryptoutil;
   using System;
   using System.Collections.Generic;
   using System.Xml.Serialization;
 
-  using Fenriro.Exception;
-  using Fenriro.Delta;
   using System.Threading;
   using System.Runtime.Serialization;
   using System.Runtime.Serialization.Formatters.Binary;

@@ -1,9 +1,7 @@
 using System;
-using Fenriro.Toolkit;
 using System.Security.Cryptography;
 using System.Security;
 using System.Globalization;
-using Fenriro.Common.Toolkit;
 using Microsoft.Win32;
 using System.Runtime.Serialization;
 using System.Windows.Forms;
