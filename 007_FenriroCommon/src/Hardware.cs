@@ -78,12 +78,13 @@ namespace Fenriro.Common {
         public static bool RetryLogicalDrive(ref LogicalDrive DestDrive, ref XMLMaster xMaster) {
             try {
                 DestDrive = new LogicalDrive();
-                // Names without a drive letter, such as UNC paths, cannot be matched here.
-                if (xMaster.DeviceName.Substring(1, 1) != ":") {
+                // Names without a drive letter or a mount point, such as UNC paths, cannot be
+                // matched here. A mount point is the name up to its first space.
+                if (xMaster.DeviceName.Substring(1, 1) != ":" && !xMaster.DeviceName.StartsWith("/")) {
                     return true;
                 }
 
-                string driveLetter = xMaster.DeviceName.Substring(0, 2);
+                string driveLetter = xMaster.DeviceName.StartsWith("/") ? xMaster.DeviceName.Split(' ')[0] : xMaster.DeviceName.Substring(0, 2);
                 // Backslashes and double quotes are escaped so the letter stays inside the WQL
                 // string literal.
                 string sQuery = "SELECT * FROM Win32_LogicalDisk WHERE DeviceID = \"" + driveLetter.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"";
@@ -182,12 +183,12 @@ namespace Fenriro.Common {
         public static bool RetryRedundantDrive(ref LogicalDrive DestDrive, ref XMLMaster xMaster) {
             try {
                 DestDrive = new LogicalDrive();
-                // Names without a drive letter are reported as not found.
-                if (xMaster.rDeviceName.Substring(1, 1) != ":") {
+                // Names without a drive letter or a mount point are reported as not found.
+                if (xMaster.rDeviceName.Substring(1, 1) != ":" && !xMaster.rDeviceName.StartsWith("/")) {
                     return true;
                 }
 
-                string driveLetter = xMaster.rDeviceName.Substring(0, 2);
+                string driveLetter = xMaster.rDeviceName.StartsWith("/") ? xMaster.rDeviceName.Split(' ')[0] : xMaster.rDeviceName.Substring(0, 2);
                 // Escaped the same way as in RetryLogicalDrive.
                 string sQuery = "SELECT * FROM Win32_LogicalDisk WHERE DeviceID = \"" + driveLetter.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"";
                 ManagementObjectSearcher searcher = new ManagementObjectSearcher(sQuery);

@@ -385,7 +385,8 @@ namespace Fenriro.Common
         /// <summary>
         /// Builds root\[DestinationFolder\]ROOT_DEST\profile\ModuleName\LATEST_DIR\ followed by the
         /// first character of xInclude.Path, which is the drive letter for a rooted local path. The
-        /// root is the drive's DeviceID when UNCBackupPath is empty, and the share path otherwise.
+        /// root is the drive's DeviceID (a drive letter, or a mount point such as "/") when
+        /// UNCBackupPath is empty, and the share path otherwise.
         /// SpecialFolder is not used.
         /// </summary>
         public static String GetLatestDestPath(ref XMLMaster xMaster, String ModuleName, XMLInclude xInclude, ref LogicalDrive LD, bool SpecialFolder)
@@ -401,7 +402,7 @@ namespace Fenriro.Common
                 // Only an empty string picks the local branch, so a null UNCBackupPath goes to the
                 // share branch.
                 if (xMaster.UNCBackupPath == "")
-                    return LD.DeviceID + @"\" + (xMaster.DestinationFolder != "" ? xMaster.DestinationFolder + @"\" : "") + ProductBrandManager.ROOT_DEST + @"\" +
+                    return WhCopyUtilities.AddFinalSlashToPath(LD.DeviceID) + (xMaster.DestinationFolder != "" ? xMaster.DestinationFolder + @"\" : "") + ProductBrandManager.ROOT_DEST + @"\" +
                             processname + "_" + xMaster.ProcessID + @"\" + ModuleName + @"\" + Properties.FileNames.Default.LATEST_DIR + @"\" + xInclude.Path.Substring(0, 1);
                 else
                     return (WhCopyUtilities.AddFinalSlashToPath(xMaster.UNCBackupPath) + (xMaster.DestinationFolder != "" ? xMaster.DestinationFolder + @"\" : "") + ProductBrandManager.ROOT_DEST + @"\" +
