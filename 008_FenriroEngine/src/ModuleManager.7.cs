@@ -15,7 +15,6 @@ using Fenriro.Common.WhCopyInterop;
 using Fenriro.Common;
 using Fenriro.Remoting;
 using Fenriro.Delta;
-using Fenriro.Delta.WhDeltaInterop;
 using WhCopyUtils = Fenriro.Common.WhCopyUtilities;
 
 namespace Fenriro.Engine

@@ -31,6 +31,9 @@ namespace Fenriro.Delta {
 
     public enum Result {
         SUCCESS,
-        FAILURE
+        FAILURE,
+        // The names the engine uses for the same two outcomes.
+        NO_ERROR = SUCCESS,
+        ChecksummingError = FAILURE
     }
 }
