@@ -9,6 +9,12 @@ namespace Fenriro.Common
     public static class ProductBrandManager
     {
 
+        public enum VersionTypes
+        {
+            Evaluation,
+            Licensed
+        }
+
         #region Properties (Resources)
         /// <summary>
         /// Every string field starts as "" and every image or icon field as null. A brand case that

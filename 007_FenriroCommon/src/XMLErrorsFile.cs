@@ -54,7 +54,7 @@ namespace Fenriro.Common {
 
 
 
-    public static Definitions.ReturnResult GetDocument(out XMLErrors xResults, string ModuleName, DateTime SnapshotTime) {
+    public static Definitions.ReturnResult GetDocument(ref XMLErrors xResults, string ModuleName, DateTime SnapshotTime) {
       xResults = new XMLErrors();
       System.IO.TextReader tr = null;
       string MasterFile = XMLMasterFile.GetMasterPath() + @"\" + Fenriro.Common.Properties.FileNames.Default.DATA_DIR + @"\" + Fenriro.Common.Properties.FileNames.Default.ERROR_DIR + @"\" + ModuleName + @"\";
@@ -72,7 +72,7 @@ namespace Fenriro.Common {
       }
       return Definitions.ReturnResult.SUCCESS;
     }
-    public static Definitions.ReturnResult GetDocument(out XMLErrors xResults)
+    public static Definitions.ReturnResult GetDocument(ref XMLErrors xResults)
     {
       xResults = new XMLErrors();
       string MasterFile = XMLMasterFile.GetMasterPath() + @"\" + Fenriro.Common.Properties.FileNames.Default.DATA_DIR + @"\" + Fenriro.Common.Properties.FileNames.Default.ERROR_DIR + @"\";

@@ -11,7 +11,7 @@ namespace Fenriro.Common
         /// RetryLogicalDrive declined. On a true result DestDrive is an empty LogicalDrive, not
         /// null.
         /// </summary>
-        public static bool GetAttachedDrive(ref XMLMaster xMaster, out LogicalDrive DestDrive, bool NoTimeout)
+        public static bool GetAttachedDrive(ref XMLMaster xMaster, ref LogicalDrive DestDrive, bool NoTimeout)
         {
             DestDrive = null;
             try
@@ -302,7 +302,7 @@ namespace Fenriro.Common
         /// <summary>
         /// Like GetAttachedDrive for a local drive only, with no share branch.
         /// </summary>
-        public static bool GetAttachedDriveFromCache(ref XMLMaster xMaster, out LogicalDrive DestDrive, ref List<LogicalDrive> CachedDrives) 
+        public static bool GetAttachedDriveFromCache(ref XMLMaster xMaster, ref LogicalDrive DestDrive, ref List<LogicalDrive> CachedDrives) 
         {
             DestDrive = null;
             try

@@ -25,7 +25,7 @@ namespace Fenriro.Common {
         return Definitions.ReturnResult.FAILURE;
       }
     }
-    public static Definitions.ReturnResult GetDocument(out XMLLog xLog, string ModuleName, DateTime SnapshotTime) {
+    public static Definitions.ReturnResult GetDocument(ref XMLLog xLog, string ModuleName, DateTime SnapshotTime) {
       xLog = new XMLLog();
       System.IO.TextReader tr = null;
       string MasterFile = XMLMasterFile.GetMasterPath() + @"\" + Fenriro.Common.Properties.FileNames.Default.DATA_DIR + @"\" + Fenriro.Common.Properties.FileNames.Default.CHANGES_DIR + @"\" + ModuleName + @"\";

@@ -10,6 +10,8 @@ namespace Fenriro.Common {
 
   public static class XMLMasterFile {
 
+    public enum ChildNodeType { FILE_SYSTEM }
+
     public static bool SetDocument(ref XMLMaster Master, out System.Exception ExOut) {
       ExOut = new System.Exception();
       System.IO.TextWriter tw = null;
@@ -406,7 +408,7 @@ namespace Fenriro.Common {
       if (System.IO.File.Exists(DestPath + (DestPath.EndsWith(@"\") ? "" : @"\") + ProductBrandManager.FENRIRO_SUBDIR + @"\" + GetMasterFileName())) { return true; }
       return false;
     }
-    public static Definitions.ReturnResult GetCachedMasterFile(string Path, out XMLMaster xMaster) {
+    public static Definitions.ReturnResult GetCachedMasterFile(string Path, ref XMLMaster xMaster) {
       xMaster = new XMLMaster();
       System.IO.TextReader tr = null;
       string MasterFile = null;

@@ -37,7 +37,7 @@ namespace Fenriro.Common
             }
         }
 
-        public static Definitions.ReturnResult GetDocument(out XMLRemotingPort RemotingPort)
+        public static Definitions.ReturnResult GetDocument(ref XMLRemotingPort RemotingPort)
         {
             RemotingPort = new XMLRemotingPort();
             string destinationPath1 = XMLMasterFile.GetMasterPath() + @"\" + Properties.FileNames.Default.DATA_DIR;
@@ -85,7 +85,7 @@ namespace Fenriro.Common
             }
         }
 
-        public static Definitions.ReturnResult GetDocumentForService(out XMLRemotingPort RemotingPort)
+        public static Definitions.ReturnResult GetDocumentForService(ref XMLRemotingPort RemotingPort)
         {
             // On FAILURE, RemotingPort is still a new default object, never null.
             RemotingPort = new XMLRemotingPort();

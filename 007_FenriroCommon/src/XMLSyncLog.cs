@@ -22,7 +22,7 @@ namespace Fenriro.Common {
         return Definitions.ReturnResult.FAILURE;
       }
     }
-    public static Definitions.ReturnResult GetDocument(out XMLSyncCollection xResults) {
+    public static Definitions.ReturnResult GetDocument(ref XMLSyncCollection xResults) {
       xResults = new XMLSyncCollection();
       System.IO.TextReader tr = null;
       string MasterFile = XMLMasterFile.GetMasterPath() + @"\" + Fenriro.Common.Properties.FileNames.Default.DATA_DIR + @"\" + Fenriro.Common.Properties.FileNames.Default.SYNCLOG;

@@ -12,7 +12,7 @@ using System.Security.AccessControl;
 using System.ServiceProcess;
 
 using Fenriro.Common;
-using Fenriro.Common.Definitions;
+using static Fenriro.Common.Definitions;
 using Fenriro.Remoting;
 using Fenriro.Common.Properties;
 using Fenriro.Delta;
@@ -1157,7 +1157,7 @@ namespace Fenriro.Engine
 
                     Exception globalWriteAccessRetEx = new Exception();
 
-                    if (WhCopyUtilities.CanWriteToPath(tLatestDestPath, XMLMasterFile.GetMasterPath() + "\\alttemp.txt", true, ref FAT, ref globalWriteAccessRetEx, false) == false)
+                    if (WhCopyUtilities.CanWriteToPath(tLatestDestPath, XMLMasterFile.GetMasterPath() + "\\alttemp.txt", true, out FAT, out globalWriteAccessRetEx, false) == false)
                     {
                         return;
                     }
@@ -1679,7 +1679,7 @@ namespace Fenriro.Engine
             
                                     Exception globalWriteAccessRetEx = new Exception();
 
-                                    if (WhCopyUtilities.CanWriteToPath(datafolder, XMLMasterFile.GetMasterPath() + "\\alttemp.txt", true, ref FAT, ref globalWriteAccessRetEx, false) == true)
+                                    if (WhCopyUtilities.CanWriteToPath(datafolder, XMLMasterFile.GetMasterPath() + "\\alttemp.txt", true, out FAT, out globalWriteAccessRetEx, false) == true)
                                         break;
                                 }
                                 catch { }
@@ -1721,7 +1721,7 @@ namespace Fenriro.Engine
 
                                 Exception globalWriteAccessRetEx = new Exception();
 
-                                if (WhCopyUtilities.CanWriteToPath(tLatestDestPath, XMLMasterFile.GetMasterPath() + "\\alttemp.txt", true, ref FAT, ref globalWriteAccessRetEx, false) == false)
+                                if (WhCopyUtilities.CanWriteToPath(tLatestDestPath, XMLMasterFile.GetMasterPath() + "\\alttemp.txt", true, out FAT, out globalWriteAccessRetEx, false) == false)
                                 {
                                     this.WriteToLog((int)Verbosity.Is_Normal, MethodBase.GetCurrentMethod().Name, -1, 1116, tLatestDestPath, null );
                                     writeProblem = true;
@@ -4838,7 +4838,7 @@ namespace Fenriro.Engine
 
                 // This call is made only for its side effect of setting isFAT for the source. Its
                 // return value is not used.
-                WhCopyUtilities.CanWriteToPath(SourcePath, XMLMasterFile.GetMasterPath() + "\\alttemp.txt", true, ref isFAT, ref x, false);
+                WhCopyUtilities.CanWriteToPath(SourcePath, XMLMasterFile.GetMasterPath() + "\\alttemp.txt", true, out isFAT, out x, false);
 
                 if (WhCopyUtilities.CheckDirectory(DestPath) == false)
                 {
@@ -4850,7 +4850,7 @@ namespace Fenriro.Engine
 
                 x = new Exception();
 
-                if (WhCopyUtilities.CanWriteToPath(DestPath, XMLMasterFile.GetMasterPath() + "\\alttemp.txt", true, ref isExFAT, ref x, false) == false)
+                if (WhCopyUtilities.CanWriteToPath(DestPath, XMLMasterFile.GetMasterPath() + "\\alttemp.txt", true, out isExFAT, out x, false) == false)
                 {
                     Errors.Add(DateTime.Now.ToString() + ":  Cannot write to redundant drive! Please check your permissions.");
                     TRACE("Cannot write to redundant drive! Please check your permissions.");
@@ -5377,7 +5377,7 @@ namespace Fenriro.Engine
 
                         // Both lookups return true when the drive is not available. Only a
                         // scheduled attempt starts the retry window.
-                        if (XMLFileUtilities.GetRedundantDrive(ref this.xMaster, ref tempDD) == true)
+                        if (XMLFileUtilities.GetRedundantDrive(ref this.xMaster, out tempDD) == true)
                         {
                             // drive is not there or no drive is selected to mirror to
                             TRACE("Redundant drive not present");

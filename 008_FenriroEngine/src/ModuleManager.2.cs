@@ -9,6 +9,7 @@ using System.Security.AccessControl;
 using System.ServiceProcess;
 
 using Fenriro.Common;
+using static Fenriro.Common.Definitions;
 using Fenriro.Remoting;
 using Fenriro.Common.Properties;
 using Fenriro.Delta;

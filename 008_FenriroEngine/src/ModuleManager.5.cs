@@ -791,7 +791,7 @@ namespace Fenriro.Engine
                                                                     // falls back to the same full signature and copy
                                                                     // used when no signature exists. Both the old file
                                                                     // and the old signature then go to history.
-                                                                    if (Delta_CSD.SignatureFile.GetDocument(ref RDSession.SessionSignatureOld, NewSigFileName) == Delta_CSD.Result.ChecksummingError)
+                                                                    if (Delta_CSD.SignatureFile.GetDocument(out RDSession.SessionSignatureOld, NewSigFileName) == Delta_CSD.Result.ChecksummingError)
                                                                     {
                                                                         LOG(Verb.Low, "Cannot get signature. Doing new signature/copy");
                                                                         RDO = new ReverseDeltaOptions(InternalModule.Details.ReverseDeltaBlockSize);

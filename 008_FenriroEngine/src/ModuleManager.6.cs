@@ -7,7 +7,7 @@ using System.Threading;
 using Fenriro.Common;
 using Fenriro.Delta;
 
-using Fenriro.Common.Definitions;
+using static Fenriro.Common.Definitions;
 using Fenriro.Common.Properties;
 
 using Definitions = Fenriro.Common.Definitions;

@@ -13,6 +13,7 @@ using System.Reflection;
 using Fenriro.Common.Properties;
 using Fenriro.Common.WhCopyInterop;
 using Fenriro.Common;
+using static Fenriro.Common.Definitions;
 using Fenriro.Remoting;
 using Fenriro.Delta;
 using Fenriro.Delta.WhDeltaInterop;

@@ -11,7 +11,7 @@ namespace Fenriro.SystemController
     using Fenriro.Common;
     using Fenriro.Remoting;
     using Fenriro.Common.Properties;
-    using Fenriro.Common.Definitions;
+    using static Fenriro.Common.Definitions;
 
     public partial class SystemController : ISystemController
     {

@@ -7,7 +7,7 @@ using System.Reflection;
 using System.Timers;
 using System.Collections.Generic;
 using Fenriro.Common;
-using Fenriro.Common.Definitions;
+using static Fenriro.Common.Definitions;
 using Fenriro.Remoting;
 
 namespace Fenriro.SystemController

@@ -8,7 +8,7 @@ using System.Windows.Forms;
 using Microsoft.Win32;
 
 using Fenriro.Common;
-using Fenriro.Common.Definitions;
+using static Fenriro.Common.Definitions;
 
 namespace Fenriro.SystemController
 {

@@ -4,7 +4,7 @@ using System.Windows.Forms;
 
 using Fenriro.Common;
 using Fenriro.Remoting;
-using Fenriro.Common.Definitions;
+using static Fenriro.Common.Definitions;
 using Fenriro.Syslog;
 
 namespace Fenriro.SystemController

@@ -22,7 +22,7 @@ using System.Management;
 
 using Fenriro.Remoting;
 using Fenriro.Common;
-using Fenriro.Common.Definitions;
+using static Fenriro.Common.Definitions;
 using Fenriro.Common.LanguageResources;
 
 namespace Fenriro.SystemController

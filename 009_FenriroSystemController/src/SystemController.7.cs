@@ -6,7 +6,7 @@ using System.Windows.Forms;
 using System.Security.Principal;
 using System.Threading;
 using Fenriro.Common;
-using Fenriro.Common.Definitions;
+using static Fenriro.Common.Definitions;
 using Fenriro.Common.Properties;
 
 namespace Fenriro.SystemController

@@ -5,7 +5,7 @@ using System.Diagnostics;
 using System.Threading;
 
 using Fenriro.Common;
-using Fenriro.Common.Definitions;
+using static Fenriro.Common.Definitions;
 using Fenriro.Common.Properties;
 
 namespace Fenriro.SystemController

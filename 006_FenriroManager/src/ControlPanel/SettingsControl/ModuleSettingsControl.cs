@@ -5,7 +5,7 @@ using System.Drawing;
 using System.Data;
 using System.Windows.Forms;
 using Fenriro.Common;
-using Fenriro.Common.Definitions;
+using static Fenriro.Common.Definitions;
 using Fenriro.UICommon;
 
 namespace Fenriro.Manager.ControlPanel.SettingsControl
