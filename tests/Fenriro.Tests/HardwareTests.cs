@@ -21,12 +21,12 @@ namespace Fenriro.Tests
 
             // Saved as the setup does: serial in DeviceID, "<DeviceID> <VolumeName> (<DriveType>)" in DeviceName.
             XMLMaster master = new XMLMaster { DeviceID = root.VolumeSerialNumber, DeviceName = root.DeviceID + " " + root.VolumeName + " (" + root.DriveType + ")" };
-            LogicalDrive found;
-            Assert.False(XMLFileUtilities.GetAttachedDrive(ref master, out found, true));
+            LogicalDrive found = null;
+            Assert.False(XMLFileUtilities.GetAttachedDrive(ref master, ref found, true));
             Assert.Equal("/", found.DeviceID);
 
             master.DeviceID = root.VolumeSerialNumber + "0";
-            Assert.True(XMLFileUtilities.GetAttachedDrive(ref master, out found, true));
+            Assert.True(XMLFileUtilities.GetAttachedDrive(ref master, ref found, true));
             Assert.Null(found.DeviceID);
         }
     }
