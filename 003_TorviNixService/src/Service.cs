@@ -51,6 +51,12 @@ namespace TorviNix.Service
 			InitializeComponent();
 		}
 
+		// mono-service runs this entry point, which hands the service to ServiceBase.Run.
+		static void Main()
+		{
+			ServiceBase.Run(new Service());
+		}
+
 		private int Shadow_MakeShadow(String Drive1, String Drive2, String Drive3, String LogPath, ref Guid DefaultProvider)
 		{
 			if (Vista2003)
@@ -191,7 +197,7 @@ namespace TorviNix.Service
 
 			LOG("Getting file...");
 
-			while (Fenriro.Common.XMLRemotingPortFile.GetDocumentForService(ref FreePorts) == Fenriro.Common.Definitions.ReturnResult.RESULT_ERROR)
+			while (Fenriro.Common.XMLRemotingPortFile.GetDocumentForService(out FreePorts) == Fenriro.Common.Definitions.ReturnResult.RESULT_ERROR)
 			{
 				if (Retries-- < 1)
 					break;
@@ -905,7 +911,7 @@ namespace TorviNix.Service
 		private void InitializeComponent()
 		{
 			this.CanShutdown = true;
-			this.ServiceName = "Service1";
+			this.ServiceName = Fenriro.Common.ProductBrandManager.ServiceName;
 		}
 
 		private System.ComponentModel.IContainer components;

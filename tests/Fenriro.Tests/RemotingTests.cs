@@ -31,6 +31,7 @@ namespace Fenriro.Tests
         }
     }
 
+    [Collection("Remoting")]
     public class RemotingTests : IDisposable
     {
         private readonly AppDomain domain = AppDomain.CreateDomain("RemotingHost", null, AppDomain.CurrentDomain.SetupInformation);
