@@ -12,4 +12,8 @@ namespace Fenriro.SystemController
     public delegate void ProgressEventHandler(object sender, ProgressEventArgs e);
 
     public delegate void NewTimeEventHandler(object sender, NewTimeEventArgs e);
+
+    public delegate void ModuleModifyListEventHandler(object sender, System.EventArgs e);
+
+    public delegate void ModuleListModifiedEventHandler(object sender, System.EventArgs e);
 }

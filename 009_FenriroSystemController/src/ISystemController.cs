@@ -120,7 +120,7 @@ namespace Fenriro.SystemController
         /// </summary>
         long GetRestoreFileSize(XMLRestoreParameters xRestoreParams);
 
-        Definitions.ReturnResult RestoreModule(string ModuleName, List<XMLRestoreParameters> xRestoreParameterList, out MessageEventArgs ReturnMessage);
+        Definitions.ReturnResult RestoreModule(string ModuleName, List<XMLRestoreParameters> xRestoreParameterList, ref MessageEventArgs ReturnMessage);
 
         Definitions.ReturnResult AbortRestore(string ModuleName,
                         out MessageEventArgs ReturnMessage);

@@ -48,6 +48,13 @@ namespace Fenriro.SystemController
             ModuleName = _ModuleName;
             ErrorCode = _ErrorCode;
         }
+
+        /// <summary>
+        /// Constructor for a module name without an error code (0)
+        /// </summary>
+        public ModuleErrorStruct(string _ModuleName) : this(_ModuleName, 0)
+        {
+        }
     }
 
     /// <summary>

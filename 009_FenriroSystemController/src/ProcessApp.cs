@@ -35,7 +35,9 @@ namespace Fenriro.SystemController
                 WhProcess.StartInfo.Arguments = "OOPSSC";
 
 
-                string strAppFolder = System.IO.Path.GetDirectoryName(Application.ExecutablePath);
+                // The engine exe sits in the application's base folder (bin/), beside this
+                // assembly; the entry exe may be a host elsewhere, such as a test runner.
+                string strAppFolder = AppDomain.CurrentDomain.BaseDirectory;
                 strFullPathToFile = Path.Combine(strAppFolder, ProductBrandManager.EngineExecutableName + ".exe");
                 WhProcess.StartInfo.WorkingDirectory = strAppFolder;
 

@@ -118,6 +118,14 @@ namespace Fenriro.SystemController
             [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 14)]
             public string cAlternateFileName;
         }
+
+        // Backing delegates of the events below; the handlers also raise them directly.
+        private DriveEventHandler b, c, d, f;
+        private MessageEventHandler g, h;
+        private EventHandler i, j, k, l, m, n, o, p, av, aw, ax, ay, az;
+        private ModuleEventHandler q, r, s, t, u, v, w, x, y, z, aa, ab, ac, ad, ae, af, ag, ah, ai, aj, ak, al, am;
+        private ProgressEventHandler an, ao, ap, aq, ar;
+        private NewTimeEventHandler at, au;
         #endregion
         #region Event Definitions
 
@@ -632,6 +640,36 @@ namespace Fenriro.SystemController
 
             remove { az -= value; }
         }
+
+        // The status and master handlers (SystemController.3.cs) raise the events above under
+        // these names.
+        private ModuleEventHandler StartedFirst { get { return aa; } }
+        private ModuleEventHandler StartedExplorer { get { return af; } }
+        private ModuleEventHandler StartedChangeCheck { get { return x; } }
+        private ModuleEventHandler StartedProcessingLog { get { return z; } }
+        private ModuleEventHandler QueuedSnapshot { get { return t; } }
+        private ModuleEventHandler QueuedPostponed { get { return s; } }
+        private ModuleEventHandler QueuedClear { get { return v; } }
+        private ModuleEventHandler FinishedSnapshot { get { return ai; } }
+        private ModuleEventHandler FinishedErrorSnapshot { get { return aj; } }
+        private ModuleEventHandler FinishedChangeCheck { get { return ah; } }
+        private ModuleEventHandler FinishedRestoreError { get { return am; } }
+        private ProgressEventHandler ChangeCheckProgress { get { return ap; } }
+        private ProgressEventHandler RevertProgressChanged { get { return ao; } }
+        private ProgressEventHandler GlobalRestoreProgressChanged { get { return ar; } }
+        private MessageEventHandler ErrorReady { get { return h; } }
+        private EventHandler onJoblistStarted { get { return ay; } }
+        private EventHandler onJoblistEnded { get { return ax; } }
+        private NewTimeEventHandler ReTargetting { get { return au; } }
+
+        // Raised by the status handler for states that no event above stands for.
+        public event EventHandler DisabledMasterSwitch;
+        public event EventHandler BusyBackup;
+        public event EventHandler RestoreStarted;
+        public event EventHandler RestoreCompleted;
+        public event EventHandler EnterIdle;
+        public event ModuleEventHandler BusySnapshot;
+        public event ModuleEventHandler QueuedRollback;
 
         #endregion
 

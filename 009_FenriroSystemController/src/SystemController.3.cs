@@ -304,9 +304,9 @@ namespace Fenriro.SystemController
                                             break;
 
                                         case Status.Disabled:
-                                            if (this.ModuleDisabled != null)
+                                            if (this.q != null)
                                             {
-                                                this.ModuleDisabled(this,sm.ModuleName);
+                                                this.q(this,sm.ModuleName);
                                                 LOG("** EVENT **: ModuleDisabled");
                                             }
                                             break;
@@ -326,9 +326,9 @@ namespace Fenriro.SystemController
                                                         break;
 
                                                     case Status.Disabled:
-                                                        if (this.ModuleEnabled != null)
+                                                        if (this.r != null)
                                                         {
-                                                            this.ModuleEnabled(this, sm.ModuleName);
+                                                            this.r(this, sm.ModuleName);
                                                             LOG("** EVENT **: ModuleEnabled");
                                                         }
                                                         break;
@@ -383,9 +383,9 @@ namespace Fenriro.SystemController
                                                    // as the end of a revert.
                                                    case Status.WaitingForElevation:
 
-                                                        if (this.FinishedRevert != null)
+                                                        if (this.ae != null)
                                                         {
-                                                           this.FinishedRevert(this, sm.ModuleName);
+                                                           this.ae(this, sm.ModuleName);
                                                            LOG("** EVENT **: FinishedRevert");
                                                         }
                                                         break;
@@ -397,10 +397,10 @@ namespace Fenriro.SystemController
                                                         // while 0 or 4031 raises FinishedRestore.
                                                         if ((sm.ErrNo < 4020) || (sm.ErrNo > 4030)) // if not a user cancelled restore to different location
                                                         {
-                                                            if (this.FinishedRestore != null)
+                                                            if (this.al != null)
                                                             {
 
-                                                                this.FinishedRestore(this, sm.ModuleName);
+                                                                this.al(this, sm.ModuleName);
                                                                 if (this.onJoblistEnded != null)
                                                                 {
                                                                     this.onJoblistEnded(this, new EventArgs());
@@ -474,33 +474,33 @@ namespace Fenriro.SystemController
                                             break;
                                         
                                        case Status.GeneratingHistory:
-                                            if (this.StartedHistory != null)
+                                            if (this.ag != null)
                                             {
-                                                this.StartedHistory(this, sm.ModuleName);
+                                                this.ag(this, sm.ModuleName);
                                                 LOG("** EVENT **: StartedHistory");
                                             }
                                             break;
                                        
                                        case Status.BackingUp:
-                                            if (this.StartedSnapshot != null)
+                                            if (this.ab != null)
                                             {
-                                                this.StartedSnapshot(this, sm.ModuleName);
+                                                this.ab(this, sm.ModuleName);
                                                 LOG("** EVENT **: StartedSnapshot");
                                             }
                                             break;
                                         
                                        case Status.RollingBack:
-                                            if (this.StartedRollback != null)
+                                            if (this.ac != null)
                                             {
-                                                this.StartedRollback(this, sm.ModuleName);
+                                                this.ac(this, sm.ModuleName);
                                                 LOG("** EVENT **: StartedRollback");
                                             }
                                             break;
                                         
                                        case Status.WaitingForElevation:
-                                           if (this.StartedRevert != null)
+                                           if (this.ad != null)
                                            {
-                                               this.StartedRevert(this, sm.ModuleName);
+                                               this.ad(this, sm.ModuleName);
                                                LOG("** EVENT **: StartedRevert");
                                            }
                                            break;
@@ -509,9 +509,9 @@ namespace Fenriro.SystemController
                                             // onJoblistStarted is nested under the StartedRestore
                                             // check, so it fires only when StartedRestore also has
                                             // a subscriber.
-                                            if (this.StartedRestore != null)
+                                            if (this.ak != null)
                                             {
-                                               this.StartedRestore(this, sm.ModuleName);
+                                               this.ak(this, sm.ModuleName);
                                                if (this.onJoblistStarted != null)
                                                {
                                                    this.onJoblistStarted(this, new EventArgs());
@@ -556,9 +556,9 @@ namespace Fenriro.SystemController
                                             // from any other pending state is reported as a clear.
                                             if ((sm1.PendingStatus == PendingStatus.SnapshotRequested) || (sm1.PendingStatus == PendingStatus.RollbackRequested))
                                             {
-                                                if (this.QueuedCancelled != null)
+                                                if (this.w != null)
                                                 {
-                                                     this.QueuedCancelled(this, sm.ModuleName);
+                                                     this.w(this, sm.ModuleName);
                                                      LOG("** EVENT **: QueuedCancelled");
                                                 }
                                             }
@@ -623,35 +623,35 @@ namespace Fenriro.SystemController
                                     break;
                                         
                                 case Status.GeneratingHistory:
-                                    if (this.StartedHistory != null)
-                                        this.StartedHistory(this, sm.ModuleName);
+                                    if (this.ag != null)
+                                        this.ag(this, sm.ModuleName);
                                     break;
 
                                 case Status.WaitingForElevation:
                                     {
-                                         if (this.StartedRevert != null)
-                                            this.StartedRevert(this, sm.ModuleName);
+                                         if (this.ad != null)
+                                            this.ad(this, sm.ModuleName);
                                         break;
                                     }
 
                                 case Status.RestoringBackup:
                                     {
-                                        if (this.StartedRestore != null)
-                                            this.StartedRestore(this, sm.ModuleName);
+                                        if (this.ak != null)
+                                            this.ak(this, sm.ModuleName);
                                         break;
                                     }
 
                                 case Status.RollingBack:
                                     {
-                                        if (this.StartedRollback != null)
-                                            this.StartedRollback(this, sm.ModuleName);
+                                        if (this.ac != null)
+                                            this.ac(this, sm.ModuleName);
                                         break;
                                     }
 
                                 case Status.BackingUp:
                                     {
-                                        if (this.StartedSnapshot != null)
-                                            this.StartedSnapshot(this, sm.ModuleName);
+                                        if (this.ab != null)
+                                            this.ab(this, sm.ModuleName);
                                         break;
                                     }
 
@@ -714,8 +714,8 @@ namespace Fenriro.SystemController
 
                                 case Status.BackingUp:
                                 case Status.ProcessLogBackup:
-                                     if (this.SnapshotProgressChanged != null)
-                                        this.SnapshotProgressChanged(this, new ProgressEventArgs(xStatus.StatusList[i].Progress[0], xStatus.StatusList[i].Progress[1], xStatus.StatusList[i].ModuleName, xStatus.StatusList[i].WritingFile));
+                                     if (this.an != null)
+                                        this.an(this, new ProgressEventArgs(xStatus.StatusList[i].Progress[0], xStatus.StatusList[i].Progress[1], xStatus.StatusList[i].ModuleName, xStatus.StatusList[i].WritingFile));
                                     
                                      break;
 
@@ -731,8 +731,8 @@ namespace Fenriro.SystemController
 
                                 case Status.RestoringBackup:
 
-                                    if (this.RestoreProgressChanged != null)
-                                        this.RestoreProgressChanged(this, new ProgressEventArgs(xStatus.StatusList[i].Progress[0], xStatus.StatusList[i].Progress[1], xStatus.StatusList[i].ModuleName, xStatus.StatusList[i].WritingFile));
+                                    if (this.aq != null)
+                                        this.aq(this, new ProgressEventArgs(xStatus.StatusList[i].Progress[0], xStatus.StatusList[i].Progress[1], xStatus.StatusList[i].ModuleName, xStatus.StatusList[i].WritingFile));
                                     break;
 
 

@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using Fenriro.Common;
 using Fenriro.Remoting;
 using Fenriro.Common.Definitions;
-using Fenriro.Syslog;
 
 namespace Fenriro.SystemController
 {

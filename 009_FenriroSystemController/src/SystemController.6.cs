@@ -7,7 +7,6 @@ using System.Drawing;
 using System.Windows.Forms;
 using System.Data.SqlClient;
 using System.Data.SqlTypes;
-using System.EnterpriseServices;
 using System.ServiceProcess;
 using System.Xml.Serialization;
 using System.IO;
@@ -23,7 +22,6 @@ using System.Management;
 using Fenriro.Remoting;
 using Fenriro.Common;
 using Fenriro.Common.Definitions;
-using Fenriro.Common.LanguageResources;
 
 namespace Fenriro.SystemController
 {
@@ -175,7 +173,7 @@ namespace Fenriro.SystemController
 
 
 
-        public ReturnResult RestoreModule(string ModuleName,List<XMLRestoreParameters> xRestoreParameterList, out MessageEventArgs ReturnMessage)
+        public ReturnResult RestoreModule(string ModuleName,List<XMLRestoreParameters> xRestoreParameterList, ref MessageEventArgs ReturnMessage)
         {
 
             LOG("RECEIVED REQUEST: " + MethodInfo.GetCurrentMethod().Name);
@@ -281,9 +279,9 @@ namespace Fenriro.SystemController
                 drv = null;
                 for (int i = 0; i < LogicalDrives.Count; i++)
                 {
-                    // Drives are matched on the first character of the device ID, that is the
-                    // drive letter, compared case-sensitively.
-                    if (LogicalDrives[i].DeviceID[0] == e.Drive[0])
+                    // Drives are matched on the device ID without its colon, that is the drive
+                    // letter ("E") or a mount point ("/media/usb"), compared case-sensitively.
+                    if (LogicalDrives[i].DeviceID.TrimEnd(':') == e.Drive.TrimEnd(':'))
                     {
                         drv = LogicalDrives[i];
                         break;

@@ -852,7 +852,7 @@ namespace Fenriro.SystemController
             //Set Module Actions to None so that the file can be updated by this module
             lock (ModuleListLock)
             {
-                for (int i = 0; i < xMaster.ModuleList.Length; i++)
+                for (int i = 0; i < xMaster.ModuleList.Count; i++)
                 {
                     xMaster.ModuleList[i].Action = Fenriro.Common.Definitions.ModuleActions.None;
                 }
@@ -895,7 +895,7 @@ namespace Fenriro.SystemController
             //Set Module Actions to None so that the file can be updated by this module
             lock (ModuleListLock)
             {
-                for (int i = 0; i < xMaster.ModuleList.Length; i++)
+                for (int i = 0; i < xMaster.ModuleList.Count; i++)
                 {
                     xMaster.ModuleList[i].Action = Fenriro.Common.Definitions.ModuleActions.None;
                 }
@@ -1098,7 +1098,9 @@ namespace Fenriro.SystemController
             // Returns the name and the Security Identifier of the current User.
             //
             System.Security.Principal.WindowsIdentity l_user_id = WindowsIdentity.GetCurrent();
-            string l_user_sid = l_user_id.User.ToString();
+            // Mono has no SIDs (User throws); there the Unix user's SID form S-1-22-1-<uid> is
+            // used, with the uid that Mono gives as the token.
+            string l_user_sid = Environment.OSVersion.Platform == PlatformID.Unix ? "S-1-22-1-" + l_user_id.Token.ToString() : l_user_id.User.ToString();
             try
             {
                 //

@@ -464,7 +464,7 @@ namespace Fenriro.SystemController
         /// under HISTORY_DIR and PathToLatest holds the matching LATEST_DIR path. This assumes
         /// xInclude.Path starts with a letter, a colon and a backslash.
         /// </summary>
-        public string ConvertPathForRestore(XMLInclude xInclude, string ModuleName, bool History, out string PathToLatest)
+        public string ConvertPathForRestore(XMLInclude xInclude, string ModuleName, bool History, ref string PathToLatest)
         {
             PathToLatest = "";
             string strPath = GetGlobalDestinationPath(xMaster.UNCBackupPath, xMaster.ProcessID, xMaster.ProcessName, xMaster.DestinationFolder) + @"\" + ModuleName + @"\";

@@ -403,7 +403,7 @@ namespace Fenriro.Manager.ControlPanel
                     {
                         int num = 0;
                         // When CheckModuleLogic refuses, nothing happens and no message is shown.
-                        if (Fenriro.SystemController.SystemController.Instance.CheckModuleLogic("StartSnapshot", moduleName, ref num))
+                        if (Fenriro.SystemController.SystemController.Instance.CheckModuleLogic("StartSnapshot", moduleName, out num))
                         {
                             MessageEventArgs messageEventArgs = null;
                             // Any result other than REQUEST_COMPLETE_AS_YOU_WOULD_EXPECT shows the

@@ -395,7 +395,7 @@ namespace Fenriro.Manager.Debugger
                 //transform & execute
                 string LatestPath = "";
                 string SourcePath = "";
-                SourcePath = SystemController.SystemController.Instance.ConvertPathForRestore(theInclude as XMLData, ModuleName, isSnapshotDate ,out LatestPath);
+                SourcePath = SystemController.SystemController.Instance.ConvertPathForRestore(theInclude as XMLData, ModuleName, isSnapshotDate ,ref LatestPath);
 
                 XMLRestoreParameters xrp = new XMLRestoreParameters();
                 List<XMLRestoreParameters> parameterList = new List<XMLRestoreParameters>();
@@ -431,7 +431,7 @@ namespace Fenriro.Manager.Debugger
                 xrp.OverWrite = true;
                 parameterList.Add(xrp);
 
-                if (SystemController.SystemController.Instance.RestoreModule(ModuleName, parameterList, out mea) == Definitions.ReturnResult.Success)
+                if (SystemController.SystemController.Instance.RestoreModule(ModuleName, parameterList, ref mea) == Definitions.ReturnResult.Success)
                 {
                     SubmitResponse(ModuleName, "FINISHEDRESTORE", 1);
                 }

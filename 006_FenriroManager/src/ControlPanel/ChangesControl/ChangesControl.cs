@@ -488,7 +488,7 @@ namespace Fenriro.Manager.ControlPanel.ChangesControl
 
                 int changesMade = 0;
                 Fenriro.Common.Definitions.ReturnResult bOK = SystemController.SystemController.Instance.GetUniqueNewChanges(module.ModuleName, 
-                    changesRequested, ref changesMade, ref moduleChanges);
+                    changesRequested, out changesMade, ref moduleChanges);
                 // A single module failing with UNDEFINED_FAIL abandons the whole load and leaves
                 // the current list unchanged.
                 if (bOK == Fenriro.Common.Definitions.ReturnResult.UNDEFINED_FAIL)
