@@ -197,7 +197,7 @@ namespace TorviNix.Service
 
 			LOG("Getting file...");
 
-			while (Fenriro.Common.XMLRemotingPortFile.GetDocumentForService(out FreePorts) == Fenriro.Common.Definitions.ReturnResult.RESULT_ERROR)
+			while (Fenriro.Common.XMLRemotingPortFile.GetDocumentForService(ref FreePorts) == Fenriro.Common.Definitions.ReturnResult.RESULT_ERROR)
 			{
 				if (Retries-- < 1)
 					break;

@@ -246,7 +246,7 @@ namespace Fenriro.SystemController
                 foreach (string ModuleName in ModuleNames)
                 {
                     // Load the whole available log
-                    if (XMLResultsCollectionFile.GetDocument(ref xCollection, ModuleName, -1, ref s, ref e) == ReturnResult.Failure)
+                    if (XMLResultsCollectionFile.GetDocument(ref xCollection, ModuleName, -1, out s, out e) == ReturnResult.Failure)
                     {
                         LOG("Cannot get results file!!!! " + e.Message + ", " + e.StackTrace);
                     }

@@ -29,7 +29,8 @@ namespace Fenriro.Tests
 
         public int ServicePort()
         {
-            XMLRemotingPortFile.GetDocumentForService(out XMLRemotingPort ports);
+            XMLRemotingPort ports = new XMLRemotingPort();
+            XMLRemotingPortFile.GetDocumentForService(ref ports);
             return ports.Port1;
         }
 
