@@ -121,7 +121,7 @@ namespace Fenriro.Interface
                                         // .dlt file.
                                         if (WhCopyUtilities.RestoreDeltaFile(Source.FilePath, Source.DeltaPathToLatestFolder,
                                             XMLMasterFile.GetMasterPath() + "\\Lannoto_Temp\\" + Source.FileName,
-                                            true, null, ref CurDesiredPathList, out Reason, ref DeltaHitBlockCount, ref AllFoldersFound) == Definitions.RestoreResult.SUCCESSFUL)
+                                            true, null, ref CurDesiredPathList, out Reason, out DeltaHitBlockCount, out AllFoldersFound) == Definitions.RestoreResult.SUCCESSFUL)
                                         {
                                             string FileName = XMLMasterFile.GetMasterPath() + "\\Lannoto_Temp\\" + Source.FileName;
                                             FileInfo FI = new FileInfo(FileName);

@@ -133,19 +133,31 @@ namespace Fenriro.Common
             }
         }
 
-        public static void Win32DeleteDirectory(string Path)
+        /// <summary>
+        /// Deletes the folder with all it holds, read-only or not; FAILURE when it could not be
+        /// deleted completely (what could be deleted is gone).
+        /// </summary>
+        public static Definitions.ReturnResult Win32DeleteDirectory(string Path)
         {
             DirectoryInfo dir = new DirectoryInfo(Path);
             if (!dir.Exists)
             {
-                return;
+                return Definitions.ReturnResult.SUCCESS;
             }
-            foreach (FileSystemInfo entry in dir.GetFileSystemInfos("*", SearchOption.AllDirectories))
+            try
             {
-                entry.Attributes = FileAttributes.Normal;
+                foreach (FileSystemInfo entry in dir.GetFileSystemInfos("*", SearchOption.AllDirectories))
+                {
+                    entry.Attributes = FileAttributes.Normal;
+                }
+                dir.Attributes = FileAttributes.Normal;
+                dir.Delete(true);
+                return Definitions.ReturnResult.SUCCESS;
             }
-            dir.Attributes = FileAttributes.Normal;
-            dir.Delete(true);
+            catch (Exception)
+            {
+                return Definitions.ReturnResult.FAILURE;
+            }
         }
 
         public static void Win32RawCopyDirectory(string Source, string Destination)

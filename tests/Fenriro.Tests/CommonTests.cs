@@ -25,7 +25,17 @@ namespace Fenriro.Tests
         }
     }
 
-    public class CommonTests : IClassFixture<MasterPathFixture>, IDisposable
+    /// <summary>
+    /// The test classes that read or write master files share one master path and run one after
+    /// the other, as the path is set for the whole process.
+    /// </summary>
+    [CollectionDefinition("Master path")]
+    public class MasterPathCollection : ICollectionFixture<MasterPathFixture>
+    {
+    }
+
+    [Collection("Master path")]
+    public class CommonTests : IDisposable
     {
         private readonly string dir = Path.Combine(Path.GetTempPath(), "fenriro-common-test-" + Guid.NewGuid().ToString("N"));
         private readonly MasterPathFixture fixture;
