@@ -272,20 +272,45 @@ namespace Fenriro.Common {
         }
 
         /// <summary>
-        /// Fills DestDrive for one letter such as "E:" or "E:\backup". It returns false as soon as
-        /// WMI returns the disk, and true if the letter is malformed, absent or the query throws.
+        /// The root of the drive a path lies on, as the drive query names drives: "E:\" for a path
+        /// that starts with a drive letter, else the mount point that holds the path (the longest
+        /// DeviceID that is the path or a folder above it), such as "/" or "/mnt/backup". Null
+        /// when no drive holds it.
+        /// </summary>
+        public static string GetDriveRoot(string Path) {
+            if (Path.Length > 1 && Path[1] == ':') {
+                return Path.Substring(0, 3);
+            }
+            string unixPath = Path.Replace('\\', '/');
+            string root = null;
+            List<LogicalDrive> drives = new List<LogicalDrive>();
+            GetLogicalDrivesNoTimeout(ref drives);
+            foreach (LogicalDrive drive in drives) {
+                string id = drive.DeviceID;
+                if (id != null && (root == null || id.Length > root.Length) && (unixPath == id || unixPath.StartsWith(id.EndsWith("/") ? id : id + "/"))) {
+                    root = id;
+                }
+            }
+            return root;
+        }
+
+        /// <summary>
+        /// Fills DestDrive for one letter such as "E:" or "E:\backup", or for a mount point such as
+        /// "/" or "/mnt/backup". It returns false as soon as WMI returns the disk, and true if the
+        /// letter is malformed, absent or the query throws.
         /// Unlike the retry methods, it does not skip drives without a file system.
         /// </summary>
         public static bool GetSingleLogicalDrive(ref LogicalDrive DestDrive, string DriveLetter) {
             try {
                 DestDrive = new LogicalDrive();
-                // Inputs shorter than two characters throw here, and the catch turns that into
-                // true.
-                if (DriveLetter.Substring(1, 1) != ":") {
+                // Inputs shorter than two characters, other than "/", throw here, and the catch
+                // turns that into true.
+                if (!DriveLetter.StartsWith("/") && DriveLetter.Substring(1, 1) != ":") {
                     return true;
                 }
-                // Only "X:" is kept, because Win32_LogicalDisk DeviceIDs have that form.
-                DriveLetter = DriveLetter.Substring(0, 2);
+                // Only "X:" or the whole mount point is kept, because Win32_LogicalDisk DeviceIDs
+                // have that form.
+                DriveLetter = DriveLetter.StartsWith("/") ? DriveLetter : DriveLetter.Substring(0, 2);
 
                 string sQuery = "SELECT * FROM Win32_LogicalDisk WHERE DeviceID = \"" + DriveLetter.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"";
                 ManagementObjectSearcher searcher = new ManagementObjectSearcher(sQuery);

@@ -824,11 +824,10 @@ namespace Fenriro.Engine
                                     {
                                         if (ModuleManagerList[x].InternalModule.IncludeList[0].LatestDestPath != "")
                                         {
-                                            // Substring(0, 3) is the drive root, for example
-                                            // "E:\". It assumes a drive-letter path of at least
-                                            // three characters, and any failure is absorbed by the
+                                            // The drive root, for example "E:\" or the mount
+                                            // point "/mnt/backup". Any failure is absorbed by the
                                             // catch below.
-                                            if (Directory.Exists(ModuleManagerList[x].InternalModule.IncludeList[0].LatestDestPath.Substring(0, 3)))
+                                            if (Directory.Exists(Hardware.GetDriveRoot(ModuleManagerList[x].InternalModule.IncludeList[0].LatestDestPath)))
                                             {
                                                 this.WriteToLog((int)Verbosity.Is_Normal, MethodBase.GetCurrentMethod().Name, x, 6, null, null);
                                             }
@@ -847,7 +846,7 @@ namespace Fenriro.Engine
                                 {
                                     if (ModuleManagerList[x].InternalModule.IncludeList[0].LatestDestPath != "")
                                     {
-                                        if (Directory.Exists(ModuleManagerList[x].InternalModule.IncludeList[0].LatestDestPath.Substring(0, 3)))
+                                        if (Directory.Exists(Hardware.GetDriveRoot(ModuleManagerList[x].InternalModule.IncludeList[0].LatestDestPath)))
                                         {
                                             this.WriteToLog((int)Verbosity.Is_Normal, MethodBase.GetCurrentMethod().Name, x, 9, null, null);
                                         }
@@ -1894,7 +1893,7 @@ namespace Fenriro.Engine
                                 // GetSingleLogicalDrive returns true on failure. A drive that
                                 // cannot be read is treated as not ready, and its folders are
                                 // counted as missing, not broken.
-                                if (Hardware.GetSingleLogicalDrive(ref driveInfo, xi.Path.Substring(0, 1) + ":") == true)
+                                if (Hardware.GetSingleLogicalDrive(ref driveInfo, Hardware.GetDriveRoot(xi.Path)) == true)
                                 {
                                     // fail due to drive not ready, assume still ok
                                     logDrives.Add(xi.Path.Substring(0, 1));
@@ -2219,13 +2218,14 @@ namespace Fenriro.Engine
                     {
                         foreach (XMLInclude xi in this.ModuleManagerList[v].InternalModule.IncludeList)
                         {
-                            // Drive roots are compared in upper case, for example "C:\". At most
-                            // three distinct drives can be shadowed in one request.
-                            if (!vssdrives.Contains(xi.Path.Substring(0, 3).ToUpper()))
+                            // Drive roots are compared in upper case, for example "C:\" or the
+                            // mount point "/". At most three distinct drives can be shadowed in
+                            // one request.
+                            if (!vssdrives.Contains(Hardware.GetDriveRoot(xi.Path).ToUpper()))
                             {
-                                this.TRACE("Found Drive " + xi.Path.Substring(0, 3).ToUpper());
-                                this.TRACE("Adding Drive " + xi.Path.Substring(0, 3));
-                                vssdrives.Add(xi.Path.Substring(0, 3).ToUpper());
+                                this.TRACE("Found Drive " + Hardware.GetDriveRoot(xi.Path).ToUpper());
+                                this.TRACE("Adding Drive " + Hardware.GetDriveRoot(xi.Path));
+                                vssdrives.Add(Hardware.GetDriveRoot(xi.Path).ToUpper());
                             }
                         }
                     }
@@ -2599,11 +2599,11 @@ namespace Fenriro.Engine
                                     // A plain Substring is used here, while vssdrives holds
                                     // upper-case roots. Entries whose case differs fall to the
                                     // empty-string branch.
-                                    if (vssdrives.Contains(xi.Path.Substring(0, 3)))
+                                    if (vssdrives.Contains(Hardware.GetDriveRoot(xi.Path)))
                                     {
-                                        int pos = vssdrives.IndexOf(xi.Path.Substring(0, 3));
+                                        int pos = vssdrives.IndexOf(Hardware.GetDriveRoot(xi.Path));
                                         TRACE("Position in Drives to Shadow = " + pos.ToString());
-                                        this.ModuleManagerList[v].VSSPath.Add(dixxx[xi.Path.Substring(0, 3)]);
+                                        this.ModuleManagerList[v].VSSPath.Add(dixxx[Hardware.GetDriveRoot(xi.Path)]);
                                     }
                                     else
                                     {

@@ -128,8 +128,8 @@ namespace Fenriro.Engine
 							// Work out if we should check this folder
 							LogicalDrive drive			= new LogicalDrive();
 							// Drives are cached by their first character, so each drive letter is
-							// looked up once per check. This assumes paths start with a drive
-							// letter.
+							// looked up once per check. Paths under mount points all start with
+							// "/", so they share the first one's lookup.
 							if(!hashDrives.Contains(include.Path.Substring(0, 1)) && 
 								!hashFileSystem.Contains(include.Path.Substring(0, 1)))
 							{
@@ -137,7 +137,7 @@ namespace Fenriro.Engine
 								// happens when the lookup returns true, or when the file system
 								// name is empty, null or contains "csc". Only letters in
 								// hashDrives are scanned.
-								if(Hardware.GetSingleLogicalDrive(ref drive, include.Path.Substring(0, 1) + ":") == true)
+								if(Hardware.GetSingleLogicalDrive(ref drive, Hardware.GetDriveRoot(include.Path)) == true)
 								{
 									hashFileSystem.Add(include.Path.Substring(0, 1));
 								}

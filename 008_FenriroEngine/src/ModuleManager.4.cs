@@ -10,30 +10,14 @@ using WhCopyUtilities = Fenriro.Common.WhCopyUtilities;
 using System.Xml.Serialization;
 using System.Xml.XPath;
 using System.Security.Principal;
-using VssSnapshotInformation = Fenriro.Common.VssSnapshotInformation;
-using VssSnapshots = Fenriro.Common.VssSnapshots;
-using ProgressValues = Fenriro.Common.ProgressValues;
 using Definitions = Fenriro.Common.Definitions;
-using MD5Class = Fenriro.Common.MD5Class;
 using System.Reflection;
-using XDeltaNet;
 
 namespace Fenriro.Engine
 {
     public partial class ModuleManager
     {
-        internal XMLModule InternalModule = null;
-        System.Collections.Generic.SortedDictionary<string, ListEntry> SortedChangeList;
-        internal XMLConsistencyTrace xConsistency = null;
-        XMLLog LogEntries;
-        XMLLog TempEntries;
-        internal DateTime PreviousSnapshotTime;
-        internal string WritingFile = "";
-        internal Boolean IsBackupDeviceFAT = false;
-
-        internal string ClosedFileName = "";
-
-        List<string> IllegalCharacterFiles;
+        private const int Normal = (int)Definitions.Verbosity.Is_Normal;
 
         /// <summary>
         /// Move the log file into a SortedDictionary containing summaries of what changed

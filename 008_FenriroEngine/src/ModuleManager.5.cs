@@ -695,9 +695,9 @@ namespace Fenriro.Engine
                                                                     {
                                                                         // With a shadow copy, the source is read from the
                                                                         // snapshot path instead of the live file.
-                                                                        // Substring(3) removes a drive root such as "C:\",
+                                                                        // The drive root such as "C:\" or "/" is removed,
                                                                         // so "C:\Data\a.txt" becomes "<VSSPath>\Data\a.txt".
-                                                                        SourceUsed = WhCopyUtilities.AddFinalSlashToPath(VSSPath[IncludeNo]) + WritingFile.Substring(3);
+                                                                        SourceUsed = WhCopyUtilities.AddFinalSlashToPath(VSSPath[IncludeNo]) + WritingFile.Substring(Hardware.GetDriveRoot(WritingFile).Length);
                                                                     }
                                                                     LOG(Verb.Low, "New source = " + SourceUsed);
                                                                     ReverseDeltaOptions RDO = new ReverseDeltaOptions(InternalModule.Details.ReverseDeltaBlockSize);
@@ -782,7 +782,7 @@ namespace Fenriro.Engine
                                                                     String SourceUsed = WritingFile;
                                                                     if (VSSPath[IncludeNo] != "")
                                                                     {
-                                                                        SourceUsed = WhCopyUtilities.AddFinalSlashToPath(VSSPath[IncludeNo]) + WritingFile.Substring(3);
+                                                                        SourceUsed = WhCopyUtilities.AddFinalSlashToPath(VSSPath[IncludeNo]) + WritingFile.Substring(Hardware.GetDriveRoot(WritingFile).Length);
                                                                     }
                                                                     LOG(Verb.Low, "New source = " + SourceUsed);
                                                                     ReverseDeltaOptions RDO = new ReverseDeltaOptions(InternalModule.Details.ReverseDeltaBlockSize);

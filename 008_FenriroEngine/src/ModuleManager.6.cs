@@ -64,7 +64,7 @@ namespace Fenriro.Engine
                 // own.
                 DeleteHistoryConsistency();
 
-                UpdateStatus((int)ModuleStatus.mbInformation,
+                UpdateStatus((int)Verbosity.Is_Standard,
                              System.Reflection.MethodBase.GetCurrentMethod().Name,
                              null,
                              Definitions.Status.sSnapshot_Start, 509);
@@ -82,7 +82,7 @@ namespace Fenriro.Engine
                     if (!LatestDriveExists())
                     {
                         Removable = true;
-                        UpdateStatus((int)ModuleStatus.mbCriticalError,
+                        UpdateStatus((int)Verbosity.Is_Important,
                                      System.Reflection.MethodBase.GetCurrentMethod().Name,
                                      "Drive: " + InternalModule.IncludeList[0].LatestDestPath.Substring(0, 3),
                                      Definitions.Status.nOperationError, //nOperationError
@@ -113,7 +113,7 @@ namespace Fenriro.Engine
                     }
                     catch (Exception deleteEx)
                     {
-                        UpdateStatus((int)ModuleStatus.mbCriticalError,
+                        UpdateStatus((int)Verbosity.Is_Important,
                                      System.Reflection.MethodBase.GetCurrentMethod().Name,
                                      null,
                                      Definitions.Status.nOperationError, //nOperationError
@@ -160,7 +160,7 @@ namespace Fenriro.Engine
                     LOG(ModuleManager.Verb.High, "Filecount = " + FileCount.ToString());
                     xResults.FileCount = FileCount;
 
-                    UpdateStatus((int)ModuleStatus.mbInformation,
+                    UpdateStatus((int)Verbosity.Is_Standard,
                                  System.Reflection.MethodBase.GetCurrentMethod().Name,
                                  null,
                                  Definitions.Status.sFirstBackup_Start, 510);
@@ -190,7 +190,7 @@ namespace Fenriro.Engine
                     {
                         if (error.IsFatal == true)
                         {
-                            UpdateStatus((int)ModuleStatus.mbCriticalError,
+                            UpdateStatus((int)Verbosity.Is_Important,
                                          System.Reflection.MethodBase.GetCurrentMethod().Name,
                                          null,
                                          Definitions.Status.nOperationError, //nOperationError
@@ -218,7 +218,7 @@ namespace Fenriro.Engine
                             // set, and it goes into the failure results.
                             if (!Discarding)
                             {
-                                UpdateStatus((int)ModuleStatus.mbCriticalError,
+                                UpdateStatus((int)Verbosity.Is_Important,
                                              System.Reflection.MethodBase.GetCurrentMethod().Name,
                                              null,
                                              Definitions.Status.nOperationError, //nOperationError
@@ -236,7 +236,7 @@ namespace Fenriro.Engine
                             if (!LatestDriveExists())
                             {
                                 Removable = true;
-                                UpdateStatus((int)ModuleStatus.mbCriticalError,
+                                UpdateStatus((int)Verbosity.Is_Important,
                                              System.Reflection.MethodBase.GetCurrentMethod().Name,
                                              "Drive: " + InternalModule.IncludeList[0].LatestDestPath.Substring(0, 3),
                                              Definitions.Status.nOperationError, //nOperationError
@@ -245,7 +245,7 @@ namespace Fenriro.Engine
                                 return;
                             }
 
-                            UpdateStatus((int)ModuleStatus.mbCriticalError,
+                            UpdateStatus((int)Verbosity.Is_Important,
                                          System.Reflection.MethodBase.GetCurrentMethod().Name,
                                          null,
                                          Definitions.Status.nOperationError, //nOperationError
@@ -261,7 +261,7 @@ namespace Fenriro.Engine
                                     break;
                                 }
 
-                                UpdateStatus((int)ModuleStatus.mbCriticalError,
+                                UpdateStatus((int)Verbosity.Is_Important,
                                              System.Reflection.MethodBase.GetCurrentMethod().Name,
                                              null,
                                              Definitions.Status.nOperationError, //nOperationError
@@ -280,7 +280,7 @@ namespace Fenriro.Engine
                             break;
                         }
 
-                        UpdateStatus((int)ModuleStatus.mbCriticalError,
+                        UpdateStatus((int)Verbosity.Is_Important,
                                      System.Reflection.MethodBase.GetCurrentMethod().Name,
                                      null,
                                      Definitions.Status.nOperationError, //nOperationError
@@ -294,7 +294,7 @@ namespace Fenriro.Engine
                         // kept in IllegalCharacterFiles, which becomes the error list on success.
                         if (++tempd < 10)
                         {
-                            UpdateStatus((int)ModuleStatus.mbCriticalError,
+                            UpdateStatus((int)Verbosity.Is_Important,
                                          System.Reflection.MethodBase.GetCurrentMethod().Name,
                                          null,
                                          Definitions.Status.nOperationError, //nOperationError
@@ -327,7 +327,7 @@ namespace Fenriro.Engine
 
                         if (!Discarding)
                         {
-                            UpdateStatus((int)ModuleStatus.mbCriticalError,
+                            UpdateStatus((int)Verbosity.Is_Important,
                                          System.Reflection.MethodBase.GetCurrentMethod().Name,
                                          null,
                                          Definitions.Status.nOperationError, //nOperationError
@@ -387,7 +387,7 @@ namespace Fenriro.Engine
                 {
                     LOG(ModuleManager.Verb.Low, "Starting regular snapshot...");
 
-                    UpdateStatus((int)ModuleStatus.mbInformation,
+                    UpdateStatus((int)Verbosity.Is_Standard,
                                  System.Reflection.MethodBase.GetCurrentMethod().Name,
                                  null,
                                  Definitions.Status.sSnapshot_PreparingForSnapshot, 511);
@@ -402,7 +402,7 @@ namespace Fenriro.Engine
                     LOG(ModuleManager.Verb.Low, "Checking total size and free space (" + totalProposedSize.ToString() + "/" + FreeSpace.ToString() + ")");
                     if (totalProposedSize > FreeSpace)
                     {
-                        UpdateStatus((int)ModuleStatus.mbCriticalError,
+                        UpdateStatus((int)Verbosity.Is_Important,
                                      System.Reflection.MethodBase.GetCurrentMethod().Name,
                                      null,
                                      Definitions.Status.nOperationError, //nOperationError
@@ -419,7 +419,7 @@ namespace Fenriro.Engine
                     {
                         LOG(ModuleManager.Verb.Low, "Processing TVOs");
 
-                        UpdateStatus((int)ModuleStatus.mbInformation,
+                        UpdateStatus((int)Verbosity.Is_Standard,
                                      System.Reflection.MethodBase.GetCurrentMethod().Name,
                                      null,
                                      Definitions.Status.sSnapshot_ProcessingTreeViewOperations, 524);
@@ -474,7 +474,7 @@ namespace Fenriro.Engine
                                 // size and no consistency entry.
                                 if (Directory.Exists(operation.Path))
                                 {
-                                    UpdateStatus((int)ModuleStatus.mbInformation,
+                                    UpdateStatus((int)Verbosity.Is_Standard,
                                                  System.Reflection.MethodBase.GetCurrentMethod().Name,
                                                  null,
                                                  Definitions.Status.sSnapshot_Start, 525);
@@ -483,7 +483,7 @@ namespace Fenriro.Engine
                                     LOG(ModuleManager.Verb.Low, "Progress[1] = " + Progress[1].ToString());
                                     LOG(ModuleManager.Verb.Low, "Added FileCount = " + fileCount.ToString());
 
-                                    UpdateStatus((int)ModuleStatus.mbInformation,
+                                    UpdateStatus((int)Verbosity.Is_Standard,
                                                  System.Reflection.MethodBase.GetCurrentMethod().Name,
                                                  null,
                                                  Definitions.Status.sSnapshot_ProcessingTreeViewOperations, 524);
@@ -526,7 +526,7 @@ namespace Fenriro.Engine
                         // changes plus 2 GB of new folders fails against 4 GB free.
                         if (Progress[1] + totalProposedSize > FreeSpace)
                         {
-                            UpdateStatus((int)ModuleStatus.mbCriticalError,
+                            UpdateStatus((int)Verbosity.Is_Important,
                                          System.Reflection.MethodBase.GetCurrentMethod().Name,
                                          null,
                                          Definitions.Status.nOperationError, //nOperationError
@@ -662,7 +662,7 @@ namespace Fenriro.Engine
 
                                             if (!Discarding)
                                             {
-                                                UpdateStatus((int)ModuleStatus.mbCriticalError,
+                                                UpdateStatus((int)Verbosity.Is_Important,
                                                              System.Reflection.MethodBase.GetCurrentMethod().Name,
                                                              null,
                                                              Definitions.Status.nOperationError, //nOperationError
@@ -675,13 +675,12 @@ namespace Fenriro.Engine
                                         }
                                         else
                                         {
-                                            // Substring(0, 3) is the drive root, for example "E:\"
-                                            // from "E:\Backup\Latest". It requires LatestDestPath
-                                            // to start with a drive letter.
-                                            if (!Directory.Exists(InternalModule.IncludeList[0].LatestDestPath.Substring(0, 3)))
+                                            // The drive root, for example "E:\" from
+                                            // "E:\Backup\Latest", or the mount point "/mnt/backup".
+                                            if (!Directory.Exists(Hardware.GetDriveRoot(InternalModule.IncludeList[0].LatestDestPath)))
                                             {
                                                 Removable = true;
-                                                UpdateStatus((int)ModuleStatus.mbCriticalError,
+                                                UpdateStatus((int)Verbosity.Is_Important,
                                                              System.Reflection.MethodBase.GetCurrentMethod().Name,
                                                              "Drive: " + InternalModule.IncludeList[0].LatestDestPath.Substring(0, 3),
                                                              Definitions.Status.nOperationError, //nOperationError
@@ -690,7 +689,7 @@ namespace Fenriro.Engine
                                                 return;
                                             }
 
-                                            UpdateStatus((int)ModuleStatus.mbCriticalError,
+                                            UpdateStatus((int)Verbosity.Is_Important,
                                                          System.Reflection.MethodBase.GetCurrentMethod().Name,
                                                          null,
                                                          Definitions.Status.nOperationError, //nOperationError
@@ -713,7 +712,7 @@ namespace Fenriro.Engine
 
                                             if (!Discarding)
                                             {
-                                                UpdateStatus((int)ModuleStatus.mbCriticalError,
+                                                UpdateStatus((int)Verbosity.Is_Important,
                                                              System.Reflection.MethodBase.GetCurrentMethod().Name,
                                                              null,
                                                              Definitions.Status.nOperationError, //nOperationError
@@ -729,7 +728,7 @@ namespace Fenriro.Engine
                                             if (!LatestDriveExists())
                                             {
                                                 Removable = true;
-                                                UpdateStatus((int)ModuleStatus.mbCriticalError,
+                                                UpdateStatus((int)Verbosity.Is_Important,
                                                              System.Reflection.MethodBase.GetCurrentMethod().Name,
                                                              "Drive: " + InternalModule.IncludeList[0].LatestDestPath.Substring(0, 3),
                                                              Definitions.Status.nOperationError, //nOperationError
@@ -738,7 +737,7 @@ namespace Fenriro.Engine
                                                 return;
                                             }
 
-                                            UpdateStatus((int)ModuleStatus.mbCriticalError,
+                                            UpdateStatus((int)Verbosity.Is_Important,
                                                          System.Reflection.MethodBase.GetCurrentMethod().Name,
                                                          null,
                                                          Definitions.Status.nOperationError, //nOperationError
@@ -752,7 +751,7 @@ namespace Fenriro.Engine
                                                     break;
                                                 }
 
-                                                UpdateStatus((int)ModuleStatus.mbCriticalError,
+                                                UpdateStatus((int)Verbosity.Is_Important,
                                                              System.Reflection.MethodBase.GetCurrentMethod().Name,
                                                              null,
                                                              Definitions.Status.nOperationError, //nOperationError
@@ -772,7 +771,7 @@ namespace Fenriro.Engine
                                             break;
                                         }
 
-                                        UpdateStatus((int)ModuleStatus.mbCriticalError,
+                                        UpdateStatus((int)Verbosity.Is_Important,
                                                      System.Reflection.MethodBase.GetCurrentMethod().Name,
                                                      null,
                                                      Definitions.Status.nOperationError, //nOperationError
@@ -785,7 +784,7 @@ namespace Fenriro.Engine
                                     {
                                         if (++tempd < 10)
                                         {
-                                            UpdateStatus((int)ModuleStatus.mbCriticalError,
+                                            UpdateStatus((int)Verbosity.Is_Important,
                                                          System.Reflection.MethodBase.GetCurrentMethod().Name,
                                                          null,
                                                          Definitions.Status.nOperationError, //nOperationError
@@ -922,7 +921,7 @@ namespace Fenriro.Engine
                                                         {
                                                             break;
                                                         }
-                                                        UpdateStatus((int)ModuleStatus.mbCriticalError,
+                                                        UpdateStatus((int)Verbosity.Is_Important,
                                                                      System.Reflection.MethodBase.GetCurrentMethod().Name,
                                                                      null,
                                                                      Definitions.Status.nOperationError, //nOperationError
@@ -939,7 +938,7 @@ namespace Fenriro.Engine
                                                             break;
                                                         }
 
-                                                        UpdateStatus((int)ModuleStatus.mbCriticalError,
+                                                        UpdateStatus((int)Verbosity.Is_Important,
                                                                      System.Reflection.MethodBase.GetCurrentMethod().Name,
                                                                      null,
                                                                      Definitions.Status.nOperationError, //nOperationError
@@ -1079,7 +1078,7 @@ namespace Fenriro.Engine
                                                             break;
                                                         }
 
-                                                        UpdateStatus((int)ModuleStatus.mbCriticalError,
+                                                        UpdateStatus((int)Verbosity.Is_Important,
                                                                      System.Reflection.MethodBase.GetCurrentMethod().Name,
                                                                      null,
                                                                      Definitions.Status.nOperationError, //nOperationError
@@ -1101,7 +1100,7 @@ namespace Fenriro.Engine
                                                             break;
                                                         }
 
-                                                        UpdateStatus((int)ModuleStatus.mbCriticalError,
+                                                        UpdateStatus((int)Verbosity.Is_Important,
                                                                      System.Reflection.MethodBase.GetCurrentMethod().Name,
                                                                      null,
                                                                      Definitions.Status.nOperationError, //nOperationError
@@ -1131,7 +1130,7 @@ namespace Fenriro.Engine
 
                                         if (!Discarding)
                                         {
-                                            UpdateStatus((int)ModuleStatus.mbCriticalError,
+                                            UpdateStatus((int)Verbosity.Is_Important,
                                                          System.Reflection.MethodBase.GetCurrentMethod().Name,
                                                          null,
                                                          Definitions.Status.nOperationError, //nOperationError
@@ -1146,10 +1145,10 @@ namespace Fenriro.Engine
                                     {
                                         // A missing destination drive takes priority over the
                                         // operation's own failure code.
-                                        if (!Directory.Exists(InternalModule.IncludeList[0].LatestDestPath.Substring(0, 3)))
+                                        if (!Directory.Exists(Hardware.GetDriveRoot(InternalModule.IncludeList[0].LatestDestPath)))
                                         {
                                             Removable = true;
-                                            UpdateStatus((int)ModuleStatus.mbCriticalError,
+                                            UpdateStatus((int)Verbosity.Is_Important,
                                                          System.Reflection.MethodBase.GetCurrentMethod().Name,
                                                          "Drive: " + InternalModule.IncludeList[0].LatestDestPath.Substring(0, 3),
                                                          Definitions.Status.nOperationError, //nOperationError
@@ -1161,7 +1160,7 @@ namespace Fenriro.Engine
                                         switch (FailureCode)
                                         {
                                             case 1:
-                                                UpdateStatus((int)ModuleStatus.mbCriticalError,
+                                                UpdateStatus((int)Verbosity.Is_Important,
                                                              System.Reflection.MethodBase.GetCurrentMethod().Name,
                                                              null,
                                                              Definitions.Status.nOperationError, //nOperationError
@@ -1169,7 +1168,7 @@ namespace Fenriro.Engine
 
                                                 break;
                                             case 2:
-                                                UpdateStatus((int)ModuleStatus.mbCriticalError,
+                                                UpdateStatus((int)Verbosity.Is_Important,
                                                              System.Reflection.MethodBase.GetCurrentMethod().Name,
                                                              null,
                                                              Definitions.Status.nOperationError, //nOperationError
@@ -1177,7 +1176,7 @@ namespace Fenriro.Engine
 
                                                 break;
                                             case 3:
-                                                UpdateStatus((int)ModuleStatus.mbCriticalError,
+                                                UpdateStatus((int)Verbosity.Is_Important,
                                                              System.Reflection.MethodBase.GetCurrentMethod().Name,
                                                              null,
                                                              Definitions.Status.nOperationError, //nOperationError
@@ -1209,7 +1208,7 @@ namespace Fenriro.Engine
                                             }
                                         }
 
-                                        UpdateStatus((int)ModuleStatus.mbCriticalError,
+                                        UpdateStatus((int)Verbosity.Is_Important,
                                                      System.Reflection.MethodBase.GetCurrentMethod().Name,
                                                      null,
                                                      Definitions.Status.nOperationError, //nOperationError
@@ -1266,7 +1265,7 @@ namespace Fenriro.Engine
 
                             if (!Discarding)
                             {
-                                UpdateStatus((int)ModuleStatus.mbCriticalError,
+                                UpdateStatus((int)Verbosity.Is_Important,
                                              System.Reflection.MethodBase.GetCurrentMethod().Name,
                                              null,
                                              Definitions.Status.nOperationError, //nOperationError
@@ -1306,7 +1305,7 @@ namespace Fenriro.Engine
 
                             if (!Discarding)
                             {
-                                UpdateStatus((int)ModuleStatus.mbCriticalError,
+                                UpdateStatus((int)Verbosity.Is_Important,
                                              System.Reflection.MethodBase.GetCurrentMethod().Name,
                                              null,
                                              Definitions.Status.nOperationError, //nOperationError
@@ -1332,7 +1331,7 @@ namespace Fenriro.Engine
 
                         if (!Discarding)
                         {
-                            UpdateStatus((int)ModuleStatus.mbCriticalError,
+                            UpdateStatus((int)Verbosity.Is_Important,
                                          System.Reflection.MethodBase.GetCurrentMethod().Name,
                                          null,
                                          Definitions.Status.nOperationError, //nOperationError
@@ -1346,7 +1345,7 @@ namespace Fenriro.Engine
                         return;
                     }
 
-                    UpdateStatus((int)ModuleStatus.mbInformation,
+                    UpdateStatus((int)Verbosity.Is_Standard,
                                  System.Reflection.MethodBase.GetCurrentMethod().Name,
                                  null,
                                  Definitions.Status.sSnapshot_PatchingHistoryDirectory, 514);
@@ -1368,7 +1367,7 @@ namespace Fenriro.Engine
 
                             if (!Discarding)
                             {
-                                UpdateStatus((int)ModuleStatus.mbCriticalError,
+                                UpdateStatus((int)Verbosity.Is_Important,
                                              System.Reflection.MethodBase.GetCurrentMethod().Name,
                                              null,
                                              Definitions.Status.nOperationError, //nOperationError
@@ -1384,7 +1383,7 @@ namespace Fenriro.Engine
                             if (!LatestDriveExists())
                             {
                                 Removable = true;
-                                UpdateStatus((int)ModuleStatus.mbCriticalError,
+                                UpdateStatus((int)Verbosity.Is_Important,
                                              System.Reflection.MethodBase.GetCurrentMethod().Name,
                                              "Drive: " + InternalModule.IncludeList[0].LatestDestPath.Substring(0, 3),
                                              Definitions.Status.nOperationError, //nOperationError
@@ -1393,7 +1392,7 @@ namespace Fenriro.Engine
                                 return;
                             }
 
-                            UpdateStatus((int)ModuleStatus.mbCriticalError,
+                            UpdateStatus((int)Verbosity.Is_Important,
                                          System.Reflection.MethodBase.GetCurrentMethod().Name,
                                          null,
                                          Definitions.Status.nOperationError, //nOperationError
@@ -1407,7 +1406,7 @@ namespace Fenriro.Engine
                                     break;
                                 }
 
-                                UpdateStatus((int)ModuleStatus.mbCriticalError,
+                                UpdateStatus((int)Verbosity.Is_Important,
                                              System.Reflection.MethodBase.GetCurrentMethod().Name,
                                              null,
                                              Definitions.Status.nOperationError, //nOperationError
@@ -1428,7 +1427,7 @@ namespace Fenriro.Engine
                             break;
                         }
 
-                        UpdateStatus((int)ModuleStatus.mbCriticalError,
+                        UpdateStatus((int)Verbosity.Is_Important,
                                      System.Reflection.MethodBase.GetCurrentMethod().Name,
                                      null,
                                      Definitions.Status.nOperationError, //nOperationError
@@ -1478,7 +1477,7 @@ namespace Fenriro.Engine
                             break;
                         }
 
-                        UpdateStatus((int)ModuleStatus.mbCriticalError,
+                        UpdateStatus((int)Verbosity.Is_Important,
                                      System.Reflection.MethodBase.GetCurrentMethod().Name,
                                      null,
                                      Definitions.Status.nOperationError, //nOperationError
@@ -1499,7 +1498,7 @@ namespace Fenriro.Engine
             catch (Exception except)
             {
                 LOG(ModuleManager.Verb.High, "EXCEPTION: " + except.Message + ", " + except.StackTrace);
-                UpdateStatus((int)ModuleStatus.mbCriticalError,
+                UpdateStatus((int)Verbosity.Is_Important,
                              System.Reflection.MethodBase.GetCurrentMethod().Name,
                              null,
                              Definitions.Status.nOperationError, //nOperationError
@@ -1774,7 +1773,7 @@ namespace Fenriro.Engine
                 catch (Exception except2)
                 {
                     LOG(ModuleManager.Verb.High, "EXCEPTION: " + except2.Message + ", " + except2.StackTrace);
-                    UpdateStatus((int)ModuleStatus.mbCriticalError,
+                    UpdateStatus((int)Verbosity.Is_Important,
                                  System.Reflection.MethodBase.GetCurrentMethod().Name,
                                  null,
                                  Definitions.Status.nOperationError, //nOperationError
@@ -1812,7 +1811,7 @@ namespace Fenriro.Engine
                     {
                         if (!Removable)
                         {
-                            UpdateStatus((int)ModuleStatus.mbCriticalError,
+                            UpdateStatus((int)Verbosity.Is_Important,
                                          System.Reflection.MethodBase.GetCurrentMethod().Name,
                                          "- Drive: " + InternalModule.IncludeList[0].LatestDestPath.Substring(0, 3),
                                          Definitions.Status.nOperationError, //nOperationError
@@ -1841,7 +1840,7 @@ namespace Fenriro.Engine
                         // stored is changed from success back to failure.
                         if (!LatestDriveExists())
                         {
-                            UpdateStatus((int)ModuleStatus.mbCriticalError,
+                            UpdateStatus((int)Verbosity.Is_Important,
                                          System.Reflection.MethodBase.GetCurrentMethod().Name,
                                          "-- Drive: " + InternalModule.IncludeList[0].LatestDestPath.Substring(0, 3),
                                          Definitions.Status.nOperationError, //nOperationError
@@ -1974,7 +1973,7 @@ namespace Fenriro.Engine
                         {
                             if (!IsFirstTime)
                             {
-                                UpdateStatus((int)ModuleStatus.mbInformation,
+                                UpdateStatus((int)Verbosity.Is_Standard,
                                              System.Reflection.MethodBase.GetCurrentMethod().Name,
                                              null,
                                              Definitions.Status.sSnapshot_Failed,
@@ -1997,7 +1996,7 @@ namespace Fenriro.Engine
                                 }
                                 else
                                 {
-                                    UpdateStatus((int)ModuleStatus.mbInformation,
+                                    UpdateStatus((int)Verbosity.Is_Standard,
                                                  System.Reflection.MethodBase.GetCurrentMethod().Name,
                                                  null,
                                                  Definitions.Status.nOperationError, //nOperationError
@@ -2013,9 +2012,9 @@ namespace Fenriro.Engine
                                 LOG(ModuleManager.Verb.Low, "Only trying history revert");
 
                                 string recoverExceptionDetail = null;
-                                if (HistoryFolderManager.RecoverHistory(InternalModule, ref recoverExceptionDetail, ModuleManagerLogFile == null ? null : ModuleManagerLogFile.FStream, LogTraceLock, LogLevel > 0 ? 0 : 1) == ReturnResult.rrFailOrAbort)
+                                if (HistoryFolderManager.RecoverHistory(InternalModule, out recoverExceptionDetail, ModuleManagerLogFile == null ? null : ModuleManagerLogFile.FStream, LogTraceLock, LogLevel > 0 ? 0 : 1) == ReturnResult.rrFailOrAbort)
                                 {
-                                    UpdateStatus((int)ModuleStatus.mbInformation,
+                                    UpdateStatus((int)Verbosity.Is_Standard,
                                                  System.Reflection.MethodBase.GetCurrentMethod().Name,
                                                  null,
                                                  Definitions.Status.nOperationError, //nOperationError
@@ -2054,7 +2053,7 @@ namespace Fenriro.Engine
                 catch (Exception except3)
                 {
                     LOG(ModuleManager.Verb.High, "EXCEPTION: " + except3.Message + ", " + except3.StackTrace);
-                    UpdateStatus((int)ModuleStatus.mbCriticalError,
+                    UpdateStatus((int)Verbosity.Is_Important,
                                  System.Reflection.MethodBase.GetCurrentMethod().Name,
                                  null,
                                  Definitions.Status.nOperationError, //nOperationError
@@ -2077,7 +2076,7 @@ namespace Fenriro.Engine
 
                         LastSnapshotWasSuccess = true;
 
-                        UpdateStatus((int)ModuleStatus.mbInformation,
+                        UpdateStatus((int)Verbosity.Is_Standard,
                                      System.Reflection.MethodBase.GetCurrentMethod().Name,
                                      null,
                                      Definitions.Status.sSnapshot_Finish, 5002);
@@ -2097,7 +2096,7 @@ namespace Fenriro.Engine
                             {
                                 LOG(ModuleManager.Verb.Low, "Not reverted yet!!");
                                 
-                                UpdateStatus((int)ModuleStatus.mbInformation,
+                                UpdateStatus((int)Verbosity.Is_Standard,
                                              System.Reflection.MethodBase.GetCurrentMethod().Name,
                                              null,
                                              Definitions.Status.sSnapshot_Failed,
@@ -2115,7 +2114,7 @@ namespace Fenriro.Engine
                                     }
                                     else
                                     {
-                                        UpdateStatus((int)ModuleStatus.mbInformation,
+                                        UpdateStatus((int)Verbosity.Is_Standard,
                                                      System.Reflection.MethodBase.GetCurrentMethod().Name,
                                                      null,
                                                      Definitions.Status.nOperationError, //nOperationError
@@ -2128,9 +2127,9 @@ namespace Fenriro.Engine
                                     LOG(ModuleManager.Verb.Low, "Only trying history revert");
 
                                     string recoverExceptionDetail = null;
-                                    if (HistoryFolderManager.RecoverHistory(InternalModule, ref recoverExceptionDetail, ModuleManagerLogFile == null ? null : ModuleManagerLogFile.FStream, LogTraceLock, LogLevel > 0 ? 0 : 1) == ReturnResult.rrFailOrAbort)
+                                    if (HistoryFolderManager.RecoverHistory(InternalModule, out recoverExceptionDetail, ModuleManagerLogFile == null ? null : ModuleManagerLogFile.FStream, LogTraceLock, LogLevel > 0 ? 0 : 1) == ReturnResult.rrFailOrAbort)
                                     {
-                                        UpdateStatus((int)ModuleStatus.mbInformation,
+                                        UpdateStatus((int)Verbosity.Is_Standard,
                                                      System.Reflection.MethodBase.GetCurrentMethod().Name,
                                                      null,
                                                      Definitions.Status.nOperationError, //nOperationError
@@ -2150,7 +2149,7 @@ namespace Fenriro.Engine
 
                         if (!Discarding)
                         {
-                            UpdateStatus((int)ModuleStatus.mbCriticalError,
+                            UpdateStatus((int)Verbosity.Is_Important,
                                          System.Reflection.MethodBase.GetCurrentMethod().Name,
                                          null,
                                          Definitions.Status.sSnapshot_Finish, 5003);

@@ -11,7 +11,6 @@ using System.Diagnostics;
 using System.Threading;
 using System.Reflection;
 using Fenriro.Common.Properties;
-using Fenriro.Common.WhCopyInterop;
 using Fenriro.Common;
 using static Fenriro.Common.Definitions;
 using Fenriro.Remoting;
@@ -707,12 +706,12 @@ namespace Fenriro.Engine
 			if (e.GetException().GetType() == typeof(InternalBufferOverflowException))
 			{
 				OnStatusChangedEventArgs eventArgs = new OnStatusChangedEventArgs(MessageSeverities.WARNING, this.InternalModule.ModuleName, MethodBase.GetCurrentMethod().Name, null, true, 7009, null);
-				a(this, eventArgs);
+				StatusChangedEvent(this, eventArgs);
 			}
 			else
 			{
 				OnStatusChangedEventArgs eventArgs = new OnStatusChangedEventArgs(MessageSeverities.WARNING, this.InternalModule.ModuleName, MethodBase.GetCurrentMethod().Name, null, true, 7008, null);
-				a(this, eventArgs);
+				StatusChangedEvent(this, eventArgs);
 			}
 			// If there's an error e.g. system overload needs to do a quick check(which is scheduled)
 			this.TookCheckYet = false;

@@ -4,7 +4,6 @@ using System.IO;
 using System.Collections.Generic;
 using System.Security.Principal;
 using System.Windows.Forms;
-using Shadow_Copy_Forwarders;
 using Fenriro.Common;
 using Fenriro.Common.Properties;
 
@@ -564,7 +563,7 @@ namespace Fenriro.Engine {
         /// Records the message in the module's error state and raises StatusChangedEvent. The event
         /// is flagged as an error when the status is not OK or an error number is still held.
         /// </summary>
-        internal void UpdateStatus(int Verbosity, string MethodName, string ExtraInfo, Definitions.Status CurrentStatus, int MessageNo, Exception Ex) {
+        internal void UpdateStatus(int Verbosity, string MethodName, string ExtraInfo, Definitions.Status CurrentStatus, int MessageNo, Exception Ex = null) {
             LOG(Verb.Low, "Updating Status: " + MethodName + ", " + ExtraInfo + ", " + CurrentStatus + ", " + MessageNo + ", " + (Ex == null ? "" : Ex.Message + ", " + Ex.StackTrace));
             // An OK status never overwrites ModuleStatus, so a stored failure such as
             // LOSTCONNECTION stays until another non-OK status replaces it.
@@ -637,8 +636,9 @@ namespace Fenriro.Engine {
             }
             else {
                 // Without a UNC backup path, the root of the first include's latest destination is
-                // checked, e.g. "E:\" from "E:\Backup\Docs". This needs at least one include.
-                return Directory.Exists(InternalModule.IncludeList[0].LatestDestPath.Substring(0, 3));
+                // checked, e.g. "E:\" from "E:\Backup\Docs", or the mount point "/mnt/backup". This
+                // needs at least one include.
+                return Directory.Exists(Hardware.GetDriveRoot(InternalModule.IncludeList[0].LatestDestPath));
             }
         }
 

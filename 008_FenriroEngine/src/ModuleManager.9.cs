@@ -166,10 +166,10 @@ namespace Fenriro.Engine
 
 
         }
-        TimeSpan BlackOutTimeRemaining;
+        TimeSpan BlackOutTimeRemaining = TimeSpan.Zero;
         // Checks the blackout window five minutes ahead. A postponed run that would land inside it
         // is cancelled instead of retried.
-        if (WhCopyUtilities.IsModuleBlacklisted(InternalModule, SnapshotTime.AddMinutes(5.0F), out BlackOutTimeRemaining))
+        if (WhCopyUtilities.IsModuleBlacklisted(InternalModule, SnapshotTime.AddMinutes(5.0F), ref BlackOutTimeRemaining))
         {
             AdjustPreviousAutoTime(SnapshotTime);
             PostponeCancel();
@@ -881,6 +881,7 @@ namespace Fenriro.Engine
     /// </summary>
     private enum Verb : int
     {
+        Higher = 2,
         High = 1,
         Low = 0,
     }
