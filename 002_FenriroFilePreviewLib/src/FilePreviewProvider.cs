@@ -63,11 +63,10 @@ namespace Fenriro.FilePreviewLib
                         //- Resize until both width and height fit
                         if (newHeight > MaxHeight)
                         {
-                            // The height overflow is taken off the width in pixels rather than by
-                            // rescaling: 2000x1000 into 1500x600 gives 1500x750, then 1350x600.
-                            int extra = newHeight - MaxHeight;
+                            // Still too high: scaled on height instead, so the shape is kept:
+                            // 2000x1000 into 1500x600 gives 1500x750, then 1200x600.
                             newHeight = MaxHeight;
-                            newWidth = newWidth - extra;
+                            newWidth = (int)((double)Width * ((double)MaxHeight / (double)Height));
                         }
                         //-
                         return new Size(newWidth, newHeight);
@@ -83,10 +82,9 @@ namespace Fenriro.FilePreviewLib
                         //- Resize until both width and height fit
                         if (newWidth > MaxWidth)
                         {
-                            // Mirror case: the width overflow is taken off the height in pixels.
-                            int extra = newWidth - MaxWidth;
+                            // Mirror case: still too wide, so scaled on width instead.
                             newWidth = MaxWidth;
-                            newHeight = newHeight - extra;
+                            newHeight = (int)((double)Height * ((double)MaxWidth / (double)Width));
                         }
                         return new Size(newWidth, newHeight);
                     }
