@@ -83,6 +83,8 @@ namespace System.ServiceProcess
             ProcessStartInfo info = new ProcessStartInfo("mono-service", "\"" + programPath + "\"");
             info.UseShellExecute = false;
             info.WorkingDirectory = Path.GetDirectoryName(programPath);
+            // mono-service's app domain looks for the program's libraries only on MONO_PATH.
+            info.EnvironmentVariables["MONO_PATH"] = info.WorkingDirectory;
             using (Process process = Process.Start(info))
             {
                 process.WaitForExit();
