@@ -373,7 +373,7 @@ namespace Fenriro.Common
 			Database_waiting = DOING_CHECK,
 			Off = STOPPED,
 			Stopped = STOPPED,
-			UNINITIALISED = STOPPED,
+			UNINITIALISED = Disabled,								// A module the engine has deactivated is disabled for the manager
 			Busy = CALC_SIZE,
 			AASNAPSHOT = CALC_SIZE,									// AASNAPSHOT to AAPAUSETIMEDBACKUP: a snapshot runs
 			Backup_in_queue = CALC_SIZE,
