@@ -374,7 +374,7 @@ namespace Fenriro.Manager.SetupWizard
 							if (Folder.FullName == Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) ||
 								Folder.FullName == Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) ||
 								Folder.FullName == Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) ||
-								Folder.FullName == Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData).Substring(0, Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData).LastIndexOf("\\")) ||
+								Folder.FullName == Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData).Substring(0, Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData).LastIndexOf(Path.DirectorySeparatorChar)) ||
 								Folder.Name == ".ssh")
 							{
 								// For that brand code these folders stay checked, so they are
