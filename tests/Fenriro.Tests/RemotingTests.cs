@@ -87,6 +87,7 @@ namespace Fenriro.Tests
         {
             PushMaster();
             host.Reset();
+            Assert.ThrowsAny<Exception>(() => PushMaster());
             host.Register(port, portSrv);
 
             Assert.Equal(domain.Id, PushMaster()[@"DocsC:\Docs"]);
