@@ -16,6 +16,7 @@ using Fenriro.Manager.SetupWizard;
 using Fenriro.Manager.Debugger;
 using Fenriro.Manager.ControlPanel;
 using EngineController = Fenriro.SystemController.SystemController;
+using VersionType = Fenriro.Common.ProductBrandManager.VersionTypes;
 
 namespace Fenriro.Manager
 {
@@ -1618,7 +1619,8 @@ namespace Fenriro.Manager
                     // The Launcher folder is created if needed before the watcher points at it. A
                     // failure here only disables that way of opening the window.
                     if (!Directory.Exists(System.IO.Path.Combine(XMLMasterFile.GetMasterPath(), "Launcher"))) Directory.CreateDirectory(System.IO.Path.Combine(XMLMasterFile.GetMasterPath(), "Launcher"));
-                    fswLauncher.Path = System.IO.Path.Combine(XMLMasterFile.GetMasterPath(), "Launcher");
+                    // The watcher takes the system's own separators (under Mono a path with '\' raises no events).
+                    fswLauncher.Path = System.IO.Path.Combine(XMLMasterFile.GetMasterPath(), "Launcher").Replace('\\', System.IO.Path.DirectorySeparatorChar);
                     fswLauncher.EnableRaisingEvents = true;
                 }
                 catch (Exception exc)
@@ -2212,6 +2214,10 @@ namespace Fenriro.Manager
         {
             UILogProvider.WriteToLog("Form Closing...");
             UILogProvider.WriteToLog("Reason = " + e.CloseReason.ToString());
+            // The tray icon goes before the program ends: under Mono an icon still shown is taken
+            // down by its finalizer after the display link has closed, which fails or hangs. (Mono
+            // raises FormClosing, but not FormClosed, on Application.Exit.)
+            notifyIcon1.Visible = false;
 
             EngineController.Instance.ProgramClosing = true;
 
@@ -2937,6 +2943,7 @@ namespace Fenriro.Manager
             {
                 UILogProvider.WriteToLog("Start from scratch: cannot delete snapshotdata: " + ex.Message);
             }
+            Program.ReleaseInstanceLock();
             Application.Restart();
         }
 

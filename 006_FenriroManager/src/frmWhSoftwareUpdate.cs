@@ -78,7 +78,7 @@ namespace Fenriro.Manager
             // placeholders are assigned.
             Text = Text.Replace("[%Product Name%]", ProductBrandManager.ProductName);
             lblMessage.Text = lblMessage.Text.Replace("[%Product Name%]", ProductBrandManager.ProductName);
-            Icon = Common.ProductBrandManager.ProductIcon;
+            Icon = Fenriro.Common.ProductBrandManager.ProductIcon;
         }
 
         /// <summary>

@@ -395,7 +395,7 @@ namespace Fenriro.Manager.Debugger
                 //transform & execute
                 string LatestPath = "";
                 string SourcePath = "";
-                SourcePath = SystemController.SystemController.Instance.ConvertPathForRestore(theInclude as XMLData, ModuleName, isSnapshotDate ,ref LatestPath);
+                SourcePath = SystemController.SystemController.Instance.ConvertPathForRestore(theInclude, ModuleName, isSnapshotDate ,ref LatestPath);
 
                 XMLRestoreParameters xrp = new XMLRestoreParameters();
                 List<XMLRestoreParameters> parameterList = new List<XMLRestoreParameters>();
