@@ -8,7 +8,12 @@ namespace Fenriro.Interface
         /// </summary>
         Current=0,//corresponds to the order in the whToggleButtonLabel widget in the main form
         Latest=1,
-        History=2
+        History=2,
+        /// <summary>
+        /// The mode of another version's SliderItem (user snapshots); no item of this version
+        /// takes it, so SliderItem's Snapshots branches never run.
+        /// </summary>
+        Snapshots=3
     }
 
     public enum Mode

@@ -10,8 +10,6 @@ using System.Windows.Forms;
 
 namespace Fenriro.Interface
 {
-    public delegate void FileSelectedEventHandler(object sender, FileSelectedEventArgs e);
-
     public class FileSelectedEventArgs
     {
         public string FilePath

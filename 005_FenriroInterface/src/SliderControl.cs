@@ -2,9 +2,9 @@ namespace Fenriro.Interface
 {
     using Fenriro.Common;
     using Fenriro.Common.Properties;
-    using Fenriro.Interface.Components;
     using Fenriro.Interface.Controls;
     using Fenriro.Interface.GroupedTimeline;
+    using Fenriro.Interface.Properties;
     using Fenriro.SystemController;
     using Fenriro.UICommon;
     using System;
@@ -378,10 +378,10 @@ namespace Fenriro.Interface
                 string PathInHistory = WhCopyUtilities.PathGetDirectoryName(
                                         WhCopyUtilities.RemoveFinalSlashFromPath(HistoryFile));
 
-                if (Common.WhCopyUtilities.FileExists(Common.WhCopyUtilities.AddFinalSlashToPath(PathInHistory) + "altdata.dat"))
+                if (Fenriro.Common.WhCopyUtilities.FileExists(Fenriro.Common.WhCopyUtilities.AddFinalSlashToPath(PathInHistory) + "altdata.dat"))
                 {
-                    string _metaDataPath = Common.WhCopyUtilities.AddFinalSlashToPath(PathInHistory) + "altdata.dat";
-                    _xMetaData = new Common.XMLMetaDataManager().Deserialize(_metaDataPath);
+                    string _metaDataPath = Fenriro.Common.WhCopyUtilities.AddFinalSlashToPath(PathInHistory) + "altdata.dat";
+                    _xMetaData = new Fenriro.Common.XMLMetaDataManager().Deserialize(_metaDataPath);
                 }
             }
             catch(Exception ex)

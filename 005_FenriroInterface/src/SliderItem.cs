@@ -3,13 +3,8 @@ using System.Windows.Forms;
 using System.Drawing;
 
 using Fenriro.Common;
-using Fenriro.Common.Diagnostics.Xml;
-using Fenriro.Common.Messaging;
 using Fenriro.Interface;
-using Fenriro.Interface.Main.Browse;
 using Fenriro.Interface.Controls;
-using Fenriro.Interface.Common;
-using Fenriro.Interface.Main.Browse.Common;
 
 namespace Fenriro.Interface
 {

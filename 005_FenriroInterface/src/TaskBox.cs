@@ -6,6 +6,7 @@ using Fenriro.Interface.Controls;
 using Fenriro.Interface.Properties;
 using Fenriro.UICommon;
 using Button = Fenriro.Interface.Controls.Button;
+using UI_Classes = Fenriro.Interface;
 
 namespace Fenriro.Interface
 {
@@ -192,13 +193,13 @@ namespace Fenriro.Interface
             if (btnOpen != null)
             {
                 btnOpen.Visible = false;
-                // Open appears only for file-system sources or in file preview. Otherwise it is
-                // skipped and refresh moves up.
-                if (UI_Classes.UISystemController.ActiveMode == XMLMasterFile.ChildNodeType.FILE_SYSTEM || UI_Classes.UISystemController.ActiveUIMode == UI_Classes.Mode.FilePreview)
+                // Open appears only for the live files ('On My PC', Current) or in file preview.
+                // Otherwise it is skipped and refresh moves up.
+                if (UI_Classes.UISystemController.ActiveMode == ActiveModeType.Current || UI_Classes.UISystemController.ActiveUIMode == UI_Classes.Mode.FilePreview)
                 {
-                    // Previewing always shows "Full Preview"; folder browsing of a file-system
-                    // source shows "Open Folder".
-                    if( UI_Classes.UISystemController.ActiveMode == XMLMasterFile.ChildNodeType.FILE_SYSTEM )
+                    // Previewing always shows "Full Preview"; folder browsing of the live files
+                    // shows "Open Folder".
+                    if( UI_Classes.UISystemController.ActiveMode == ActiveModeType.Current )
                     {
                         if( UI_Classes.UISystemController.ActiveUIMode == UI_Classes.Mode.FilePreview )
                         {

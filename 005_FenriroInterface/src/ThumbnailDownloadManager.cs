@@ -103,14 +103,14 @@ namespace Fenriro.Interface
                     // The backup copy mirrors the source path under the module's latest folder
                     // with the drive colon removed, so "C:\a\b.jpg" maps to
                     // "...\Module\<latest>\C\a\b.jpg".
-                    LatestPath = LatestPath + "\\" + UISystemController.ActiveModule.ModuleName + "\\" + Common.Properties.FileNames.Default.LATEST_DIR;
+                    LatestPath = LatestPath + "\\" + UISystemController.ActiveModule.ModuleName + "\\" + Fenriro.Common.Properties.FileNames.Default.LATEST_DIR;
                     string LatestHistory = LatestPath + "\\" + CurrentItem.FilePath.Replace(@":", "");
 
                     string HistoryPath = SystemController.SystemController.Instance.GetGlobalDestinationPath(SystemController.SystemController.Instance.GetUNCPath(), SystemController.SystemController.Instance.GetProcessID(), SystemController.SystemController.Instance.GetProcessName(), SystemController.SystemController.Instance.GetDestinationFolder());
-                    HistoryPath = HistoryPath + "\\" + UISystemController.ActiveModule.ModuleName + "\\" + Common.Properties.FileNames.Default.HISTORY_DIR;
+                    HistoryPath = HistoryPath + "\\" + UISystemController.ActiveModule.ModuleName + "\\" + Fenriro.Common.Properties.FileNames.Default.HISTORY_DIR;
                     string HistoryFile = HistoryPath + "\\" + CurrentItem.FilePath.Replace(@":", "");
 
-                    if (Common.WhCopyUtilities.FileExists(LatestHistory))
+                    if (Fenriro.Common.WhCopyUtilities.FileExists(LatestHistory))
                     {
                         filePath = LatestHistory;
                     }
@@ -120,11 +120,11 @@ namespace Fenriro.Interface
                 // changed at the active snapshot time.
                 case ActiveModeType.History:
                     string CurrentPath = SystemController.SystemController.Instance.GetGlobalDestinationPath(SystemController.SystemController.Instance.GetUNCPath(), SystemController.SystemController.Instance.GetProcessID(), SystemController.SystemController.Instance.GetProcessName(), SystemController.SystemController.Instance.GetDestinationFolder());
-                    CurrentPath = CurrentPath + "\\" + UISystemController.ActiveModule.ModuleName + "\\" + Common.Properties.FileNames.Default.LATEST_DIR;
+                    CurrentPath = CurrentPath + "\\" + UISystemController.ActiveModule.ModuleName + "\\" + Fenriro.Common.Properties.FileNames.Default.LATEST_DIR;
                     string CurrentHistory = CurrentPath + "\\" + CurrentItem.FilePath.Replace(@":", "");
 
                     HistoryPath = SystemController.SystemController.Instance.GetGlobalDestinationPath(SystemController.SystemController.Instance.GetUNCPath(), SystemController.SystemController.Instance.GetProcessID(), SystemController.SystemController.Instance.GetProcessName(), SystemController.SystemController.Instance.GetDestinationFolder());
-                    HistoryPath = HistoryPath + "\\" + UISystemController.ActiveModule.ModuleName + "\\" + Common.Properties.FileNames.Default.HISTORY_DIR;
+                    HistoryPath = HistoryPath + "\\" + UISystemController.ActiveModule.ModuleName + "\\" + Fenriro.Common.Properties.FileNames.Default.HISTORY_DIR;
                     HistoryFile = HistoryPath + "\\" + CurrentItem.FilePath.Replace(@":", "");
 
                     // FileName is the part after the last backslash, so "C:\a\b.jpg" gives
@@ -132,21 +132,21 @@ namespace Fenriro.Interface
                     string FileName = CurrentItem.FilePath.Substring(CurrentItem.FilePath.LastIndexOf(@"\") + 1, CurrentItem.FilePath.Length - (CurrentItem.FilePath.LastIndexOf(@"\") + 1));
                     string PathInHistory = HistoryFile.Substring(0,HistoryFile.LastIndexOf(@"\"));
 
-                    Common.XMLMetaData _xMetaData = null;
-                    if (Common.WhCopyUtilities.FileExists(Common.WhCopyUtilities.AddFinalSlashToPath(PathInHistory) + "altdata.dat"))
+                    Fenriro.Common.XMLMetaData _xMetaData = null;
+                    if (Fenriro.Common.WhCopyUtilities.FileExists(Fenriro.Common.WhCopyUtilities.AddFinalSlashToPath(PathInHistory) + "altdata.dat"))
                     {
-                        string _metaDataPath = Common.WhCopyUtilities.AddFinalSlashToPath(PathInHistory) + "altdata.dat";
-                        _xMetaData = new Common.XMLMetaDataManager().Deserialize(_metaDataPath);
+                        string _metaDataPath = Fenriro.Common.WhCopyUtilities.AddFinalSlashToPath(PathInHistory) + "altdata.dat";
+                        _xMetaData = new Fenriro.Common.XMLMetaDataManager().Deserialize(_metaDataPath);
                     }
                     // When altdata.dat is absent, or the name is not in the dictionary, this line
                     // throws; the catch in DoWork then marks the item as loaded with no preview.
-                    Common.XMLMetaDataFile _metaDataFile = _xMetaData.FileDictionary[FileName];
+                    Fenriro.Common.XMLMetaDataFile _metaDataFile = _xMetaData.FileDictionary[FileName];
 
                     // Check if the file was changed at the current snapshot time
                     if (_metaDataFile.FileBackupAt(UISystemController.ActiveSnapshot.SnapshotTime))
                     {
                         //Get a list of all the instances of the file
-                        List<string> DeltaFileNames = Common.WhCopyUtilities.Win32GetFilePattern_WithFullPattern(PathInHistory, FileName + "-*");
+                        List<string> DeltaFileNames = Fenriro.Common.WhCopyUtilities.Win32GetFilePattern_WithFullPattern(PathInHistory, FileName + "-*");
                         // Versions are named FileName plus "-" plus a timestamp, so an ordinal
                         // sort puts them oldest first and the loop below finds the earliest one at
                         // or after the snapshot.
@@ -247,7 +247,7 @@ namespace Fenriro.Interface
                             }
                             else
                             {
-                                if (!Common.WhCopyUtilities.IsFileNameTooLong(filePath))
+                                if (!Fenriro.Common.WhCopyUtilities.IsFileNameTooLong(filePath))
                                 {
                                     // The image is scaled to fit 75x75 and then centered on a
                                     // transparent 75x75 frame.

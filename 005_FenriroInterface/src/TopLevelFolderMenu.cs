@@ -403,11 +403,11 @@ namespace Fenriro.Interface
             scrollBar.width_actual = 0;
 
             MessageEventArgs messageEventArgs = null;
-            if (SystemController.SystemController.Instance.IsChosenDriveConnected(out messageEventArgs))
+            if (Fenriro.SystemController.SystemController.Instance.IsChosenDriveConnected(out messageEventArgs))
             {
                 noBackupDevice = false;
 
-                foreach (XMLModule module in SystemController.SystemController.Instance.GetModuleList())
+                foreach (XMLModule module in Fenriro.SystemController.SystemController.Instance.GetModuleList())
                 {
                     // Built per module from the include paths. Later, excluded entries whose path
                     // is still included in this module are not shown as ex folders. Only the first

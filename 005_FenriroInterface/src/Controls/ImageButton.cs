@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
+using UI_Classes = Fenriro.Interface;
 
 namespace Fenriro.Interface.Controls
 {
