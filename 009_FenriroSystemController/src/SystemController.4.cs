@@ -636,9 +636,9 @@ namespace Fenriro.SystemController
                         {
                             if (XSM.ModuleName == ModuleName)
                             {
-                                // A folder can only be started from Abort; every other state gives
-                                // 9004.
-                                if (XSM.Status != Status.Abort)
+                                // A folder can only be started from Abort or Disabled (as the engine
+                                // reports a stopped folder); every other state gives 9004.
+                                if (XSM.Status != Status.Abort && XSM.Status != Status.Disabled)
                                 {
                                     Reason = 9004;
                                     return false;

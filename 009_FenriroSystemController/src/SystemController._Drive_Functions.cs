@@ -472,16 +472,17 @@ namespace Fenriro.SystemController
             {
                 PathToLatest = strPath + FileNames.Default.LATEST_DIR + @"\";
                 strPath = strPath + FileNames.Default.HISTORY_DIR + @"\";
-                // Substring(3) drops the three characters of the "C:\" prefix.
+                // The path after its first '\' (after "C:\", or all of a mount point path), as the
+                // engine lays it out in Latest.
                 PathToLatest = PathToLatest + xInclude.Path.Substring(0, 1) + @"\";
-                PathToLatest = PathToLatest + xInclude.Path.Substring(3);
+                PathToLatest = PathToLatest + xInclude.Path.Substring(xInclude.Path.IndexOf('\\') + 1);
             }
             else
             {
                 strPath = strPath + FileNames.Default.LATEST_DIR + @"\";
             }
             strPath = strPath + xInclude.Path.Substring(0, 1) + @"\";
-            strPath += xInclude.Path.Substring(3);
+            strPath += xInclude.Path.Substring(xInclude.Path.IndexOf('\\') + 1);
             return strPath;
         }
         /// <summary>

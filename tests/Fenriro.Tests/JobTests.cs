@@ -1,0 +1,204 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Fenriro.Common;
+using Fenriro.SystemController;
+using Xunit;
+
+namespace Fenriro.Tests
+{
+    /// <summary>
+    /// One profile set up as the setup wizard does, through SystemController and the real engine:
+    /// its own master folder, and the backup drive the mount of this machine that holds the temp
+    /// folder, with the profile's custom root path a temp folder on it.
+    /// </summary>
+    public class JobFixture : IDisposable
+    {
+        public readonly string Root = Path.Combine(Path.GetTempPath(), "fenriro-jobs-" + Guid.NewGuid().ToString("N"));
+        public readonly string Master;
+        public readonly LogicalDrive Drive;
+        public readonly string Backup;
+        public readonly Definitions.ReturnResult Result;
+        public readonly List<string> Enabled = new List<string>();
+        private readonly string savedXdg = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
+
+        public static SystemController.SystemController SC
+        {
+            get { return SystemController.SystemController.Instance; }
+        }
+
+        public JobFixture()
+        {
+            Master = Directory.CreateDirectory(Path.Combine(Root, "data")).FullName;
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Master);
+            Environment.SetEnvironmentVariable("USERPROFILE", Root);
+            Environment.SetEnvironmentVariable("temp", Path.GetTempPath());
+            MessageEventArgs message;
+            Result = SC.SystemControllerInitialise(true, "test", out message);
+            SC.ModuleEnabled += delegate(object sender, string ModuleName) { lock (Enabled) Enabled.Add(ModuleName); };
+
+            List<LogicalDrive> drives = new List<LogicalDrive>();
+            SC.RefreshLogicalDrives(ref drives);
+            Drive = drives.Where(d => Root.StartsWith(d.DeviceID)).OrderByDescending(d => d.DeviceID.Length).First();
+            Backup = Path.Combine(Root, "Backup");
+            string processID, processName;
+            SC.GenerateNewUserData(out processID, out processName);
+            SC.ModifyHardwareDetails(processID, processName, RelativeToDrive(Backup), false, false, "", Drive, 0, out message);
+        }
+
+        /// <summary>A folder on the drive as a custom root path: relative to the mount point.</summary>
+        public string RelativeToDrive(string folder)
+        {
+            return folder.Substring(WhCopyUtilities.AddFinalSlashToPath(Drive.DeviceID).Replace('\\', '/').Length);
+        }
+
+        public void Dispose()
+        {
+            SC.SystemControllerDiscard(false);
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", savedXdg);
+            if (Directory.Exists(Root)) Directory.Delete(Root, true);
+        }
+    }
+
+    [Collection("Master path")]
+    public class JobTests : IClassFixture<JobFixture>
+    {
+        private static SystemController.SystemController SC
+        {
+            get { return JobFixture.SC; }
+        }
+
+        private readonly JobFixture fixture;
+
+        public JobTests(JobFixture fixture)
+        {
+            this.fixture = fixture;
+            Assert.Equal(Definitions.ReturnResult.SUCCESS, fixture.Result);
+        }
+
+        /// <summary>Waits for the engine's work, polling its status as the manager does.</summary>
+        private static void Until(Func<bool> done, int seconds)
+        {
+            for (int i = 0; i < seconds * 2 && !done(); i++)
+            {
+                Thread.Sleep(500);
+                SC.PollStatus();
+            }
+            Assert.True(done());
+        }
+
+        /// <summary>
+        /// A module of one source folder, added as the setup wizard adds it and started as the
+        /// manager starts it: once the engine reports it enabled, its first backup is started.
+        /// </summary>
+        private string AddModule(string name, Action<XMLModule> settings)
+        {
+            string source = Directory.CreateDirectory(Path.Combine(fixture.Root, name)).FullName;
+            File.WriteAllText(Path.Combine(source, "a.txt"), "first " + name);
+            Directory.CreateDirectory(Path.Combine(source, "sub"));
+            File.WriteAllText(Path.Combine(source, "sub", "b.txt"), "second " + name);
+            XMLModule module = new XMLModule();
+            module.ModuleName = name;
+            module.IncludeList.Add(new XMLInclude { Path = WhCopyUtilities.AddFinalSlashToPath(source) });
+            module.Frequency = Definitions.Frequencies.MANUAL;
+            settings?.Invoke(module);
+            MessageEventArgs message;
+            Assert.Equal(Definitions.ReturnResult.SUCCESS, SC.AddModule(ref module, true, out message));
+            Definitions.ReturnResult r = SC.StartModule(new List<string> { name }, out message);
+            Assert.True(r == Definitions.ReturnResult.SUCCESS, message?.ErrorNumber + " " + SC.GetModuleStatus(name));
+            Until(() => { lock (fixture.Enabled) return fixture.Enabled.Contains(name); }, 30);
+            BackupNow(name, 1);
+            return source;
+        }
+
+        private static List<XMLResults> Snapshots(string name)
+        {
+            XMLResultsCollection results;
+            SC.GetSnapshotList(out results, name, -1);
+            return results.ResultsList.Where(r => r.SnapshotResult == Definitions.OperationResults.SUCCESS).ToList();
+        }
+
+        private static void BackupNow(string name, int count)
+        {
+            MessageEventArgs message;
+            Assert.Equal(Definitions.ReturnResult.SUCCESS, SC.StartSnapshot(name, true, out message));
+            Until(() => Snapshots(name).Count == count && SC.GetModuleStatus(name) == Definitions.Status.Active, 60);
+        }
+
+        private string Latest(string name)
+        {
+            return Path.Combine(fixture.Backup, ProductBrandManager.ROOT_DEST, SC.GetProcessName() + "_" + SC.GetProcessID(), name, "Latest");
+        }
+
+        /// <summary>
+        /// Restore parameters as the browser builds them for a file or folder (final '\\') of
+        /// the module's include, from Latest or from the snapshot at Time.
+        /// </summary>
+        private static XMLRestoreParameters RestoreOf(string name, string item, DateTime time, string target)
+        {
+            XMLInclude include = SC.GetModuleList().Single(m => m.ModuleName == name).IncludeList[0];
+            string storage = "";
+            string source = SC.ConvertPathForRestore(include, name, time != DateTime.MinValue, ref storage);
+            XMLRestoreParameters restore = new XMLRestoreParameters();
+            restore.SnapshotTime = time;
+            restore.IsFile = !item.EndsWith("\\");
+            restore.LatestPath = storage + (storage != "" ? item : "");
+            restore.SourcePath = source + item;
+            restore.RestorePath = target;
+            restore.OverWrite = true;
+            return restore;
+        }
+
+        private static void Restore(string name, params XMLRestoreParameters[] items)
+        {
+            MessageEventArgs message = null;
+            Until(() => SC.GetModuleStatus(name) == Definitions.Status.Active, 30);
+            Definitions.ReturnResult r = SC.RestoreModule(name, items.ToList(), ref message);
+            Assert.True(r == Definitions.ReturnResult.SUCCESS, message?.ErrorNumber + " " + SC.GetModuleStatus(name));
+        }
+
+        [Fact]
+        public void BackupNowWritesASnapshotOfTheModulesFolders()
+        {
+            string source = AddModule("Now", null);
+
+            Assert.Equal("first Now", File.ReadAllText(Path.Combine(Latest("Now"), "a.txt")));
+            Assert.Equal("second Now", File.ReadAllText(Path.Combine(Latest("Now"), "sub", "b.txt")));
+            Assert.True(Snapshots("Now").Single().FirstBackup);
+        }
+
+        [Fact]
+        public void RestoreGivesAFileBackInPlaceAndAFolderElsewhereAsBackedUp()
+        {
+            string source = AddModule("Restore", null);
+            string include = WhCopyUtilities.AddFinalSlashToPath(source);
+            File.WriteAllText(Path.Combine(source, "a.txt"), "changed");
+            string elsewhere = Path.Combine(fixture.Root, "Restored");
+
+            Restore("Restore", RestoreOf("Restore", "a.txt", DateTime.MinValue, include + "a.txt"));
+            Until(() => File.ReadAllText(Path.Combine(source, "a.txt")) == "first Restore", 30);
+            Restore("Restore", RestoreOf("Restore", "sub\\", DateTime.MinValue, elsewhere));
+            Until(() => File.Exists(Path.Combine(elsewhere, "b.txt")), 30);
+
+            Assert.Equal(File.ReadAllBytes(Path.Combine(Latest("Restore"), "a.txt")), File.ReadAllBytes(Path.Combine(source, "a.txt")));
+            Assert.Equal(File.ReadAllBytes(Path.Combine(Latest("Restore"), "sub", "b.txt")), File.ReadAllBytes(Path.Combine(elsewhere, "b.txt")));
+        }
+
+        [Fact]
+        public void RestoreFromASnapshotThatDoesNotHoldTheFileFails()
+        {
+            string source = AddModule("Missing", null);
+            DateTime taken = Snapshots("Missing").Single().SnapshotTime;
+            string target = Path.Combine(fixture.Root, "none.txt");
+
+            List<int> errors = new List<int>();
+            SC.MessageEvent += delegate(object sender, MessageEventArgs e) { lock (errors) errors.AddRange(e.ModuleErrors.Where(m => m.ModuleName == "Missing").Select(m => m.ErrorCode)); };
+            Restore("Missing", RestoreOf("Missing", "none.txt", taken, target));
+
+            Until(() => { lock (errors) return errors.Count > 0; }, 30);
+            Assert.False(File.Exists(target));
+        }
+    }
+}
