@@ -359,9 +359,9 @@ namespace Fenriro.Engine
                     List<string> DoubleSlashDeleteList = new List<string>();
                     foreach (KeyValuePair<string, ListEntry> FileReference in SortedChangeList)
                     {
-                        // Keys and old names must contain a drive colon. Entries without one are
-                        // dropped entirely.
-                        if (!FileReference.Key.Contains(":") || (FileReference.Value.OldName != "" && !FileReference.Value.OldName.Contains(":")))
+                        // Keys and old names must contain a drive colon or start at a mount
+                        // point's "/". Entries without one are dropped entirely.
+                        if (!(FileReference.Key.Contains(":") || FileReference.Key.StartsWith("/")) || (FileReference.Value.OldName != "" && !(FileReference.Value.OldName.Contains(":") || FileReference.Value.OldName.StartsWith("/"))))
                         {
                             LOG(Verb.Low, "FOUND DOUBLE SLASH OR COLON MISSING: " + FileReference.Key + ", " + FileReference.Value.OldName);
                             DeleteList.Add(FileReference.Key);
@@ -373,10 +373,10 @@ namespace Fenriro.Engine
                         }
                         else
                         {
-                            // At least three characters must follow from the colon onward. For
-                            // example, "C:\a" gives ":\a" (3) and is kept, while "C:\" gives ":\"
-                            // (2) and is dropped.
-                            if (FileReference.Key.Substring(FileReference.Key.IndexOf(':')).Length < 3 || (FileReference.Value.OldName != "" && FileReference.Value.OldName.Substring(FileReference.Value.OldName.IndexOf(':')).Length < 3))
+                            // At least three characters must follow from the colon onward (from
+                            // the "/" of a mount point path). For example, "C:\a" gives ":\a" (3)
+                            // and is kept, while "C:\" gives ":\" (2) and is dropped.
+                            if (FileReference.Key.Substring(Math.Max(FileReference.Key.IndexOf(':'), 0)).Length < 3 || (FileReference.Value.OldName != "" && FileReference.Value.OldName.Substring(Math.Max(FileReference.Value.OldName.IndexOf(':'), 0)).Length < 3))
                             {
                                 LOG(Verb.Low, "STRING NOT LONG ENOUGH: " + FileReference.Key + ", " + FileReference.Value.OldName);
                                 DeleteList.Add(FileReference.Key);
@@ -838,12 +838,12 @@ namespace Fenriro.Engine
 
             foreach (string File in FilesFound)
             {
-                if (File == DestinationFolder + FileName)
+                if (WhCopyUtilities.PathGetFileName(File) == FileName)
                 {
                     OldFileFound = true;
                     OldFileName = File;
                 }
-                else if (File == DestinationFolder + FileName + ".csdsig")
+                else if (WhCopyUtilities.PathGetFileName(File) == FileName + ".csdsig")
                 {
                     SigFileFound = true;
                     SigFileName = File;

@@ -128,7 +128,9 @@ namespace Fenriro.Engine {
                             continue;
                         }
 
-                        WormWatcherList[y].Path = currentpath;
+                        // A mount point path ("/home/a/Docs\") is watched without its final '\',
+                        // which this machine's watcher would take as part of the folder name.
+                        WormWatcherList[y].Path = currentpath.StartsWith("/") && currentpath.EndsWith("\\") ? currentpath.Substring(0, currentpath.Length - 1) : currentpath;
                         WormWatcherList[y].Filter = InternalModule.Details.PositiveFilter;
                         WormWatcherList[y].IncludeSubdirectories = InternalModule.Details.IncludeSubDirs;
                         if (y % 2 == 0) {
@@ -200,6 +202,7 @@ namespace Fenriro.Engine {
         private void WormWatcher_GeneralChange(object sender, FileSystemEventArgs e) {
             try {
                 string FullPath = WhCopyUtilities.ExpandPath(e.FullPath);
+                if (sender is FileSystemWatcher) { FullPath = IncludePathOf((FileSystemWatcher)sender, FullPath); }
 
                 bool dirtydir;
 
@@ -373,11 +376,20 @@ namespace Fenriro.Engine {
             }
         }
 
+        /// <summary>
+        /// A path the watcher reports in the form of the include it watches: a mount point
+        /// include "/home/a/Docs\" is watched as "/home/a/Docs", which reports
+        /// "/home/a/Docs/x.txt" for "/home/a/Docs\x.txt". Other paths are kept as reported.
+        /// </summary>
+        private static string IncludePathOf(FileSystemWatcher Watcher, string FullPath) {
+            return FullPath.StartsWith(Watcher.Path + "/") ? WhCopyUtilities.AddFinalSlashToPath(Watcher.Path) + FullPath.Substring(Watcher.Path.Length + 1) : FullPath;
+        }
+
         private void WormWatcher_Renamed(object sender, RenamedEventArgs e) {
             try {
                 OldPath = e.FullPath;
-                string fullPath = e.FullPath;
-                string oldFullPath = e.OldFullPath;
+                string fullPath = IncludePathOf((FileSystemWatcher)sender, e.FullPath);
+                string oldFullPath = IncludePathOf((FileSystemWatcher)sender, e.OldFullPath);
                 // Tested on the new name because the old one no longer exists after the rename.
                 bool dirty = WhCopyUtilities.DirectoryExists(e.FullPath);
                 if (dirty) {
@@ -399,14 +411,14 @@ namespace Fenriro.Engine {
                         return;
                     }
                 }
-                string newfile = e.FullPath;
+                string newfile = IncludePathOf((FileSystemWatcher)sender, e.FullPath);
                 if (dirty) {
                     newfile = WhCopyUtilities.AddFinalSlashToPath(newfile);
                 }
                 // The old path gets a trailing backslash only when the new one has it, so both
                 // sides of a directory rename match, e.g. "Renamed>C:\Docs\old\>C:\Docs\new\>" and
                 // the time.
-                string oldfile = WhCopyUtilities.RemoveFinalSlashFromPath(e.OldFullPath) + (newfile.EndsWith(@"\") ? @"\" : "");
+                string oldfile = WhCopyUtilities.RemoveFinalSlashFromPath(IncludePathOf((FileSystemWatcher)sender, e.OldFullPath)) + (newfile.EndsWith(@"\") ? @"\" : "");
 
                 string s = e.ChangeType + ">" + oldfile + ">" + newfile + ">" + DateTime.Now;
                 s += "\r\n";

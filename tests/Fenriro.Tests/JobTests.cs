@@ -124,7 +124,7 @@ namespace Fenriro.Tests
         {
             MessageEventArgs message;
             Assert.Equal(Definitions.ReturnResult.SUCCESS, SC.StartSnapshot(name, true, out message));
-            Until(() => Snapshots(name).Count == count && SC.GetModuleStatus(name) == Definitions.Status.Active, 60);
+            Until(() => Snapshots(name).Count == count && !SC.IsAnyModuleBusy(), 60);
         }
 
         private string Latest(string name)
@@ -154,7 +154,7 @@ namespace Fenriro.Tests
         private static void Restore(string name, params XMLRestoreParameters[] items)
         {
             MessageEventArgs message = null;
-            Until(() => SC.GetModuleStatus(name) == Definitions.Status.Active, 30);
+            Until(() => !SC.IsAnyModuleBusy(), 30);
             Definitions.ReturnResult r = SC.RestoreModule(name, items.ToList(), ref message);
             Assert.True(r == Definitions.ReturnResult.SUCCESS, message?.ErrorNumber + " " + SC.GetModuleStatus(name));
         }
@@ -199,6 +199,32 @@ namespace Fenriro.Tests
 
             Until(() => { lock (errors) return errors.Count > 0; }, 30);
             Assert.False(File.Exists(target));
+        }
+
+        [Fact]
+        public void ALargeFileChangedIsKeptAsAReverseDeltaAndTheOlderSnapshotRestoresItsOldBytes()
+        {
+            byte[] old = new byte[3 * 1024 * 1024];
+            new Random(13).NextBytes(old);
+            string source = Directory.CreateDirectory(Path.Combine(fixture.Root, "Delta")).FullName;
+            File.WriteAllBytes(Path.Combine(source, "big.bin"), old);
+            AddModule("Delta", m => { m.Details.ReverseDelta = 1; m.Details.ReverseDeltaResetCount = 30; });
+            DateTime first = Snapshots("Delta").Single().SnapshotTime;
+            byte[] changed = (byte[])old.Clone();
+            Array.Clear(changed, 1000000, 5000);
+            // The engine takes a file whose time is within 2 s of its backed-up copy as unchanged.
+            Thread.Sleep(3000);
+            File.WriteAllBytes(Path.Combine(source, "big.bin"), changed);
+
+            BackupNow("Delta", 2);
+
+            string history = Path.Combine(Path.GetDirectoryName(Latest("Delta")), "History");
+            Assert.Single(Directory.GetFiles(history, "big.bin-*.dlt"));
+            Assert.Equal(changed, File.ReadAllBytes(Path.Combine(Latest("Delta"), "big.bin")));
+            string target = Path.Combine(fixture.Root, "big-old.bin");
+            Restore("Delta", RestoreOf("Delta", "big.bin", first, target));
+            Until(() => File.Exists(target), 30);
+            Assert.Equal(old, File.ReadAllBytes(target));
         }
     }
 }
