@@ -189,11 +189,11 @@ namespace Fenriro.Common
 
         /// <summary>
         /// Where a source file is read: in the shadow copy when VSSPath is set (its root plus the
-        /// path after "C:\"), else the live file.
+        /// path after its drive root, "C:\" or the mount point), else the live file.
         /// </summary>
         private static string ShadowPath(string Path, string VSSPath)
         {
-            return (VSSPath == null || VSSPath == "") ? Path : AddFinalSlashToPath(VSSPath) + Path.Substring(3);
+            return (VSSPath == null || VSSPath == "") ? Path : AddFinalSlashToPath(VSSPath) + Path.Substring(Hardware.GetDriveRoot(Path).Length);
         }
 
         /// <summary>

@@ -574,8 +574,8 @@ namespace Fenriro.Engine
                 case Frequencies.Fuzzy_Every_X_Mins:
 
                     // The next run is the last automatic snapshot plus the interval. If that has
-                    // passed, it is now, and a blacklisted period replaces the result with the
-                    // blacklist's remaining time.
+                    // passed, it is now, and a blacklisted period moves it to the end of the
+                    // blacklist.
                     check = ModuleManagerList[JobNumber].PreviousAutoSnapshotTime.AddMinutes(ModuleManagerList[JobNumber].InternalModule.FrequencyHoursOrMinutes);
 
                     if (now > check)
@@ -586,7 +586,7 @@ namespace Fenriro.Engine
                     {
                         // Math.Ceiling rounds partial minutes up, so 0.2 minutes reports 1 rather
                         // than 0.
-                        return ((int)Math.Ceiling(ts2.TotalMinutes));
+                        return ((int)Math.Ceiling(check.Add(ts2).Subtract(now).TotalMinutes));
                     }
                     else
                     {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -23,6 +24,10 @@ namespace Fenriro.Tests
         public readonly Definitions.ReturnResult Result;
         public readonly List<string> Enabled = new List<string>();
         private readonly string savedXdg = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
+        private readonly string serviceFolder = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + "/" + ProductBrandManager.SERVICE_DIR;
+        private readonly bool serviceFolderExisted;
+        private readonly string serviceLock = Path.Combine(Path.GetTempPath(), "TorviNix.Service.exe.lock");
+        private readonly string servicePid;
 
         public static SystemController.SystemController SC
         {
@@ -31,6 +36,20 @@ namespace Fenriro.Tests
 
         public JobFixture()
         {
+            // The service runs first, as the system starts it: mono-service on the program the
+            // engine finds beside itself. Its folder is kept only if it was there before.
+            serviceFolderExisted = Directory.Exists(serviceFolder);
+            if (!File.Exists(serviceLock))
+            {
+                string program = typeof(TorviNix.Service.Service).Assembly.Location;
+                ProcessStartInfo info = new ProcessStartInfo("mono-service", "\"" + program + "\"");
+                info.UseShellExecute = false;
+                info.EnvironmentVariables["MONO_PATH"] = Path.GetDirectoryName(program);
+                Process.Start(info).WaitForExit();
+                for (int i = 0; i < 40 && !File.Exists(serviceFolder + "/RemotingPortSrv.xml"); i++) Thread.Sleep(250);
+                servicePid = File.ReadAllText(serviceLock).Trim();
+            }
+
             Master = Directory.CreateDirectory(Path.Combine(Root, "data")).FullName;
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", Master);
             Environment.SetEnvironmentVariable("USERPROFILE", Root);
@@ -41,7 +60,7 @@ namespace Fenriro.Tests
 
             List<LogicalDrive> drives = new List<LogicalDrive>();
             SC.RefreshLogicalDrives(ref drives);
-            Drive = drives.Where(d => Root.StartsWith(d.DeviceID)).OrderByDescending(d => d.DeviceID.Length).First();
+            Drive = drives.Single(d => d.DeviceID == Hardware.GetDriveRoot(Root));
             Backup = Path.Combine(Root, "Backup");
             string processID, processName;
             SC.GenerateNewUserData(out processID, out processName);
@@ -58,6 +77,12 @@ namespace Fenriro.Tests
         {
             SC.SystemControllerDiscard(false);
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", savedXdg);
+            if (servicePid != null)
+            {
+                Process.Start("kill", servicePid).WaitForExit();
+                for (int i = 0; i < 40 && File.Exists(serviceLock); i++) Thread.Sleep(250);
+            }
+            if (!serviceFolderExisted && Directory.Exists(serviceFolder)) Directory.Delete(serviceFolder, true);
             if (Directory.Exists(Root)) Directory.Delete(Root, true);
         }
     }
@@ -78,13 +103,17 @@ namespace Fenriro.Tests
             Assert.Equal(Definitions.ReturnResult.SUCCESS, fixture.Result);
         }
 
+        /// <summary>The engine's global states seen while waiting.</summary>
+        private readonly List<Definitions.GlobalStatus> globalStatuses = new List<Definitions.GlobalStatus>();
+
         /// <summary>Waits for the engine's work, polling its status as the manager does.</summary>
-        private static void Until(Func<bool> done, int seconds)
+        private void Until(Func<bool> done, int seconds)
         {
-            for (int i = 0; i < seconds * 2 && !done(); i++)
+            for (int i = 0; i < seconds * 4 && !done(); i++)
             {
-                Thread.Sleep(500);
+                Thread.Sleep(250);
                 SC.PollStatus();
+                globalStatuses.Add(SC.GetGlobalStatus());
             }
             Assert.True(done());
         }
@@ -120,7 +149,7 @@ namespace Fenriro.Tests
             return results.ResultsList.Where(r => r.SnapshotResult == Definitions.OperationResults.SUCCESS).ToList();
         }
 
-        private static void BackupNow(string name, int count)
+        private void BackupNow(string name, int count)
         {
             MessageEventArgs message;
             Assert.Equal(Definitions.ReturnResult.SUCCESS, SC.StartSnapshot(name, true, out message));
@@ -151,7 +180,7 @@ namespace Fenriro.Tests
             return restore;
         }
 
-        private static void Restore(string name, params XMLRestoreParameters[] items)
+        private void Restore(string name, params XMLRestoreParameters[] items)
         {
             MessageEventArgs message = null;
             Until(() => !SC.IsAnyModuleBusy(), 30);
@@ -225,6 +254,78 @@ namespace Fenriro.Tests
             Restore("Delta", RestoreOf("Delta", "big.bin", first, target));
             Until(() => File.Exists(target), 30);
             Assert.Equal(old, File.ReadAllBytes(target));
+        }
+
+        /// <summary>Sets every module's automatic backups on or off, as the manager's Pause and Resume do.</summary>
+        private static void SetAutomaticBackups(bool allow)
+        {
+            foreach (XMLModule module in SC.GetModuleList())
+            {
+                ScheduleSettings current = SC.GetSchedulePermissions().FirstOrDefault(p => p.ModuleName == module.ModuleName);
+                ScheduleSettings settings = new ScheduleSettings();
+                settings.ModuleName = module.ModuleName;
+                settings.AllowAuto = allow;
+                settings.AllowManual = allow || current == null || current.AllowManual;
+                settings.AllowRestore = allow || current == null || current.AllowRestore;
+                settings.Persistent = true;
+                MessageEventArgs message;
+                Assert.Equal(Definitions.ReturnResult.SUCCESS, SC.UpdatePermissions(settings, out message));
+            }
+        }
+
+        [Fact]
+        public void PauseStopsAutomaticBackupsButNotBackupNowAndResumeStartsThemAgain()
+        {
+            AddModule("Pause", m => { m.Frequency = Definitions.Frequencies.EVERY_X_MINUTES; m.FrequencyHoursOrMinutes = 30; });
+            Until(() => SC.GetModuleRemainingMinutes("Pause") >= 0, 30);
+
+            SetAutomaticBackups(false);
+
+            Assert.False(SC.GetSchedulePermissions().Single(p => p.ModuleName == "Pause").AllowAuto);
+            Until(() => SC.GetModuleRemainingMinutes("Pause") == -4, 30);
+            BackupNow("Pause", 2);
+
+            SetAutomaticBackups(true);
+
+            Assert.DoesNotContain(SC.GetSchedulePermissions(), p => p.ModuleName == "Pause");
+            Until(() => SC.GetModuleRemainingMinutes("Pause") >= 0, 30);
+        }
+
+        [Fact]
+        public void ModuleSettingsAreSavedAndTheEngineSchedulesByFrequencyAndNoBackupWindow()
+        {
+            AddModule("Settings", null);
+            XMLModule module = SC.GetModuleList().Single(m => m.ModuleName == "Settings");
+            module.Frequency = Definitions.Frequencies.EVERY_X_MINUTES;
+            module.FrequencyHoursOrMinutes = 45;
+            module.Details.ReverseDelta = 5;
+            module.Details.ReverseDeltaResetCount = 30;
+            module.Details.TrimSnapshotsTime = 31;
+            DateTime now = DateTime.Now;
+            DateTime end = now.AddMinutes(120);
+            module.Schedules.Add(new Schedule { StartHour = now.AddHours(-1).Hour, StartMinute = now.Minute, EndHour = end.Hour, EndMinute = end.Minute, ScheduleType = Definitions.ScheduleType.BLACKOUT });
+            MessageEventArgs message;
+            Assert.Equal(Definitions.ReturnResult.SUCCESS, SC.ModifyModuleDetails(ref module, true, out message));
+
+            XMLMaster saved = new XMLMaster();
+            DateTime fallBack;
+            Exception ex;
+            Assert.False(XMLMasterFile.GetDocument(ref saved, false, out fallBack, out ex));
+            XMLModule stored = saved.ModuleList.Single(m => m.ModuleName == "Settings");
+            Assert.True(XMLModule.IsEqual(module, stored));
+            // Due in 45 minutes at most, but held back until the window ends.
+            Until(() => SC.GetModuleRemainingMinutes("Settings") > 45, 30);
+            Assert.InRange(SC.GetModuleRemainingMinutes("Settings"), 119, 121);
+        }
+
+        [Fact]
+        public void AShadowCopyModuleIsBackedUpFromTheServicesShadowCopy()
+        {
+            AddModule("Shadow", m => m.ShadowCopy = true);
+
+            Assert.Contains(Definitions.GlobalStatus.VSS_ACTIVE, globalStatuses);
+            Assert.Equal(0, Snapshots("Shadow").Single().TotalErrors);
+            Assert.Equal("second Shadow", File.ReadAllText(Path.Combine(Latest("Shadow"), "sub", "b.txt")));
         }
     }
 }
