@@ -117,6 +117,9 @@ namespace Fenriro.Engine
             {
                 if (WSTATUSNow == true)
                 {
+                    // Cleared before the push, so a request that arrives during the push is
+                    // pushed next, with the status it asked for.
+                    WSTATUSNow = false;
                     try
                     {
                         // After a failed push, further pushes are suppressed for 10 seconds, so an
@@ -144,9 +147,6 @@ namespace Fenriro.Engine
                     }
                     finally
                     {
-                        // The flag is cleared even after a failure. A request that arrives during
-                        // a push may therefore be lost until the next WriteStatusNow call.
-                        WSTATUSNow = false;
                         LastWSTATUSStart = new DateTime();
                     }
                 }
@@ -377,13 +377,15 @@ namespace Fenriro.Engine
             LocalStatus.GlobalStatus = this.GlobalStatus;
 
             // A global error that has just been cleared stays in the status for one minute after
-            // it was raised, so the interface has a chance to show it. During that minute the new
-            // status carries 0 only once the minute has passed.
+            // it was raised, so the interface has a chance to show it. The new status carries 0
+            // only once the minute has passed.
             if (this.xStatus.GlobalError != 0 && this.GlobalError == 0)
             {
                 diff = DateTime.Now.Subtract(this.LastGlobalError);
                 if (diff.CompareTo(new TimeSpan(0, 1, 0)) > 0)
                     LocalStatus.GlobalError = this.GlobalError;
+                else
+                    LocalStatus.GlobalError = this.xStatus.GlobalError;
             }
             else
                 LocalStatus.GlobalError = this.GlobalError;

@@ -34,12 +34,16 @@ namespace Fenriro.Tests
             get { return SystemController.SystemController.Instance; }
         }
 
-        public JobFixture()
+        public JobFixture() : this(true)
+        {
+        }
+
+        internal JobFixture(bool service)
         {
             // The service runs first, as the system starts it: mono-service on the program the
             // engine finds beside itself. Its folder is kept only if it was there before.
             serviceFolderExisted = Directory.Exists(serviceFolder);
-            if (!File.Exists(serviceLock))
+            if (service && !File.Exists(serviceLock))
             {
                 string program = typeof(TorviNix.Service.Service).Assembly.Location;
                 ProcessStartInfo info = new ProcessStartInfo("mono-service", "\"" + program + "\"");
@@ -54,6 +58,11 @@ namespace Fenriro.Tests
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", Master);
             Environment.SetEnvironmentVariable("USERPROFILE", Root);
             Environment.SetEnvironmentVariable("temp", Path.GetTempPath());
+            // A profile of its own: the controller, one for the process, keeps the last profile
+            // it loaded when it finds none.
+            XMLMaster empty = new XMLMaster();
+            Exception ex;
+            XMLMasterFile.SetDocument(ref empty, out ex);
             MessageEventArgs message;
             Result = SC.SystemControllerInitialise(true, "test", out message);
             SC.ModuleEnabled += delegate(object sender, string ModuleName) { lock (Enabled) Enabled.Add(ModuleName); };
@@ -124,6 +133,7 @@ namespace Fenriro.Tests
         /// </summary>
         private string AddModule(string name, Action<XMLModule> settings)
         {
+            Until(() => !SC.IsAnyModuleBusy(), 60);
             string source = Directory.CreateDirectory(Path.Combine(fixture.Root, name)).FullName;
             File.WriteAllText(Path.Combine(source, "a.txt"), "first " + name);
             Directory.CreateDirectory(Path.Combine(source, "sub"));
@@ -135,6 +145,8 @@ namespace Fenriro.Tests
             settings?.Invoke(module);
             MessageEventArgs message;
             Assert.Equal(Definitions.ReturnResult.SUCCESS, SC.AddModule(ref module, true, out message));
+            // The manager starts it once the engine has it (stopped), as after the setup wizard.
+            Until(() => SC.GetModuleStatus(name) == Definitions.Status.Disabled, 30);
             Definitions.ReturnResult r = SC.StartModule(new List<string> { name }, out message);
             Assert.True(r == Definitions.ReturnResult.SUCCESS, message?.ErrorNumber + " " + SC.GetModuleStatus(name));
             Until(() => { lock (fixture.Enabled) return fixture.Enabled.Contains(name); }, 30);
@@ -326,6 +338,152 @@ namespace Fenriro.Tests
             Assert.Contains(Definitions.GlobalStatus.VSS_ACTIVE, globalStatuses);
             Assert.Equal(0, Snapshots("Shadow").Single().TotalErrors);
             Assert.Equal("second Shadow", File.ReadAllText(Path.Combine(Latest("Shadow"), "sub", "b.txt")));
+        }
+
+        [Fact]
+        public void MirrorCopiesTheBackupToASecondDriveAndStopsWhenAsked()
+        {
+            AddModule("Mirror", null);
+            string mirror = Path.Combine(fixture.Root, "Mirror");
+            DateTime later = DateTime.Now.AddHours(12);
+            MessageEventArgs message;
+            Assert.Equal(Definitions.ReturnResult.SUCCESS, SC.ModifyRedundancyDetails(fixture.RelativeToDrive(mirror), fixture.Drive, "", later.Hour, later.Minute, 60, out message));
+
+            string destination;
+            Assert.Equal(Definitions.ReturnResult.SUCCESS, SC.SyncToMirrorDrive(out message));
+            Until(() => SC.SyncGetLastSuccess(out destination) != DateTime.MinValue, 60);
+            string profile = SC.GetProcessName() + "_" + SC.GetProcessID();
+            string mirrored = Path.Combine(mirror, ProductBrandManager.ROOT_DEST, profile, "Mirror", "Latest");
+            Assert.Equal(File.ReadAllBytes(Path.Combine(Latest("Mirror"), "a.txt")), File.ReadAllBytes(Path.Combine(mirrored, "a.txt")));
+            Assert.Equal(File.ReadAllBytes(Path.Combine(Latest("Mirror"), "sub", "b.txt")), File.ReadAllBytes(Path.Combine(mirrored, "sub", "b.txt")));
+            Assert.Empty(SC.SyncGetErrors());
+
+            DateTime synced = SC.SyncGetLastSuccess(out destination);
+            File.Delete(Path.Combine(mirrored, "a.txt"));
+            Assert.Equal(Definitions.ReturnResult.SUCCESS, SC.SyncToMirrorDrive(out message));
+            Assert.Equal(Definitions.ReturnResult.SUCCESS, SC.AbortSyncToMirrorDrive(out message));
+
+            Until(() => SC.SyncGetErrors().Count > 0, 60);
+            Assert.Equal(synced, SC.SyncGetLastSuccess(out destination));
+            Assert.False(File.Exists(Path.Combine(mirrored, "a.txt")));
+        }
+
+        [Fact]
+        public void AScheduledBackupTakesTheFileChangedSinceTheLastOne()
+        {
+            string source = AddModule("Scheduled", m => { m.Frequency = Definitions.Frequencies.EVERY_X_MINUTES; m.FrequencyHoursOrMinutes = 1; });
+            try
+            {
+                // The engine takes a file whose time is within 2 s of its backed-up copy as unchanged.
+                Thread.Sleep(3000);
+                File.WriteAllText(Path.Combine(source, "a.txt"), "changed");
+                XMLLog changes = new XMLLog();
+                int total = 0;
+                Until(() => SC.GetNewChanges("Scheduled", 100, out total, ref changes) == Definitions.ReturnResult.SUCCESS && total > 0, 30);
+                Assert.Contains(changes.LogEntries, c => c.FileName.EndsWith("a.txt"));
+
+                // The engine starts no scheduled backup in its first 5 minutes, then looks each minute.
+                Until(() => Snapshots("Scheduled").Count == 2 && !SC.IsAnyModuleBusy(), 7 * 60);
+
+                XMLResults scheduled = Snapshots("Scheduled").Last();
+                Assert.Equal(1, scheduled.TotalChanges);
+                Assert.Equal("changed", File.ReadAllText(Path.Combine(Latest("Scheduled"), "a.txt")));
+                string history = Path.Combine(Path.GetDirectoryName(Latest("Scheduled")), "History");
+                Assert.Equal("first Scheduled", File.ReadAllText(Directory.GetFiles(history, "a.txt-*.alt").Single()));
+            }
+            finally
+            {
+                MessageEventArgs message;
+                SC.StopModule("Scheduled", out message);
+            }
+        }
+    }
+
+    /// <summary>
+    /// The jobs that end with the engine or its drive gone, each on a profile of its own.
+    /// </summary>
+    [Collection("Master path")]
+    public class EngineEndJobTests
+    {
+        private static SystemController.SystemController SC
+        {
+            get { return JobFixture.SC; }
+        }
+
+        /// <summary>The engine processes of this machine that run on the master folder.</summary>
+        private static List<string> EnginesOn(string master)
+        {
+            List<string> found = new List<string>();
+            foreach (string process in Directory.GetDirectories("/proc"))
+            {
+                try
+                {
+                    if (File.ReadAllText(process + "/cmdline").Contains(ProductBrandManager.EngineExecutableName + ".exe") && File.ReadAllText(process + "/environ").Split('\0').Contains("XDG_DATA_HOME=" + master))
+                    {
+                        found.Add(Path.GetFileName(process));
+                    }
+                }
+                catch (IOException)
+                {
+                }
+            }
+            return found;
+        }
+
+        [Fact]
+        public void ExitStopsTheEngineAfterItStopsItsWork()
+        {
+            using (JobFixture fixture = new JobFixture(false))
+            {
+                Assert.Equal(Definitions.ReturnResult.SUCCESS, fixture.Result);
+                Assert.Single(EnginesOn(fixture.Master));
+
+                SC.SystemControllerDiscard(false);
+
+                Assert.Empty(EnginesOn(fixture.Master));
+                string log = Path.Combine(XMLMasterFile.GetMasterPath(), ProductBrandManager.ERROR_LOG);
+                Assert.Contains("KillAllActivity^", File.ReadAllLines(log).Last());
+            }
+        }
+
+        [Fact]
+        public void BackupNowWithTheBackupDriveUnpluggedReportsItAndTakesNoSnapshot()
+        {
+            using (JobFixture fixture = new JobFixture(false))
+            {
+                // The drive chosen in setup, gone since: no mount of this machine has its serial.
+                LogicalDrive unplugged = new LogicalDrive { DeviceID = fixture.Drive.DeviceID, DriveType = fixture.Drive.DriveType, DriveTypeID = Definitions.DriveTypes.REMOVABLE_DISK, FileSystem = fixture.Drive.FileSystem, VolumeName = "USB", VolumeSerialNumber = Guid.NewGuid().ToString("N") };
+                MessageEventArgs message;
+                Assert.Equal(Definitions.ReturnResult.SUCCESS, SC.ModifyHardwareDetails(SC.GetProcessID(), SC.GetProcessName(), fixture.RelativeToDrive(fixture.Backup), true, false, "", unplugged, 0, out message));
+                string source = Directory.CreateDirectory(Path.Combine(fixture.Root, "Docs")).FullName;
+                File.WriteAllText(Path.Combine(source, "a.txt"), "first");
+                XMLModule module = new XMLModule();
+                module.ModuleName = "Docs";
+                module.IncludeList.Add(new XMLInclude { Path = WhCopyUtilities.AddFinalSlashToPath(source) });
+                Assert.Equal(Definitions.ReturnResult.SUCCESS, SC.AddModule(ref module, true, out message));
+                for (int i = 0; i < 120 && SC.GetModuleStatus("Docs") != Definitions.Status.Disabled; i++)
+                {
+                    Thread.Sleep(250);
+                    SC.PollStatus();
+                }
+                Assert.Equal(Definitions.ReturnResult.SUCCESS, SC.StartModule(new List<string> { "Docs" }, out message));
+                List<int> errors = new List<int>();
+                SC.GlobalMessageEvent += delegate(object sender, MessageEventArgs e) { lock (errors) errors.AddRange(e.ModuleErrors.Select(m => m.ErrorCode)); };
+
+                Assert.False(SC.IsChosenDriveConnected(out message));
+                Assert.Equal(Definitions.ReturnResult.SUCCESS, SC.StartSnapshot("Docs", true, out message));
+
+                for (int i = 0; i < 120 && !errors.Contains(1007); i++)
+                {
+                    Thread.Sleep(250);
+                    SC.PollStatus();
+                }
+                Assert.Contains(1007, errors);
+                XMLResultsCollection results;
+                SC.GetSnapshotList(out results, "Docs", -1);
+                Assert.Empty(results.ResultsList);
+                Assert.False(Directory.Exists(fixture.Backup));
+            }
         }
     }
 }
