@@ -93,13 +93,23 @@ namespace Fenriro.Common
 
         /// <summary>
         /// Adds the result to the module's newest file, or starts a new file when that one is
-        /// full.
+        /// full. A snapshot after the first reports only its changes: its sizes in use are those
+        /// of the newest successful result plus its changes.
         /// </summary>
         public static bool AddResult(ref XMLResults xResults, string ModuleName, out Exception ExOut)
         {
             ExOut = null;
             try
             {
+                XMLResultsCollection earlier = new XMLResultsCollection();
+                string message;
+                GetDocument(ref earlier, ModuleName, 1, out message, out ExOut);
+                XMLResults previous = earlier.ResultsList.FindLast(delegate(XMLResults r) { return r.SnapshotResult == Definitions.OperationResults.SUCCESS; });
+                if (!xResults.FirstBackup && previous != null)
+                {
+                    xResults.SizeOfLatest = previous.SizeOfLatest + xResults.ChangeInLatest;
+                    xResults.SizeOfHistory = previous.SizeOfHistory + xResults.ChangeInHistory;
+                }
                 string folder = ResultsFolder(ModuleName);
                 Directory.CreateDirectory(folder);
                 List<string> files = ResultsFiles(folder);

@@ -397,6 +397,31 @@ namespace Fenriro.Tests
                 SC.StopModule("Scheduled", out message);
             }
         }
+
+        [Fact]
+        public void MaintenanceClearsTheOldestSnapshotOverTheModulesSizeLimit()
+        {
+            byte[] old = new byte[2 * 1024 * 1024];
+            new Random(7).NextBytes(old);
+            string source = Directory.CreateDirectory(Path.Combine(fixture.Root, "Trim")).FullName;
+            File.WriteAllBytes(Path.Combine(source, "big.bin"), old);
+            // At most 1 MB of older versions kept.
+            AddModule("Trim", m => m.Details.TrimSnapshotsSize = 1);
+            Thread.Sleep(3000);
+            File.WriteAllBytes(Path.Combine(source, "big.bin"), new byte[old.Length]);
+            BackupNow("Trim", 2);
+            string history = Path.Combine(Path.GetDirectoryName(Latest("Trim")), "History");
+            Assert.Equal(old, File.ReadAllBytes(Directory.GetFiles(history, "big.bin-*.alt").Single()));
+            // Once the engine's job list is done the oldest snapshot is marked for deletion.
+            Until(() => Snapshots("Trim").First().Deleted, 30);
+
+            SC.StartMaintenance(false);
+
+            Until(() => !SC.MaintenanceActive(), 60);
+            Assert.Empty(Directory.GetFiles(history, "big.bin-*"));
+            Assert.Equal(new byte[old.Length], File.ReadAllBytes(Path.Combine(Latest("Trim"), "big.bin")));
+            Assert.True(Snapshots("Trim").First().Maintained);
+        }
     }
 
     /// <summary>
