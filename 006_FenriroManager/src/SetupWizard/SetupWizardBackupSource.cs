@@ -285,7 +285,9 @@ namespace Fenriro.Manager.SetupWizard
 		}
 
 		List<XMLExclude> excludeList = new List<XMLExclude>();
-		List<XMLExclude> defaultExcludeList = new List<XMLExclude>();
+		// Shared with the control panel's folder browser, which registers, reloads and saves the
+		// same default excludes.
+		static List<XMLExclude> defaultExcludeList = new List<XMLExclude>();
 
 		public SetupWizardBackupSource(frmSetupWizard Wizard)
 			: base(Wizard)
@@ -551,7 +553,7 @@ namespace Fenriro.Manager.SetupWizard
 			}
 		}
 
-		public void RegisterDefaultExcludes(XMLModule Module, string IncludePath)
+		public static void RegisterDefaultExcludes(XMLModule Module, string IncludePath)
 		{
 			//clear the default excludes list
 			defaultExcludeList.Clear();
@@ -943,7 +945,7 @@ namespace Fenriro.Manager.SetupWizard
 			SerializeDefaultExcludes();
 		}
 		
-		public void SerializeDefaultExcludes()
+		public static void SerializeDefaultExcludes()
 		{
 			//Save the default excludes list to file in the Master path
 			try
@@ -971,6 +973,40 @@ namespace Fenriro.Manager.SetupWizard
 			catch (Exception Ex)
 			{
 				UILogProvider.WriteToLog("FileSystemBrowser - Unable to save default excludes to file - may be corrupt or missing.");
+				UILogProvider.WriteToLog(Ex.Message);
+			}
+		}
+
+		/// <summary>
+		/// Reads the default excludes saved by SerializeDefaultExcludes back into the list, as
+		/// they are, for a plan that already exists.
+		/// </summary>
+		public static void ReloadDefaultExcludes()
+		{
+			defaultExcludeList.Clear();
+
+			try
+			{
+				FileInfo fileInfo = new FileInfo(XMLMasterFile.GetMasterPath() + "\\DefaultExcludes.txt");
+				if (fileInfo.Exists)
+				{
+					StreamReader SR = fileInfo.OpenText();
+					string strLine = "";
+					while ((strLine = SR.ReadLine()) != null)
+					{
+						string[] sa = strLine.Split('|');
+						XMLExclude exclude = new XMLExclude();
+						exclude.Path = sa[0];
+						exclude.FileFilter = sa[1];
+						defaultExcludeList.Add(exclude);
+					}
+					SR.Close();
+					SR.Dispose();
+				}
+			}
+			catch (Exception Ex)
+			{
+				UILogProvider.WriteToLog("SetupWizardbackupSource - ReloadDefaultExcludes - Unable to load default excludes from file - may be corrupt or missing.");
 				UILogProvider.WriteToLog(Ex.Message);
 			}
 		}

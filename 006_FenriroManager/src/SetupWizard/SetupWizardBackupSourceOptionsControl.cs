@@ -221,13 +221,13 @@ namespace Fenriro.Manager.SetupWizard
 				Include.Path = PathTools.PreparePath(LVI.Tag.ToString());
 				module.IncludeList.Add(Include);
 				BackupModel.BackupPlan.IncludeList.Add(Include.Path);
-				Wizard.SetupWizardBackupSource.RegisterDefaultExcludes(module, Include.Path);
+				SetupWizardBackupSource.RegisterDefaultExcludes(module, Include.Path);
 			}
 
 			BackupModel.BackupPlan.Modules.Add(module);
 
 			//Set up the Excludes that we should copy over to the server
-			Wizard.SetupWizardBackupSource.SerializeDefaultExcludes();
+			SetupWizardBackupSource.SerializeDefaultExcludes();
 		}
 
 		public override BaseSetupWizardScreen GetNextScreen()
