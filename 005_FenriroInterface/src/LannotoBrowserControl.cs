@@ -81,6 +81,10 @@ namespace Fenriro.Interface
 
 		public LannotoBrowserControl()
 		{
+			// A browser made after an earlier one starts with no menu drawn, as the first one does:
+			// the top level menu is only made by the start timer, and painting begins before that.
+			UISystemController.ActiveUIMode = Mode.None;
+
 			//Control initialization
 			InitializeComponent();
 

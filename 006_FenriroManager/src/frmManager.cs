@@ -1903,7 +1903,8 @@ namespace Fenriro.Manager
         /// </summary>
         private void notifyIcon1_MouseClick(object sender, MouseEventArgs e)
         {
-            if (e.Button == System.Windows.Forms.MouseButtons.Left && e.Clicks == 0)
+            // Windows reports this click with a count of 0, Mono with 1.
+            if (e.Button == System.Windows.Forms.MouseButtons.Left && e.Clicks < 2)
             {
                 if (startingup == false && initialized == true && EngineController.Instance.IsFirstRun() == false)
                 {

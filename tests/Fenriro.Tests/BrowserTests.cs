@@ -68,7 +68,10 @@ namespace Fenriro.Tests
         public void Dispose()
         {
             SystemController.SystemController.Instance.SystemControllerDiscard(false);
-            File.Delete(XMLMasterFile.GetMasterFile());
+            // An empty plan, not none: a later start of the controller in this process keeps the plan it
+            // holds when it finds no master file.
+            XMLMaster empty = new XMLMaster();
+            XMLMasterFile.SetDocument(ref empty, out Exception ex);
             XMLResultsCollectionFile.DeleteAllResultsFiles("Docs");
             if (Directory.Exists(root)) Directory.Delete(root, true);
         }

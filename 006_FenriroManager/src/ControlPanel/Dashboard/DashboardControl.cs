@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Forms;
-using Fenriro.Manager.ControlPanel.Styles;
 using Fenriro.Manager.ControlPanel.KPIs;
 using Fenriro.Common;
 using System.Collections.Generic;

@@ -180,7 +180,7 @@ namespace Fenriro.Manager.ControlPanel.MenuControls
             }
             else
             {
-                pnlTop.BackgroundImage = Common.ProductBrandManager.SelectedBubble;
+                pnlTop.BackgroundImage = Fenriro.Common.ProductBrandManager.SelectedBubble;
                 lblCaption.ForeColor = ActiveColor;
             }
         }
