@@ -2218,14 +2218,14 @@ namespace Fenriro.Engine
                     {
                         foreach (XMLInclude xi in this.ModuleManagerList[v].InternalModule.IncludeList)
                         {
-                            // Drive roots are compared in upper case, for example "C:\" or the
-                            // mount point "/". At most three distinct drives can be shadowed in
-                            // one request.
-                            if (!vssdrives.Contains(Hardware.GetDriveRoot(xi.Path).ToUpper()))
+                            // Drive roots, for example "C:\" or the mount point "/", are compared
+                            // as they are: mount points are case-sensitive. At most three
+                            // distinct drives can be shadowed in one request.
+                            if (!vssdrives.Contains(Hardware.GetDriveRoot(xi.Path)))
                             {
-                                this.TRACE("Found Drive " + Hardware.GetDriveRoot(xi.Path).ToUpper());
+                                this.TRACE("Found Drive " + Hardware.GetDriveRoot(xi.Path));
                                 this.TRACE("Adding Drive " + Hardware.GetDriveRoot(xi.Path));
-                                vssdrives.Add(Hardware.GetDriveRoot(xi.Path).ToUpper());
+                                vssdrives.Add(Hardware.GetDriveRoot(xi.Path));
                             }
                         }
                     }
@@ -2596,9 +2596,6 @@ namespace Fenriro.Engine
                                 foreach (XMLInclude xi in this.ModuleManagerList[v].InternalModule.IncludeList)
                                 {
                                     TRACE("Checking against " + xi.Path);
-                                    // A plain Substring is used here, while vssdrives holds
-                                    // upper-case roots. Entries whose case differs fall to the
-                                    // empty-string branch.
                                     if (vssdrives.Contains(Hardware.GetDriveRoot(xi.Path)))
                                     {
                                         int pos = vssdrives.IndexOf(Hardware.GetDriveRoot(xi.Path));

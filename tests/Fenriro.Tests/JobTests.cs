@@ -46,7 +46,7 @@ namespace Fenriro.Tests
                 info.UseShellExecute = false;
                 info.EnvironmentVariables["MONO_PATH"] = Path.GetDirectoryName(program);
                 Process.Start(info).WaitForExit();
-                for (int i = 0; i < 40 && !File.Exists(serviceFolder + "/RemotingPortSrv.xml"); i++) Thread.Sleep(250);
+                for (int i = 0; i < 240 && !(File.Exists(serviceFolder + "/RemotingPortSrv.xml") && File.Exists(serviceLock)); i++) Thread.Sleep(250);
                 servicePid = File.ReadAllText(serviceLock).Trim();
             }
 
