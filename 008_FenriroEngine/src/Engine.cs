@@ -3633,12 +3633,12 @@ namespace Fenriro.Engine
                 }
                 else
                 {
-                    // Any module that is not Ready or expecting new files counts as busy, which
-                    // defers the restart.
+                    // Any module that is not Ready, expecting new files or deactivated counts as
+                    // busy, which defers the restart.
                     foreach (XMLStatusModule xs in this.xStatus.StatusList)
                     {
                         if (xs.Status != Status.Ready &&
-                            xs.Status != Status.Expecting_new_files)
+                            xs.Status != Status.Expecting_new_files && xs.Status != Status.UNINITIALISED)
                         {
                             SpecialHandlingNeeded = true;
                             break;

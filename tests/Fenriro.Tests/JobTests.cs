@@ -74,6 +74,10 @@ namespace Fenriro.Tests
             string processID, processName;
             SC.GenerateNewUserData(out processID, out processName);
             SC.ModifyHardwareDetails(processID, processName, RelativeToDrive(Backup), false, false, "", Drive, 0, out message);
+            // The day's maintenance, which the controller starts by itself once the display has
+            // been idle for 5 minutes and which pauses every module while it runs, is done first.
+            SC.StartMaintenance(false);
+            for (int i = 0; i < 40 && SC.MaintenanceActive(); i++) Thread.Sleep(250);
         }
 
         /// <summary>A folder on the drive as a custom root path: relative to the mount point.</summary>
@@ -91,7 +95,8 @@ namespace Fenriro.Tests
                 Process.Start("kill", servicePid).WaitForExit();
                 for (int i = 0; i < 40 && File.Exists(serviceLock); i++) Thread.Sleep(250);
             }
-            if (!serviceFolderExisted && Directory.Exists(serviceFolder)) Directory.Delete(serviceFolder, true);
+            // Only the service started here has its folder removed: another run's service keeps it.
+            if (servicePid != null && !serviceFolderExisted && Directory.Exists(serviceFolder)) Directory.Delete(serviceFolder, true);
             if (Directory.Exists(Root)) Directory.Delete(Root, true);
         }
     }
@@ -203,7 +208,7 @@ namespace Fenriro.Tests
         [Fact]
         public void BackupNowWritesASnapshotOfTheModulesFolders()
         {
-            string source = AddModule("Now", null);
+            AddModule("Now", null);
 
             Assert.Equal("first Now", File.ReadAllText(Path.Combine(Latest("Now"), "a.txt")));
             Assert.Equal("second Now", File.ReadAllText(Path.Combine(Latest("Now"), "sub", "b.txt")));
@@ -230,7 +235,7 @@ namespace Fenriro.Tests
         [Fact]
         public void RestoreFromASnapshotThatDoesNotHoldTheFileFails()
         {
-            string source = AddModule("Missing", null);
+            AddModule("Missing", null);
             DateTime taken = Snapshots("Missing").Single().SnapshotTime;
             string target = Path.Combine(fixture.Root, "none.txt");
 
@@ -238,7 +243,8 @@ namespace Fenriro.Tests
             SC.MessageEvent += delegate(object sender, MessageEventArgs e) { lock (errors) errors.AddRange(e.ModuleErrors.Where(m => m.ModuleName == "Missing").Select(m => m.ErrorCode)); };
             Restore("Missing", RestoreOf("Missing", "none.txt", taken, target));
 
-            Until(() => { lock (errors) return errors.Count > 0; }, 30);
+            // The engine's answer to a source it cannot find.
+            Until(() => { lock (errors) return errors.Contains(4022); }, 30);
             Assert.False(File.Exists(target));
         }
 
@@ -435,6 +441,16 @@ namespace Fenriro.Tests
             get { return JobFixture.SC; }
         }
 
+        private static void Until(Func<bool> done)
+        {
+            for (int i = 0; i < 120 && !done(); i++)
+            {
+                Thread.Sleep(250);
+                SC.PollStatus();
+            }
+            Assert.True(done());
+        }
+
         /// <summary>The engine processes of this machine that run on the master folder.</summary>
         private static List<string> EnginesOn(string master)
         {
@@ -486,11 +502,7 @@ namespace Fenriro.Tests
                 module.ModuleName = "Docs";
                 module.IncludeList.Add(new XMLInclude { Path = WhCopyUtilities.AddFinalSlashToPath(source) });
                 Assert.Equal(Definitions.ReturnResult.SUCCESS, SC.AddModule(ref module, true, out message));
-                for (int i = 0; i < 120 && SC.GetModuleStatus("Docs") != Definitions.Status.Disabled; i++)
-                {
-                    Thread.Sleep(250);
-                    SC.PollStatus();
-                }
+                Until(() => SC.GetModuleStatus("Docs") == Definitions.Status.Disabled);
                 Assert.Equal(Definitions.ReturnResult.SUCCESS, SC.StartModule(new List<string> { "Docs" }, out message));
                 List<int> errors = new List<int>();
                 SC.GlobalMessageEvent += delegate(object sender, MessageEventArgs e) { lock (errors) errors.AddRange(e.ModuleErrors.Select(m => m.ErrorCode)); };
@@ -498,12 +510,7 @@ namespace Fenriro.Tests
                 Assert.False(SC.IsChosenDriveConnected(out message));
                 Assert.Equal(Definitions.ReturnResult.SUCCESS, SC.StartSnapshot("Docs", true, out message));
 
-                for (int i = 0; i < 120 && !errors.Contains(1007); i++)
-                {
-                    Thread.Sleep(250);
-                    SC.PollStatus();
-                }
-                Assert.Contains(1007, errors);
+                Until(() => { lock (errors) return errors.Contains(1007); });
                 XMLResultsCollection results;
                 SC.GetSnapshotList(out results, "Docs", -1);
                 Assert.Empty(results.ResultsList);
