@@ -135,7 +135,10 @@ namespace Fenriro.SystemController
   
                             case GlobalStatus.Ready:
                                 // Ready after RestoringBackup counts as the end of a restore.
-                                // Ready after any other state counts as plain idle.
+                                // Ready after any other state counts as plain idle, and after
+                                // Mirroring_Now also as the end of a mirror.
+                                if (aux.GlobalStatus == GlobalStatus.Mirroring_Now && this.m != null)
+                                    this.m(this, new EventArgs());
                                 if (aux.GlobalStatus == GlobalStatus.RestoringBackup)
                                 {
                                     if (this.RestoreCompleted != null)

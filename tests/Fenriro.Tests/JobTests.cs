@@ -349,15 +349,21 @@ namespace Fenriro.Tests
         [Fact]
         public void MirrorCopiesTheBackupToASecondDriveAndStopsWhenAsked()
         {
+            // Enough files for the engine to report the mirror running before it reports it done.
+            string many = Directory.CreateDirectory(Path.Combine(fixture.Root, "Mirror", "many")).FullName;
+            for (int i = 0; i < 1000; i++) File.WriteAllText(Path.Combine(many, i + ".txt"), "");
             AddModule("Mirror", null);
-            string mirror = Path.Combine(fixture.Root, "Mirror");
+            string mirror = Path.Combine(fixture.Root, "MirrorDrive");
             DateTime later = DateTime.Now.AddHours(12);
             MessageEventArgs message;
             Assert.Equal(Definitions.ReturnResult.SUCCESS, SC.ModifyRedundancyDetails(fixture.RelativeToDrive(mirror), fixture.Drive, "", later.Hour, later.Minute, 60, out message));
+            bool finished = false;
+            SC.FinishedMirror += delegate { finished = true; };
 
             string destination;
             Assert.Equal(Definitions.ReturnResult.SUCCESS, SC.SyncToMirrorDrive(out message));
-            Until(() => SC.SyncGetLastSuccess(out destination) != DateTime.MinValue, 60);
+            // The manager shows the mirror's errors when the controller reports it finished.
+            Until(() => finished, 60);
             string profile = SC.GetProcessName() + "_" + SC.GetProcessID();
             string mirrored = Path.Combine(mirror, ProductBrandManager.ROOT_DEST, profile, "Mirror", "Latest");
             Assert.Equal(File.ReadAllBytes(Path.Combine(Latest("Mirror"), "a.txt")), File.ReadAllBytes(Path.Combine(mirrored, "a.txt")));

@@ -13,7 +13,7 @@ namespace Fenriro.Manager.ControlPanel
     /// <summary>
     /// The backup drive and the mirror drive, which gets a copy of the backups. The backup drive
     /// is changed through frmDriveSelector; the mirror is set or removed here, keeping its custom
-    /// folder and sync times. RefreshRequired tells the caller, after the dialog, that a drive
+    /// folder and sync times, and synced now or stopped. RefreshRequired tells the caller, after the dialog, that a drive
     /// was changed.
     /// </summary>
     public class frmDriveManager : Form
@@ -27,6 +27,8 @@ namespace Fenriro.Manager.ControlPanel
         private ComboBox cboMirrorDrives;
         private Button btnSetMirror;
         private Button btnRemoveMirror;
+        private Button btnSyncMirror;
+        private Button btnStopMirror;
         private Button btnClose;
 
         private bool refreshRequired;
@@ -56,7 +58,7 @@ namespace Fenriro.Manager.ControlPanel
 
             string mirror = Fenriro.SystemController.SystemController.Instance.GetRedundantDriveDescription();
             lblMirror.Text = String.IsNullOrEmpty(mirror) ? "(none)" : mirror;
-            btnRemoveMirror.Enabled = !String.IsNullOrEmpty(mirror);
+            btnRemoveMirror.Enabled = btnSyncMirror.Enabled = btnStopMirror.Enabled = !String.IsNullOrEmpty(mirror);
 
             List<LogicalDrive> drives = new List<LogicalDrive>();
             if (Fenriro.SystemController.SystemController.Instance.RefreshLogicalDrives(ref drives) == Definitions.ReturnResult.FAILURE)
@@ -138,6 +140,26 @@ namespace Fenriro.Manager.ControlPanel
             LoadDrives();
         }
 
+        /// <summary>
+        /// The engine copies the backup to the mirror drive now, as it does at the sync time.
+        /// </summary>
+        private void btnSyncMirror_Click(object sender, EventArgs e)
+        {
+            MessageEventArgs message;
+            if (Fenriro.SystemController.SystemController.Instance.SyncToMirrorDrive(out message) == Definitions.ReturnResult.FAILURE)
+            {
+                frmWhDialogBox f = new frmWhDialogBox(message);
+                f.ShowDialog(this);
+                f.Dispose();
+            }
+        }
+
+        private void btnStopMirror_Click(object sender, EventArgs e)
+        {
+            MessageEventArgs message;
+            Fenriro.SystemController.SystemController.Instance.AbortSyncToMirrorDrive(out message);
+        }
+
         protected override void Dispose(bool disposing)
         {
             if (disposing && (components != null))
@@ -157,6 +179,8 @@ namespace Fenriro.Manager.ControlPanel
             cboMirrorDrives = new ComboBox();
             btnSetMirror = new Button();
             btnRemoveMirror = new Button();
+            btnSyncMirror = new Button();
+            btnStopMirror = new Button();
             btnClose = new Button();
             SuspendLayout();
             // 
@@ -234,13 +258,33 @@ namespace Fenriro.Manager.ControlPanel
             btnSetMirror.UseVisualStyleBackColor = true;
             btnSetMirror.Click += new EventHandler(btnSetMirror_Click);
             // 
+            // btnSyncMirror
+            // 
+            btnSyncMirror.Location = new Point(12, 168);
+            btnSyncMirror.Name = "btnSyncMirror";
+            btnSyncMirror.Size = new Size(105, 23);
+            btnSyncMirror.TabIndex = 8;
+            btnSyncMirror.Text = "Sync now";
+            btnSyncMirror.UseVisualStyleBackColor = true;
+            btnSyncMirror.Click += new EventHandler(btnSyncMirror_Click);
+            // 
+            // btnStopMirror
+            // 
+            btnStopMirror.Location = new Point(123, 168);
+            btnStopMirror.Name = "btnStopMirror";
+            btnStopMirror.Size = new Size(105, 23);
+            btnStopMirror.TabIndex = 9;
+            btnStopMirror.Text = "Stop sync";
+            btnStopMirror.UseVisualStyleBackColor = true;
+            btnStopMirror.Click += new EventHandler(btnStopMirror_Click);
+            // 
             // btnClose
             // 
             btnClose.DialogResult = DialogResult.OK;
             btnClose.Location = new Point(383, 168);
             btnClose.Name = "btnClose";
             btnClose.Size = new Size(85, 23);
-            btnClose.TabIndex = 8;
+            btnClose.TabIndex = 10;
             btnClose.Text = "Close";
             btnClose.UseVisualStyleBackColor = true;
             // 
@@ -260,6 +304,8 @@ namespace Fenriro.Manager.ControlPanel
             Controls.Add(btnRemoveMirror);
             Controls.Add(cboMirrorDrives);
             Controls.Add(btnSetMirror);
+            Controls.Add(btnSyncMirror);
+            Controls.Add(btnStopMirror);
             Controls.Add(btnClose);
             FormBorderStyle = FormBorderStyle.FixedDialog;
             MaximizeBox = false;
