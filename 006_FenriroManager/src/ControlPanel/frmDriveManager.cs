@@ -13,8 +13,8 @@ namespace Fenriro.Manager.ControlPanel
     /// <summary>
     /// The backup drive and the mirror drive, which gets a copy of the backups. The backup drive
     /// is changed through frmDriveSelector; the mirror is set or removed here, keeping its custom
-    /// folder and sync times, and synced now or stopped. RefreshRequired tells the caller, after the dialog, that a drive
-    /// was changed.
+    /// folder and sync times, and synced now or stopped. RefreshRequired tells the caller, after
+    /// the dialog, that a drive was changed.
     /// </summary>
     public class frmDriveManager : Form
     {
