@@ -57,7 +57,7 @@ namespace Fenriro.Manager
             // Events stay off until the first read in DoReadNow ends. If the file is missing when
             // the form is shown, watching never starts.
             this.LogFileSystemWatcher.EnableRaisingEvents = false;
-            this.LogFileSystemWatcher.Path = XMLMasterFile.GetMasterPath();
+            this.LogFileSystemWatcher.Path = XMLMasterFile.GetMasterPath().Replace('\\', Path.DirectorySeparatorChar);
 
 
             // Only the file name is used as the filter, so the watched file is the one with that

@@ -125,7 +125,7 @@ namespace Fenriro.Manager.ControlPanel
                 foreach (string dir in System.IO.Directory.GetDirectories(sourceDataResultsPath))
                 {
                     // Last path segment, e.g. "...\Results\Docs" gives "Docs".
-                    string roomName = dir.Substring(dir.LastIndexOf("\\") + 1, dir.Length - (dir.LastIndexOf("\\") + 1));
+                    string roomName = System.IO.Path.GetFileName(dir);
 
                     //loop through source files
                     foreach (string file in System.IO.Directory.GetFiles(dir, "*.xml"))
@@ -173,7 +173,7 @@ namespace Fenriro.Manager.ControlPanel
                 //loop through dest directories
                 foreach (string dir in System.IO.Directory.GetDirectories(destDataResultsPath))
                 {
-                    string roomName = dir.Substring(dir.LastIndexOf("\\") + 1, dir.Length - (dir.LastIndexOf("\\") + 1));
+                    string roomName = System.IO.Path.GetFileName(dir);
 
                     //loop through dest files
                     foreach (string file in System.IO.Directory.GetFiles(dir, "*.xml"))
