@@ -3251,7 +3251,11 @@ namespace Fenriro.Manager
             this.checkForUpdatesToolStripMenuItem.Size = new System.Drawing.Size(303, 22);
             this.checkForUpdatesToolStripMenuItem.Text = "Check For Online Updates";
             this.checkForUpdatesToolStripMenuItem.Click += new System.EventHandler(this.checkForUpdatesToolStripMenuItem_Click);
+            // 
+            // viewLogToolStripMenuItem
+            // 
             this.viewLogToolStripMenuItem.Name = "viewLogToolStripMenuItem";
+            this.viewLogToolStripMenuItem.Size = new System.Drawing.Size(303, 22);
             this.viewLogToolStripMenuItem.Text = "View Log...";
             this.viewLogToolStripMenuItem.Click += new System.EventHandler(this.viewLogToolStripMenuItem_Click);
             // 

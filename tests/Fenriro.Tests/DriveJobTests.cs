@@ -19,7 +19,7 @@ namespace Fenriro.Tests
     /// folder of the same mount as the custom root path.
     /// </summary>
     [Collection("Master path")]
-    public class DriveJobTests : IClassFixture<JobFixture>, IDisposable
+    public class DriveJobTests : IClassFixture<JobFixture>
     {
         private static SystemController.SystemController SC
         {
@@ -30,30 +30,42 @@ namespace Fenriro.Tests
 
         /// <summary>The titles of the message boxes shown while the test ran; each is closed.</summary>
         private readonly List<string> messageBoxes = new List<string>();
-        private readonly System.Windows.Forms.Timer closer = new System.Windows.Forms.Timer { Interval = 200 };
 
         public DriveJobTests(JobFixture fixture)
         {
             this.fixture = fixture;
             Assert.Equal(Definitions.ReturnResult.SUCCESS, fixture.Result);
-            if (!(SynchronizationContext.Current is WindowsFormsSynchronizationContext))
-            {
-                SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
-            }
-            closer.Tick += delegate
-            {
-                foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList())
-                {
-                    messageBoxes.Add(box.Text);
-                    box.Close();
-                }
-            };
-            closer.Start();
         }
 
-        public void Dispose()
+        /// <summary>
+        /// Runs a test on a window thread of its own, as the manager's UI thread, so that no timer
+        /// left by another test's windows fires in it; a message box that opens is noted and closed.
+        /// </summary>
+        private void OnUIThread(Action body)
         {
-            closer.Dispose();
+            Exception failure = null;
+            Thread thread = new Thread(() =>
+            {
+                SynchronizationContext.SetSynchronizationContext(new UIThreadContext());
+                using (System.Windows.Forms.Timer closer = new System.Windows.Forms.Timer { Interval = 200 })
+                {
+                    closer.Tick += delegate
+                    {
+                        foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList())
+                        {
+                            messageBoxes.Add(box.Text);
+                            box.Close();
+                        }
+                    };
+                    closer.Start();
+                    try { body(); }
+                    catch (Exception e) { failure = e; }
+                }
+            });
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.Start();
+            thread.Join();
+            if (failure != null) throw new Exception(failure.Message, failure);
         }
 
         /// <summary>Runs this thread's window messages until done, polling the engine as the manager does.</summary>
@@ -114,92 +126,126 @@ namespace Fenriro.Tests
             return SC.BuildNewDestinationPath(fixture.Drive.DeviceID, "", SC.GetProcessID(), SC.GetProcessName(), customRoot);
         }
 
+        /// <summary>
+        /// Posts to the thread that made it, as WindowsFormsSynchronizationContext does on the
+        /// manager's one UI thread (Mono keeps a single one for the whole process).
+        /// </summary>
+        private class UIThreadContext : SynchronizationContext
+        {
+            private readonly Control control = new Control();
+
+            public UIThreadContext()
+            {
+                control.CreateControl();
+            }
+
+            public override void Post(SendOrPostCallback d, object state)
+            {
+                control.BeginInvoke(d, new object[] { state });
+            }
+        }
+
         [Fact]
         public void MigratingTheBackupsToAnotherFolderCopiesThemAndTheNextBackupIsWrittenThere()
         {
-            string source = AddModule("Move");
-            string customRoot = fixture.RelativeToDrive(Path.Combine(fixture.Root, "Backup2"));
-            string oldSet = CurrentSet(), newSet = SetIn(customRoot);
-
-            using (frmDriveMigrator migrator = new frmDriveMigrator(oldSet, newSet, Convert.ToInt64(fixture.Drive.FreeSpace)))
+            OnUIThread(() =>
             {
-                migrator.Show();
-                Find<Button>(migrator, "btnOK").PerformClick();
-                Pump(() => Find<Button>(migrator, "btnFinish").Enabled, 60);
-            }
-            Assert.Equal("first Move", File.ReadAllText(Path.Combine(newSet, "Move", "Latest", "a.txt")));
+                string source = AddModule("Move");
+                string customRoot = fixture.RelativeToDrive(Path.Combine(fixture.Root, "Backup2"));
+                string oldSet = CurrentSet(), newSet = SetIn(customRoot);
 
-            MessageEventArgs message;
-            Assert.Equal(Definitions.ReturnResult.SUCCESS, SC.ModifyHardwareDetails(SC.GetProcessID(), SC.GetProcessName(), customRoot, false, false, "", fixture.Drive, 0, out message));
-            Thread.Sleep(3000);
-            File.WriteAllText(Path.Combine(source, "a.txt"), "second Move");
-            BackupNow("Move", 2);
+                using (frmDriveMigrator migrator = new frmDriveMigrator(oldSet, newSet, Convert.ToInt64(fixture.Drive.FreeSpace)))
+                {
+                    migrator.Show();
+                    Find<Button>(migrator, "btnOK").PerformClick();
+                    Pump(() => Find<Button>(migrator, "btnFinish").Enabled, 60);
+                }
+                Assert.Equal("first Move", File.ReadAllText(Path.Combine(newSet, "Move", "Latest", "a.txt")));
 
-            Assert.Equal("second Move", File.ReadAllText(Path.Combine(newSet, "Move", "Latest", "a.txt")));
-            Assert.Equal("first Move", File.ReadAllText(Path.Combine(oldSet, "Move", "Latest", "a.txt")));
-            Assert.Empty(messageBoxes);
+                MessageEventArgs message;
+                Assert.Equal(Definitions.ReturnResult.SUCCESS, SC.ModifyHardwareDetails(SC.GetProcessID(), SC.GetProcessName(), customRoot, false, false, "", fixture.Drive, 0, out message));
+                Thread.Sleep(3000);
+                File.WriteAllText(Path.Combine(source, "a.txt"), "second Move");
+                BackupNow("Move", 2);
+
+                Assert.Equal("second Move", File.ReadAllText(Path.Combine(newSet, "Move", "Latest", "a.txt")));
+                Assert.Equal("first Move", File.ReadAllText(Path.Combine(oldSet, "Move", "Latest", "a.txt")));
+                Assert.Empty(messageBoxes);
+            });
         }
 
         [Fact]
         public void AttachingToAFolderThatHoldsTheSameBackupsIsAccepted()
         {
-            AddModule("Attach");
-            string copy = SetIn(fixture.RelativeToDrive(Path.Combine(fixture.Root, "Copy")));
-            TimeSpan left;
-            SC.MigrateDrive(CurrentSet(), copy);
-            Pump(() => SC.MigrateGetProgress(out left) == -5, 60);
-
-            using (frmDriveMigrator migrator = new frmDriveMigrator(CurrentSet(), copy, Convert.ToInt64(fixture.Drive.FreeSpace)))
+            OnUIThread(() =>
             {
-                migrator.Show();
-                Find<RadioButton>(migrator, "rbAttach").Checked = true;
-                Find<Button>(migrator, "btnOK").PerformClick();
-                Pump(() => migrator.DialogResult == DialogResult.OK || messageBoxes.Count > 0, 10);
-                Assert.Empty(messageBoxes);
-            }
+                AddModule("Attach");
+                string copy = SetIn(fixture.RelativeToDrive(Path.Combine(fixture.Root, "Copy")));
+                TimeSpan left;
+                SC.MigrateDrive(CurrentSet(), copy);
+                Pump(() => SC.MigrateGetProgress(out left) == -5, 60);
+
+                using (frmDriveMigrator migrator = new frmDriveMigrator(CurrentSet(), copy, Convert.ToInt64(fixture.Drive.FreeSpace)))
+                {
+                    migrator.Show();
+                    Find<RadioButton>(migrator, "rbAttach").Checked = true;
+                    Find<Button>(migrator, "btnOK").PerformClick();
+                    Pump(() => migrator.DialogResult == DialogResult.OK || messageBoxes.Count > 0, 10);
+                    Assert.Empty(messageBoxes);
+                }
+            });
         }
 
         [Fact]
         public void ADriveWithLessFreeSpaceThanTheBackupsOffersOnlyAFreshStart()
         {
-            AddModule("Small");
-
-            using (frmDriveMigrator migrator = new frmDriveMigrator(CurrentSet(), SetIn("small"), 1))
+            OnUIThread(() =>
             {
-                Assert.False(Find<RadioButton>(migrator, "rbMigrate").Enabled);
-                Assert.True(Find<RadioButton>(migrator, "rbDontMigrate").Checked);
-            }
+                AddModule("Small");
+
+                using (frmDriveMigrator migrator = new frmDriveMigrator(CurrentSet(), SetIn("small"), 1))
+                {
+                    Assert.False(Find<RadioButton>(migrator, "rbMigrate").Enabled);
+                    Assert.True(Find<RadioButton>(migrator, "rbDontMigrate").Checked);
+                }
+            });
         }
 
         [Fact]
         public void TheLogViewerListsTheManagersOwnLogNewestFirst()
         {
-            UILogProvider.CloseLog();
-            UILogProvider.WriteToLog("drive job: first entry");
-            UILogProvider.WriteToLog("drive job: second entry");
-
-            using (frmWhLogForm viewer = new frmWhLogForm(Path.Combine(XMLMasterFile.GetMasterPath(), Fenriro.Common.Properties.FileNames.Default.UILOG_FILE), false))
+            OnUIThread(() =>
             {
-                viewer.Show();
-                ListView log = Find<ListView>(viewer, "lstLog");
-                List<string> Items() { return log.Items.Cast<ListViewItem>().Select(i => i.Text).ToList(); }
-                Pump(() => Items().Any(t => t.Contains("second entry")), 10);
-                Assert.True(Items().FindIndex(t => t.Contains("second entry")) < Items().FindIndex(t => t.Contains("first entry")));
+                UILogProvider.CloseLog();
+                UILogProvider.WriteToLog("drive job: first entry");
+                UILogProvider.WriteToLog("drive job: second entry");
 
-                UILogProvider.WriteToLog("drive job: third entry");
-                Pump(() => Items().Any(t => t.Contains("third entry")), 10);
-            }
+                using (frmWhLogForm viewer = new frmWhLogForm(Path.Combine(XMLMasterFile.GetMasterPath(), Fenriro.Common.Properties.FileNames.Default.UILOG_FILE), false))
+                {
+                    viewer.Show();
+                    ListView log = Find<ListView>(viewer, "lstLog");
+                    List<string> Items() { return log.Items.Cast<ListViewItem>().Select(i => i.Text).ToList(); }
+                    Pump(() => Items().Any(t => t.Contains("second entry")), 10);
+                    Assert.True(Items().FindIndex(t => t.Contains("second entry")) < Items().FindIndex(t => t.Contains("first entry")));
+
+                    UILogProvider.WriteToLog("drive job: third entry");
+                    Pump(() => Items().Any(t => t.Contains("third entry")), 10);
+                }
+            });
         }
 
         [Fact]
         public void AnUpdateCheckWithoutNetworkReportsThatItCouldNotCheck()
         {
-            new UpdateManager().CheckForUpdates(true);
+            OnUIThread(() =>
+            {
+                new UpdateManager().CheckForUpdates(true);
 
-            Pump(() => messageBoxes.Count > 0, 30);
-            DateTime end = DateTime.Now.AddSeconds(2);
-            Pump(() => DateTime.Now > end, 5);
-            Assert.Equal(new[] { "Unable to check for updates" }, messageBoxes);
+                Pump(() => messageBoxes.Count > 0, 30);
+                DateTime end = DateTime.Now.AddSeconds(2);
+                Pump(() => DateTime.Now > end, 5);
+                Assert.Equal(new[] { "Unable to check for updates" }, messageBoxes);
+            });
         }
     }
 }
