@@ -2175,17 +2175,6 @@ namespace Fenriro.Manager
         }
 
         /// <summary>
-        /// Shows the manager's own log (FileNames.UILOG_FILE in the master folder), newest entry
-        /// first, following it as it grows.
-        /// </summary>
-        private void viewLogToolStripMenuItem_Click(object sender, EventArgs e)
-        {
-            frmWhLogForm f = new frmWhLogForm(System.IO.Path.Combine(XMLMasterFile.GetMasterPath(), Fenriro.Common.Properties.FileNames.Default.UILOG_FILE), false);
-            f.ShowDialog();
-            f.Dispose();
-        }
-
-        /// <summary>
         /// 96 is used when the DPI cannot be read. Startup runs from Load, once the window handle
         /// exists, so the BeginInvoke calls above have a target.
         /// </summary>
@@ -3007,7 +2996,6 @@ namespace Fenriro.Manager
         private System.Windows.Forms.ToolStripMenuItem lblStatus;
         private System.Windows.Forms.ToolStripSeparator toolStripMenuItem3;
         private System.Windows.Forms.ToolStripMenuItem checkForUpdatesToolStripMenuItem;
-        private System.Windows.Forms.ToolStripMenuItem viewLogToolStripMenuItem;
         private System.Windows.Forms.ToolStripMenuItem chkOtherSettings_BackupCompletedNotifications;
         private System.Windows.Forms.Timer ServiceTimer;
         private System.Windows.Forms.Timer MessageCheckTimer;
@@ -3069,7 +3057,6 @@ namespace Fenriro.Manager
             this.toolStripMenuItem1 = new System.Windows.Forms.ToolStripSeparator();
             this.enterYourLicenseKeyToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             this.checkForUpdatesToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
-            this.viewLogToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             this.btnOtherSettings = new System.Windows.Forms.ToolStripMenuItem();
             this.chkOtherSettings_StartAutomatically = new System.Windows.Forms.ToolStripMenuItem();
             this.chkOtherSettings_BackupCompletedNotifications = new System.Windows.Forms.ToolStripMenuItem();
@@ -3153,7 +3140,6 @@ namespace Fenriro.Manager
             this.toolStripMenuItem1,
             this.enterYourLicenseKeyToolStripMenuItem,
             this.checkForUpdatesToolStripMenuItem,
-            this.viewLogToolStripMenuItem,
             this.btnOtherSettings,
             this.toolStripMenuItem2,
             this.btnExit});
@@ -3251,13 +3237,6 @@ namespace Fenriro.Manager
             this.checkForUpdatesToolStripMenuItem.Size = new System.Drawing.Size(303, 22);
             this.checkForUpdatesToolStripMenuItem.Text = "Check For Online Updates";
             this.checkForUpdatesToolStripMenuItem.Click += new System.EventHandler(this.checkForUpdatesToolStripMenuItem_Click);
-            // 
-            // viewLogToolStripMenuItem
-            // 
-            this.viewLogToolStripMenuItem.Name = "viewLogToolStripMenuItem";
-            this.viewLogToolStripMenuItem.Size = new System.Drawing.Size(303, 22);
-            this.viewLogToolStripMenuItem.Text = "View Log...";
-            this.viewLogToolStripMenuItem.Click += new System.EventHandler(this.viewLogToolStripMenuItem_Click);
             // 
             // btnOtherSettings
             // 
