@@ -504,14 +504,9 @@ namespace Fenriro.Interface
                                     {
                                         string shortFolderName = WhCopyUtilities.PathGetFileName(d);
                                         FolderBrowserItem item = new FolderBrowserItem(this);
-                                        // Maps the path under Latest back to a source path. The
-                                        // Latest root is stripped and the drive colon put back
-                                        // after the first character. For example,
-                                        // "<root>\C\Docs\a" becomes "C:\Docs\a". This relies on
-                                        // the source path starting with a single drive letter,
-                                        // matching the Replace(":", "") used to build
-                                        // backupLatestFolderDir.
-                                        item.FilePath = d.Replace(sLatestDir + "\\", "").Insert(1, ":");
+                                        // The source path of the folder: the folder shown plus
+                                        // its name, as in the other modes.
+                                        item.FilePath = WhCopyUtilities.AddFinalSlashToCopyOfPath(UISystemController.ActiveSourcePath) + shortFolderName;
                                         item.FileName = shortFolderName;
                                         item.FileType = FileType.Folder;
                                         // Same prefix as in Current mode, so the later check for
@@ -532,7 +527,7 @@ namespace Fenriro.Interface
                                         {
                                             string shortFileName = WhCopyUtilities.PathGetFileName(f);
                                             FolderBrowserItem item = new FolderBrowserItem(this);
-                                            item.FilePath = f.Replace(sLatestDir + "\\", "").Insert(1, ":");
+                                            item.FilePath = WhCopyUtilities.AddFinalSlashToCopyOfPath(UISystemController.ActiveSourcePath) + shortFileName;
                                             item.FileName = shortFileName;
                                             if (shortFileName.Contains("."))
                                             {
@@ -771,7 +766,7 @@ namespace Fenriro.Interface
         {
             try
             {
-                string nextFolder = WhCopyUtilities.PathGetDirectoryName(UISystemController.ActiveSourcePath);
+                string nextFolder = WhCopyUtilities.PathGetDirectoryName(WhCopyUtilities.RemoveFinalSlashFromPath(UISystemController.ActiveSourcePath));
                 
                 // Going up is allowed only while the parent, with its trailing slash, still lies
                 // under the active module's include path. Otherwise control returns to the module

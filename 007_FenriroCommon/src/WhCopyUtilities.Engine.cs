@@ -180,11 +180,11 @@ namespace Fenriro.Common
 
         /// <summary>
         /// The Latest copy of an include: its LatestDestPath plus the include path after its
-        /// first '\'.
+        /// root, the first '\' or '/' ("C:\" or "/").
         /// </summary>
         private static string LatestPathOf(XMLInclude Include)
         {
-            return AddFinalSlashToPath(Include.LatestDestPath) + Include.Path.Substring(Include.Path.IndexOf('\\') + 1);
+            return AddFinalSlashToPath(Include.LatestDestPath) + Include.Path.Substring(Include.Path.IndexOfAny(new[] { '\\', '/' }) + 1);
         }
 
         /// <summary>

@@ -170,7 +170,7 @@ namespace Fenriro.Engine
 								// The drive part is dropped. For example, LatestDestPath
 								// "X:\Bk\Latest\C" with Path "C:\Users\Docs" gives
 								// "X:\Bk\Latest\C\Users\Docs".
-								string latestPath			= include.LatestDestPath + (include.LatestDestPath.EndsWith("\\") ? "" : "\\") + include.Path.Substring(include.Path.IndexOf('\\') + 1);
+								string latestPath			= include.LatestDestPath + (include.LatestDestPath.EndsWith("\\") ? "" : "\\") + include.Path.Substring(include.Path.IndexOfAny(new[] { '\\', '/' }) + 1);
 								
 								// Check source and Latest for this drive
 								try
@@ -430,7 +430,7 @@ namespace Fenriro.Engine
 										// added.
 										string checkPath	= XMLFileUtilities.GetUpperDestPath(this.InternalModule.IncludeList[0], this.InternalModule.SpecialFolder) + "\\" + FileNames.Default.LATEST_DIR + "\\";
 										checkPath			= checkPath + includeCheck.Path.Substring(0, 1) + "\\";
-										checkPath			= checkPath + includeCheck.Path.Substring(includeCheck.Path.IndexOf("\\") + 1) + (includeCheck.Path.EndsWith("\\") ? "" : "\\");
+										checkPath			= checkPath + includeCheck.Path.Substring(includeCheck.Path.IndexOfAny(new[] { '\\', '/' }) + 1) + (includeCheck.Path.EndsWith("\\") ? "" : "\\");
 										LOG(Verb.High, "Adding exception: " + checkPath);
 										AddNewException(ref exceptions, checkPath);
 									}

@@ -79,10 +79,10 @@ namespace Fenriro.Engine
                     }
                     if (NewLatestDest != "")
                     {
-                        // The part of the key up to and including its first backslash is removed.
+                        // The part of the key up to and including its first '\' or '/' is removed.
                         // The rest is added below the include's latest path. For example,
                         // "C:\Docs\a.txt" becomes "<latest>\Docs\a.txt".
-                        NewLatestDest = WhCopyUtilities.AddFinalSlashToPath(NewLatestDest) + pair.Key.Substring(pair.Key.IndexOf('\\') + 1);
+                        NewLatestDest = WhCopyUtilities.AddFinalSlashToPath(NewLatestDest) + pair.Key.Substring(pair.Key.IndexOfAny(new[] { '\\', '/' }) + 1);
                         // The history path mirrors the latest path, with the latest root replaced
                         // by the history root.
                         NewHistoryDest = NewLatestDest.Replace(PurePathToLatest, PurePathToHistory);
@@ -124,7 +124,7 @@ namespace Fenriro.Engine
                                         // Builds the directory's old location in latest from
                                         // OldName. Both paths have their trailing slash removed so
                                         // they can be compared.
-                                        CurrentLatestDest = WhCopyUtilities.AddFinalSlashToPath(CurrentLatestDest) + pair.Value.OldName.Substring(pair.Value.OldName.IndexOf('\\') + 1);
+                                        CurrentLatestDest = WhCopyUtilities.AddFinalSlashToPath(CurrentLatestDest) + pair.Value.OldName.Substring(pair.Value.OldName.IndexOfAny(new[] { '\\', '/' }) + 1);
                                         CurrentLatestDest = WhCopyUtilities.RemoveFinalSlashFromPath(CurrentLatestDest);
                                         NewLatestDest = WhCopyUtilities.RemoveFinalSlashFromPath(NewLatestDest);
                                         // If the old directory is not in latest, there is nothing

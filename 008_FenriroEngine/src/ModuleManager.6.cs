@@ -492,9 +492,9 @@ namespace Fenriro.Engine
                                     // The destination mirrors the source without its drive. For
                                     // example, "C:\Users\a" under LatestDestPath
                                     // "E:\Backup\Latest" becomes "E:\Backup\Latest\Users\a".
-                                    // Everything up to and including the first backslash is
+                                    // Everything up to and including the first '\' or '/' is
                                     // dropped.
-                                    UncommittedPath += operation.Path.Substring(operation.Path.IndexOf('\\') + 1);
+                                    UncommittedPath += operation.Path.Substring(operation.Path.IndexOfAny(new[] { '\\', '/' }) + 1);
 
                                     List<string> exceptionsUncommitted = new List<string>();
                                     foreach (string s in operation.Exception_Pattern)
@@ -504,7 +504,7 @@ namespace Fenriro.Engine
                                         // same way as the include path. Revert can then leave
                                         // those excluded subfolders alone when it removes the
                                         // uncommitted include.
-                                        UncommittedPathException += s.Substring(s.IndexOf('\\') + 1);
+                                        UncommittedPathException += s.Substring(s.IndexOfAny(new[] { '\\', '/' }) + 1);
 
                                         exceptionsUncommitted.Add(UncommittedPathException);
                                     }
@@ -569,7 +569,7 @@ namespace Fenriro.Engine
                                     // The destination path is built as in the first loop, so each
                                     // copy lands where the BackupStarted entry said it would.
                                     string DestPathTVO = operation.LatestDestPath + (operation.LatestDestPath.EndsWith("\\") ? "" : "\\");
-                                    DestPathTVO += operation.Path.Substring(operation.Path.IndexOf('\\') + 1);
+                                    DestPathTVO += operation.Path.Substring(operation.Path.IndexOfAny(new[] { '\\', '/' }) + 1);
     
                                     LOG(ModuleManager.Verb.High, "Copying " + operation.Path + " recursively with exceptions to " + DestPathTVO);
 
@@ -834,7 +834,7 @@ namespace Fenriro.Engine
 
                                         string DestPathTVO = WhCopyUtilities.AddFinalSlashToPath(operation.LatestDestPath);
                                         DestPathTVO += operation.Path.Substring(
-                                                                operation.Path.IndexOf('\\') + 1);
+                                                                operation.Path.IndexOfAny(new[] { '\\', '/' }) + 1);
 
                                         LOG(ModuleManager.Verb.High, "TVO path: " + operation.Path + ", Destination path: " + DestPathTVO);
 
@@ -979,7 +979,7 @@ namespace Fenriro.Engine
                                         LOG(ModuleManager.Verb.High, "Processing: " + operation.Operation.ToString() + ", " + operation.Path + ", " + operation.LatestDestPath + ", " + exceptionPatternTemp2);
 
                                         string DestPathTVO2 = operation.LatestDestPath + (operation.LatestDestPath.EndsWith("\\") ? "" : "\\");
-                                        DestPathTVO2 += operation.Path.Substring(operation.Path.IndexOf('\\') + 1);
+                                        DestPathTVO2 += operation.Path.Substring(operation.Path.IndexOfAny(new[] { '\\', '/' }) + 1);
                                         LOG(ModuleManager.Verb.High, "TVO path: " + operation.Path + ", Destination path: " + DestPathTVO2);
 
                                         // The exclude that matches this pattern decides whether

@@ -461,8 +461,8 @@ namespace Fenriro.SystemController
         /// Maps an included source path into the backup tree. The drive letter becomes a folder:
         /// "C:\Data\a.txt" in module "Mail" becomes
         /// &lt;global&gt;\Mail\&lt;LATEST_DIR&gt;\C\Data\a.txt. With History set, the result is
-        /// under HISTORY_DIR and PathToLatest holds the matching LATEST_DIR path. This assumes
-        /// xInclude.Path starts with a letter, a colon and a backslash.
+        /// under HISTORY_DIR and PathToLatest holds the matching LATEST_DIR path. A mount point path
+        /// such as "/data/x" becomes &lt;global&gt;\Mail\&lt;LATEST_DIR&gt;\/\data/x.
         /// </summary>
         public string ConvertPathForRestore(XMLInclude xInclude, string ModuleName, bool History, ref string PathToLatest)
         {
@@ -472,17 +472,17 @@ namespace Fenriro.SystemController
             {
                 PathToLatest = strPath + FileNames.Default.LATEST_DIR + @"\";
                 strPath = strPath + FileNames.Default.HISTORY_DIR + @"\";
-                // The path after its first '\' (after "C:\", or all of a mount point path), as the
+                // The path after its root, the first '\' or '/' ("C:\" or "/"), as the
                 // engine lays it out in Latest.
                 PathToLatest = PathToLatest + xInclude.Path.Substring(0, 1) + @"\";
-                PathToLatest = PathToLatest + xInclude.Path.Substring(xInclude.Path.IndexOf('\\') + 1);
+                PathToLatest = PathToLatest + xInclude.Path.Substring(xInclude.Path.IndexOfAny(new[] { '\\', '/' }) + 1);
             }
             else
             {
                 strPath = strPath + FileNames.Default.LATEST_DIR + @"\";
             }
             strPath = strPath + xInclude.Path.Substring(0, 1) + @"\";
-            strPath += xInclude.Path.Substring(xInclude.Path.IndexOf('\\') + 1);
+            strPath += xInclude.Path.Substring(xInclude.Path.IndexOfAny(new[] { '\\', '/' }) + 1);
             return strPath;
         }
         /// <summary>

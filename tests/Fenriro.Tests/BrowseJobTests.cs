@@ -1,0 +1,226 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using Fenriro.Common;
+using Fenriro.Interface;
+using Fenriro.UICommon;
+using Fenriro.Manager.ControlPanel;
+using Fenriro.SystemController;
+using Xunit;
+
+namespace Fenriro.Tests
+{
+    /// <summary>
+    /// Browse and restore (jobs 10 and 11) on a backup the real engine made, with the browser
+    /// opened as the manager opens it.
+    /// </summary>
+    [Collection("Master path")]
+    public class BrowseJobTests : IClassFixture<JobFixture>
+    {
+        private static SystemController.SystemController SC
+        {
+            get { return JobFixture.SC; }
+        }
+
+        private readonly JobFixture fixture;
+
+        public BrowseJobTests(JobFixture fixture)
+        {
+            this.fixture = fixture;
+            Assert.Equal(Definitions.ReturnResult.SUCCESS, fixture.Result);
+        }
+
+        /// <summary>Waits, polling the engine as the manager does and keeping the windows alive.</summary>
+        private static void Until(Func<bool> done, int seconds, string what = null)
+        {
+            for (int i = 0; i < seconds * 20 && !done(); i++)
+            {
+                Thread.Sleep(50);
+                Application.DoEvents();
+                if (i % 5 == 0) SC.PollStatus();
+            }
+            Assert.True(done(), what);
+        }
+
+        private static void Pump(double seconds)
+        {
+            for (DateTime until = DateTime.Now.AddSeconds(seconds); DateTime.Now < until; Thread.Sleep(20)) Application.DoEvents();
+        }
+
+        /// <summary>
+        /// One module of the given folders, each with a text file, a picture, a Word file, a web
+        /// page and a subfolder, added as the setup wizard adds them (a final '\' on each) and
+        /// backed up once with Backup Now.
+        /// </summary>
+        private XMLModule Backup(string name, params string[] folders)
+        {
+            XMLModule module = new XMLModule();
+            module.ModuleName = name;
+            module.Frequency = Definitions.Frequencies.MANUAL;
+            foreach (string folder in folders)
+            {
+                string source = Directory.CreateDirectory(Path.Combine(fixture.Root, folder)).FullName;
+                File.WriteAllText(Path.Combine(source, "notes.txt"), "notes of " + folder);
+                using (Bitmap picture = new Bitmap(300, 200)) picture.Save(Path.Combine(source, "pic.png"), ImageFormat.Png);
+                using (ZipArchive package = ZipFile.Open(Path.Combine(source, "letter.docx"), ZipArchiveMode.Create))
+                using (StreamWriter part = new StreamWriter(package.CreateEntry("docProps/app.xml").Open()))
+                    part.Write("<Properties><Pages>2</Pages></Properties>");
+                File.WriteAllText(Path.Combine(source, "page.htm"), "<html><body><h1>" + folder + "</h1></body></html>");
+                Directory.CreateDirectory(Path.Combine(source, "sub"));
+                File.WriteAllText(Path.Combine(source, "sub", "b.txt"), "sub of " + folder);
+                module.IncludeList.Add(new XMLInclude { Path = WhCopyUtilities.AddFinalSlashToPath(source) });
+            }
+            MessageEventArgs message;
+            Assert.Equal(Definitions.ReturnResult.SUCCESS, SC.AddModule(ref module, true, out message));
+            Assert.Equal(Definitions.ReturnResult.SUCCESS, SC.StartModule(new List<string> { name }, out message));
+            Until(() => { lock (fixture.Enabled) return fixture.Enabled.Contains(name); }, 30);
+            Assert.Equal(Definitions.ReturnResult.SUCCESS, SC.StartSnapshot(name, true, out message));
+            Until(() => Snapshots(name).Count == 1 && !SC.IsAnyModuleBusy(), 60);
+            return SC.GetModuleList().Single(m => m.ModuleName == name);
+        }
+
+        private static List<XMLResults> Snapshots(string name)
+        {
+            XMLResultsCollection results;
+            SC.GetSnapshotList(out results, name, -1);
+            return results.ResultsList.Where(r => r.SnapshotResult == Definitions.OperationResults.SUCCESS).ToList();
+        }
+
+        private static string[] Listed()
+        {
+            return UISystemController.FolderBrowserControl.ListView.Items.Cast<ListViewItem>().Select(i => i.Text).ToArray();
+        }
+
+        /// <summary>The browser as the tray's Browse opens it: the control panel in browser mode.</summary>
+        private static frmControlPanel OpenBrowser(out LannotoBrowserControl browser)
+        {
+            frmControlPanel form = new frmControlPanel(true);
+            form.Show();
+            // The folder menu loads on the browser's start timer, a second after it opens.
+            Pump(1.5);
+            browser = form.Controls.OfType<LannotoBrowserControl>().Single();
+            return form;
+        }
+
+        /// <summary>A part of the browser that it draws itself, so no control shows it.</summary>
+        private static T Part<T>(object owner, string name)
+        {
+            return (T)owner.GetType().GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(owner);
+        }
+
+        /// <summary>The folders of the browser's folder menu.</summary>
+        private static List<TopLevelFolderItem> Folders(LannotoBrowserControl browser)
+        {
+            return Part<List<TopLevelFolderItem>>(Part<TopLevelFolderMenu>(browser, "topLevelMenuControl"), "topLevelFolders");
+        }
+
+        /// <summary>Picks the folder of the menu, as a click on it does.</summary>
+        private static void Pick(LannotoBrowserControl browser, XMLInclude folder)
+        {
+            TopLevelFolderItem item = Folders(browser).Single(f => f.FolderPath == folder.Path);
+            browser.ToggleTopLevelFolder(item.Module, item.Include, true, false);
+            Until(() => UISystemController.ActiveUIMode == Fenriro.Interface.Mode.FolderBrowser, 5);
+        }
+
+        /// <summary>Picks an item of a list and clicks an entry of the list's menu.</summary>
+        private static void Click(ListView list, Func<ListViewItem, bool> item, string menu)
+        {
+            list.SelectedItems.Clear();
+            list.Items.Cast<ListViewItem>().Single(item).Selected = true;
+            list.ContextMenuStrip.Items[menu].PerformClick();
+        }
+
+        private static void Click(string item, string menu)
+        {
+            Click(UISystemController.FolderBrowserControl.ListView, i => i.Text == item, menu);
+        }
+
+        /// <summary>
+        /// Answers the restore dialog when it opens: overwrite, into Folder, or to the original
+        /// place when Folder is null. Other windows that open (messages) are closed and their
+        /// titles kept in Closed.
+        /// </summary>
+        private readonly List<string> Closed = new List<string>();
+
+        private void Answer(string Folder)
+        {
+            System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 100 };
+            timer.Tick += delegate
+            {
+                foreach (Form open in Application.OpenForms.Cast<Form>().Where(f => f.Modal && !(f is frmWhRestoreDialogBox)).ToList())
+                {
+                    Closed.Add(open.Text);
+                    open.Close();
+                }
+                Form box = Application.OpenForms.OfType<frmWhRestoreDialogBox>().FirstOrDefault();
+                if (box == null) return;
+                timer.Dispose();
+                if (Folder != null)
+                {
+                    ((RadioButton)box.Controls.Find("rdoOther", true)[0]).Checked = true;
+                    box.Controls.Find("txtDestination", true)[0].Text = Folder;
+                }
+                ((CheckBox)box.Controls.Find("chkOverwrite", true)[0]).Checked = true;
+                ((Button)box.Controls.Find("btnOK", true)[0]).PerformClick();
+            };
+            timer.Start();
+        }
+
+        /// <summary>Where the engine keeps the newest copy of a source file of the module.</summary>
+        private string LatestCopy(string name, string file)
+        {
+            return Path.Combine(fixture.Backup, ProductBrandManager.ROOT_DEST, SC.GetProcessName() + "_" + SC.GetProcessID(), name, "Latest") + file;
+        }
+
+        [Fact]
+        public void BrowseShowsTheFoldersTimelineFilesAndPreviews()
+        {
+            XMLModule module = Backup("Browse", "Docs");
+            string source = Path.Combine(fixture.Root, "Docs");
+            File.WriteAllText(Path.Combine(source, "new.txt"), "new");
+            MessageEventArgs message;
+            Assert.Equal(Definitions.ReturnResult.SUCCESS, SC.StartSnapshot("Browse", true, out message));
+            Until(() => Snapshots("Browse").Count == 2 && !SC.IsAnyModuleBusy(), 60);
+            LannotoBrowserControl browser;
+            using (frmControlPanel form = OpenBrowser(out browser))
+            {
+                Assert.Equal(new[] { "Browse" + module.IncludeList[0].Path }, Folders(browser).Where(f => f.ModuleName == "Browse").Select(f => f.FolderName + f.FolderPath));
+                Pick(browser, module.IncludeList[0]);
+                Assert.Equal(new[] { "sub", "letter.docx", "new.txt", "notes.txt", "page.htm", "pic.png" }, Listed());
+
+                // The timeline: the backup before the new file, picked, holds the folder as it was.
+                List<SliderItemStub> items = UISystemController.SliderControl.SliderItems.Where(s => s.Snapshot != null).ToList();
+                Assert.Equal(Snapshots("Browse").Select(r => r.SnapshotTime).OrderByDescending(t => t), items.Select(s => s.Snapshot.SnapshotTime));
+                items[1].InstantiatedSliderItem.FireItemSelectedEvent();
+                Assert.Equal(ActiveModeType.History, UISystemController.ActiveMode);
+                Assert.Equal(new[] { "sub", "letter.docx", "notes.txt", "page.htm", "pic.png" }, Listed());
+                items[0].InstantiatedSliderItem.FireItemSelectedEvent();
+
+                Click("sub", "mnuPreview");
+                Assert.Equal(new[] { "b.txt" }, Listed());
+                Assert.Equal(module.IncludeList[0].Path + "sub\\", UISystemController.ActiveSourcePath);
+                ((ToolStrip)UISystemController.FolderBrowserControl.Controls["tsButtons"]).Items["btnBack"].PerformClick();
+
+                FilePreview preview = Part<FilePreview>(browser, "filePreviewControl");
+                foreach (string file in new[] { "notes.txt", "pic.png", "letter.docx", "page.htm" })
+                {
+                    Click(file, "mnuPreview");
+                    Until(() => preview.PreviewLoaded && preview.FilePath == LatestCopy("Browse", Path.Combine(source, file)), 15, file);
+                    // It fades in before the next one.
+                    Pump(0.5);
+                    // A web page needs a web engine, which Mono lacks here: the preview's own
+                    // "no preview" picture comes back after its wait.
+                    Assert.True(file == "page.htm" || preview.BitmapImage.Width > 100, file);
+                    Assert.Equal(file == "letter.docx" ? 2 : 1, preview.NumberOfPages);
+                }
+                form.DisposeControls();
+            }
+        }
+    }
+}
