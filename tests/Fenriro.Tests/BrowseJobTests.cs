@@ -120,9 +120,20 @@ namespace Fenriro.Tests
             return Part<List<TopLevelFolderItem>>(Part<TopLevelFolderMenu>(browser, "topLevelMenuControl"), "topLevelFolders");
         }
 
-        /// <summary>Picks the folder of the menu, as a click on it does.</summary>
+        /// <summary>Picks the folder of the menu, as a click on it does, going Home to the menu first.</summary>
         private static void Pick(LannotoBrowserControl browser, XMLInclude folder)
         {
+            if (UISystemController.ActiveUIMode == Fenriro.Interface.Mode.FilePreview)
+            {
+                // As the Home button of the preview does.
+                Part<FilePreview>(browser, "filePreviewControl").ExitToHome = true;
+                Part<FilePreview>(browser, "filePreviewControl").FadeOut();
+            }
+            if (UISystemController.ActiveUIMode == Fenriro.Interface.Mode.FolderBrowser)
+            {
+                ((ToolStrip)UISystemController.FolderBrowserControl.Controls["tsButtons"]).Items["btnHome"].PerformClick();
+            }
+            Until(() => UISystemController.ActiveUIMode == Fenriro.Interface.Mode.ModuleMenu, 5);
             TopLevelFolderItem item = Folders(browser).Single(f => f.FolderPath == folder.Path);
             browser.ToggleTopLevelFolder(item.Module, item.Include, true, false);
             Until(() => UISystemController.ActiveUIMode == Fenriro.Interface.Mode.FolderBrowser, 5);
@@ -143,24 +154,27 @@ namespace Fenriro.Tests
 
         /// <summary>
         /// Answers the restore dialog when it opens: overwrite, into Folder, or to the original
-        /// place when Folder is null. Other windows that open (messages) are closed and their
-        /// titles kept in Closed.
+        /// place when Folder is null. A message that opens instead is closed and its title kept
+        /// in Closed.
         /// </summary>
         private readonly List<string> Closed = new List<string>();
 
         private void Answer(string Folder)
         {
+            // A restore waits for the one before it: the browser refuses one while any is busy.
+            Until(() => !SC.IsAnyModuleBusy(), 30);
             System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 100 };
             timer.Tick += delegate
             {
-                foreach (Form open in Application.OpenForms.Cast<Form>().Where(f => f.Modal && !(f is frmWhRestoreDialogBox)).ToList())
-                {
-                    Closed.Add(open.Text);
-                    open.Close();
-                }
-                Form box = Application.OpenForms.OfType<frmWhRestoreDialogBox>().FirstOrDefault();
+                Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal);
                 if (box == null) return;
                 timer.Dispose();
+                if (!(box is frmWhRestoreDialogBox))
+                {
+                    Closed.Add(box.Text);
+                    box.Close();
+                    return;
+                }
                 if (Folder != null)
                 {
                     ((RadioButton)box.Controls.Find("rdoOther", true)[0]).Checked = true;
@@ -219,6 +233,88 @@ namespace Fenriro.Tests
                     Assert.True(file == "page.htm" || preview.BitmapImage.Width > 100, file);
                     Assert.Equal(file == "letter.docx" ? 2 : 1, preview.NumberOfPages);
                 }
+                form.DisposeControls();
+            }
+        }
+
+        [Fact]
+        public void RestoreFromTheBrowserAndTheFoldersReviewGivesBackTheSnapshotsBytes()
+        {
+            XMLModule module = Backup("Restore", "Kept");
+            string source = Path.Combine(fixture.Root, "Kept");
+            File.WriteAllText(Path.Combine(source, "sub", "b.txt"), "changed");
+            File.Delete(Path.Combine(source, "notes.txt"));
+            string elsewhere = Path.Combine(fixture.Root, "Elsewhere");
+            LannotoBrowserControl browser;
+            using (frmControlPanel form = OpenBrowser(out browser))
+            {
+                // The browser: a file to its place, a folder into another folder.
+                Pick(browser, module.IncludeList[0]);
+                Click("sub", "mnuPreview");
+                Answer(null);
+                Click("b.txt", "mnuRestore");
+                Until(() => File.ReadAllText(Path.Combine(source, "sub", "b.txt")) == "sub of Kept", 30);
+                ((ToolStrip)UISystemController.FolderBrowserControl.Controls["tsButtons"]).Items["btnBack"].PerformClick();
+                Answer(elsewhere);
+                Click("sub", "mnuRestore");
+                Until(() => File.Exists(Path.Combine(elsewhere, "sub", "b.txt")), 30);
+                Assert.Equal(File.ReadAllBytes(LatestCopy("Restore", Path.Combine(source, "sub", "b.txt"))), File.ReadAllBytes(Path.Combine(source, "sub", "b.txt")));
+                Assert.Equal(File.ReadAllBytes(LatestCopy("Restore", Path.Combine(source, "sub", "b.txt"))), File.ReadAllBytes(Path.Combine(elsewhere, "sub", "b.txt")));
+
+                // The manager's folders review: the whole folder to its place and elsewhere.
+                form.ToggleBrowser();
+                ((Fenriro.Manager.ControlPanel.MenuControls.MenuItem)form.Controls.Find("mnuFolders", true)[0]).FireButtonClicked();
+                ListView folders = (ListView)form.Controls.Find("lstFolders", true)[0];
+                Answer(null);
+                Click(folders, i => (string)i.Tag == module.IncludeList[0].Path, "restoreFolderToolStripMenuItem");
+                Until(() => File.Exists(Path.Combine(source, "notes.txt")), 30);
+                Answer(elsewhere);
+                Click(folders, i => (string)i.Tag == module.IncludeList[0].Path, "restoreFolderToolStripMenuItem");
+                Until(() => File.Exists(Path.Combine(elsewhere, "Kept", "notes.txt")), 30);
+                Assert.Equal(File.ReadAllBytes(LatestCopy("Restore", Path.Combine(source, "notes.txt"))), File.ReadAllBytes(Path.Combine(source, "notes.txt")));
+                Assert.Equal(File.ReadAllBytes(LatestCopy("Restore", Path.Combine(source, "pic.png"))), File.ReadAllBytes(Path.Combine(elsewhere, "Kept", "pic.png")));
+                Assert.Empty(Closed);
+                form.DisposeControls();
+            }
+        }
+
+        [Fact]
+        public void TwoFoldersOfOneModuleKeepTheirOwnFiles()
+        {
+            XMLModule module = Backup("Pair", "One", "Two");
+            LannotoBrowserControl browser;
+            using (frmControlPanel form = OpenBrowser(out browser))
+            {
+                FilePreview preview = Part<FilePreview>(browser, "filePreviewControl");
+                foreach (string folder in new[] { "One", "Two" })
+                {
+                    Pick(browser, module.IncludeList.Single(i => i.Path.Contains(folder)));
+                    Click("notes.txt", "mnuPreview");
+                    Until(() => preview.PreviewLoaded && preview.FilePath == LatestCopy("Pair", Path.Combine(fixture.Root, folder, "notes.txt")), 15);
+                    Assert.Equal("notes of " + folder, File.ReadAllText(preview.FilePath));
+                    Pump(0.5);
+                }
+                form.DisposeControls();
+            }
+        }
+
+        [Fact]
+        public void RestoreInTheOnMyPCViewIsTurnedAwayAndNothingIsRestored()
+        {
+            XMLModule module = Backup("Now", "Live");
+            string notes = Path.Combine(fixture.Root, "Live", "notes.txt");
+            File.WriteAllText(notes, "changed");
+            LannotoBrowserControl browser;
+            using (frmControlPanel form = OpenBrowser(out browser))
+            {
+                Pick(browser, module.IncludeList[0]);
+                UISystemController.SliderControl.SliderItems.Single(s => s.Snapshot == null && s.Mode == ActiveModeType.Current).InstantiatedSliderItem.FireItemSelectedEvent();
+                Answer(null);
+                Click("notes.txt", "mnuRestore");
+
+                Assert.Equal(new[] { "You are currently viewing the 'Right Now' version of this Folder / File." }, Closed);
+                Until(() => !SC.IsAnyModuleBusy(), 10);
+                Assert.Equal("changed", File.ReadAllText(notes));
                 form.DisposeControls();
             }
         }
