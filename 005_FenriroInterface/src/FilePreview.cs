@@ -1085,7 +1085,7 @@ namespace Fenriro.Interface
         {
             if (UISystemController.FolderBrowser.GetPreviousFile())
             {
-                LoadFilePreview();
+                LoadFilePreview(UISystemController.ActiveSourceFilePath);
             }
         }
 
@@ -1093,7 +1093,7 @@ namespace Fenriro.Interface
         {
             if (UISystemController.FolderBrowser.GetNextFile())
             {
-                LoadFilePreview();
+                LoadFilePreview(UISystemController.ActiveSourceFilePath);
             }
         }
 

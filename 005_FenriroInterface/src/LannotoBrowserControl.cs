@@ -409,9 +409,9 @@ namespace Fenriro.Interface
 
 					//START RESTORE!
 					Definitions.ReturnResult restoreResult = SystemController.SystemController.Instance.RestoreModule(UISystemController.ActiveModule.ModuleName, rParameters, ref mea);
-					// Only ACTION_ACCEPTED shows the follow-up dialog built from mea. Any other
-					// result returns without a message here.
-					if (restoreResult == Definitions.ReturnResult.ACTION_ACCEPTED)
+					// A refused restore shows the controller's message, as the folder list's
+					// Restore does; an accepted one (no message) returns quietly.
+					if (restoreResult == Definitions.ReturnResult.ERROR)
 					{
 						frmWhDialogBox dlg = new frmWhDialogBox(mea);
 						dlg.ShowDialog(this);
@@ -568,7 +568,7 @@ namespace Fenriro.Interface
 								rPars.OverWrite = true;
 								rParameters.Add(rPars);
 								MessageEventArgs mea = null;
-								if (SystemController.SystemController.Instance.RestoreModule(UISystemController.ActiveModule.ModuleName, rParameters, ref mea) == Definitions.ReturnResult.ACTION_ACCEPTED)
+								if (SystemController.SystemController.Instance.RestoreModule(UISystemController.ActiveModule.ModuleName, rParameters, ref mea) == Definitions.ReturnResult.ERROR)
 								{
 									frmWhDialogBox dlg = new frmWhDialogBox(mea);
 									dlg.ShowDialog(this);

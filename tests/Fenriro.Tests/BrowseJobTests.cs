@@ -147,6 +147,21 @@ namespace Fenriro.Tests
             list.ContextMenuStrip.Items[menu].PerformClick();
         }
 
+        /// <summary>Clicks the button of the browser's task box whose label starts with Label.</summary>
+        private static void ClickTaskBox(string label)
+        {
+            Fenriro.Interface.Controls.Button button;
+            for (int y = 0; y < 1000; y += 4)
+            {
+                if (UISystemController.MainTaskBox.HitTest(new Point(80, y), out button, false) && button != null && button.Label.StartsWith(label))
+                {
+                    UISystemController.MainTaskBox.HitTest(new Point(80, y), out button, true);
+                    return;
+                }
+            }
+            Assert.True(false, label);
+        }
+
         private static void Click(string item, string menu)
         {
             Click(UISystemController.FolderBrowserControl.ListView, i => i.Text == item, menu);
@@ -221,17 +236,23 @@ namespace Fenriro.Tests
                 Assert.Equal(module.IncludeList[0].Path + "sub\\", UISystemController.ActiveSourcePath);
                 ((ToolStrip)UISystemController.FolderBrowserControl.Controls["tsButtons"]).Items["btnBack"].PerformClick();
 
+                // Previews: the first file opened from the list, the others with Next File.
                 FilePreview preview = Part<FilePreview>(browser, "filePreviewControl");
-                foreach (string file in new[] { "notes.txt", "pic.png", "letter.docx", "page.htm" })
+                Click("letter.docx", "mnuPreview");
+                foreach (string file in new[] { "letter.docx", "new.txt", "notes.txt", "page.htm", "pic.png" })
                 {
-                    Click(file, "mnuPreview");
+                    if (file != "letter.docx")
+                    {
+                        Fenriro.Interface.Controls.Button next = Part<Fenriro.Interface.Controls.Button>(preview, "btnNext");
+                        preview.HitTest(new Point(next.Left + next.Width / 2, next.Top + next.Height / 2), true);
+                    }
                     Until(() => preview.PreviewLoaded && preview.FilePath == LatestCopy("Browse", Path.Combine(source, file)), 15, file);
-                    // It fades in before the next one.
-                    Pump(0.5);
                     // A web page needs a web engine, which Mono lacks here: the preview's own
                     // "no preview" picture comes back after its wait.
                     Assert.True(file == "page.htm" || preview.BitmapImage.Width > 100, file);
                     Assert.Equal(file == "letter.docx" ? 2 : 1, preview.NumberOfPages);
+                    // It fades in before the next one.
+                    Pump(0.5);
                 }
                 form.DisposeControls();
             }
@@ -248,13 +269,16 @@ namespace Fenriro.Tests
             LannotoBrowserControl browser;
             using (frmControlPanel form = OpenBrowser(out browser))
             {
-                // The browser: a file to its place, a folder into another folder.
+                // The browser: a file seen in preview to its place with the Restore button, a
+                // folder of the list into another folder with its menu's Restore.
                 Pick(browser, module.IncludeList[0]);
                 Click("sub", "mnuPreview");
+                Click("b.txt", "mnuPreview");
+                Pump(1);
                 Answer(null);
-                Click("b.txt", "mnuRestore");
+                ClickTaskBox("Restore");
                 Until(() => File.ReadAllText(Path.Combine(source, "sub", "b.txt")) == "sub of Kept", 30);
-                ((ToolStrip)UISystemController.FolderBrowserControl.Controls["tsButtons"]).Items["btnBack"].PerformClick();
+                Pick(browser, module.IncludeList[0]);
                 Answer(elsewhere);
                 Click("sub", "mnuRestore");
                 Until(() => File.Exists(Path.Combine(elsewhere, "sub", "b.txt")), 30);
