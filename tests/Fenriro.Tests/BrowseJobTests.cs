@@ -80,6 +80,7 @@ namespace Fenriro.Tests
             Assert.Equal(Definitions.ReturnResult.SUCCESS, SC.AddModule(ref module, true, out message));
             Assert.Equal(Definitions.ReturnResult.SUCCESS, SC.StartModule(new List<string> { name }, out message));
             Until(() => { lock (fixture.Enabled) return fixture.Enabled.Contains(name); }, 30);
+            Until(() => !SC.IsAnyModuleBusy(), 30);
             Assert.Equal(Definitions.ReturnResult.SUCCESS, SC.StartSnapshot(name, true, out message));
             Until(() => Snapshots(name).Count == 1 && !SC.IsAnyModuleBusy(), 60);
             return SC.GetModuleList().Single(m => m.ModuleName == name);

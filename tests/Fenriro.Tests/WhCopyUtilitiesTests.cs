@@ -80,13 +80,15 @@ namespace Fenriro.Tests
             bool stopped = false;
 
             Assert.Equal(5300, FirstBackup(ref stopped));
+            // Latest keeps the include below its root: "/tmp/x\src" at latest\tmp/x\src.
+            string kept = latest + "\\" + root.Substring(1), keptHistory = history + "\\" + root.Substring(1);
 
             Assert.False(stopped);
             Assert.Empty(errors.SnapshotErrors);
-            Assert.True(File.Exists(latest + @"\src\sub\b.bin"));
-            Assert.False(Directory.Exists(latest + @"\src\tmp"));
+            Assert.True(File.Exists(kept + @"\src\sub\b.bin"));
+            Assert.False(Directory.Exists(kept + @"\src\tmp"));
             string output = root + @"\out";
-            XMLRestoreParameters restore = new XMLRestoreParameters { SourcePath = history + @"\src\", LatestPath = latest + @"\src\", RestorePath = output, SnapshotTime = t1, OverWrite = true };
+            XMLRestoreParameters restore = new XMLRestoreParameters { SourcePath = keptHistory + @"\src\", LatestPath = kept + @"\src\", RestorePath = output, SnapshotTime = t1, OverWrite = true };
             Assert.Equal(Definitions.RestoreResult.SUCCESS, Restore(restore, out string message));
             Assert.Equal(File.ReadAllBytes(src + @"\a.txt"), File.ReadAllBytes(output + @"\a.txt"));
             Assert.Equal(File.ReadAllBytes(src + @"\sub\b.bin"), File.ReadAllBytes(output + @"\sub\b.bin"));
