@@ -173,9 +173,10 @@ namespace Fenriro.Tests
             Until(() => Snapshots(name).Count == count && !SC.IsAnyModuleBusy(), 60);
         }
 
+        /// <summary>The copy of the module's folder in Latest: at its path after the root.</summary>
         private string Latest(string name)
         {
-            return Path.Combine(fixture.Backup, ProductBrandManager.ROOT_DEST, SC.GetProcessName() + "_" + SC.GetProcessID(), name, "Latest");
+            return Path.Combine(fixture.Backup, ProductBrandManager.ROOT_DEST, SC.GetProcessName() + "_" + SC.GetProcessID(), name, "Latest", Path.Combine(fixture.Root, name).TrimStart('/'));
         }
 
         /// <summary>
@@ -265,7 +266,7 @@ namespace Fenriro.Tests
 
             BackupNow("Delta", 2);
 
-            string history = Path.Combine(Path.GetDirectoryName(Latest("Delta")), "History");
+            string history = Latest("Delta").Replace("/Latest/", "/History/");
             Assert.Single(Directory.GetFiles(history, "big.bin-*.dlt"));
             Assert.Equal(changed, File.ReadAllBytes(Path.Combine(Latest("Delta"), "big.bin")));
             string target = Path.Combine(fixture.Root, "big-old.bin");
@@ -365,7 +366,7 @@ namespace Fenriro.Tests
             // The manager shows the mirror's errors when the controller reports it finished.
             Until(() => finished, 60);
             string profile = SC.GetProcessName() + "_" + SC.GetProcessID();
-            string mirrored = Path.Combine(mirror, ProductBrandManager.ROOT_DEST, profile, "Mirror", "Latest");
+            string mirrored = Path.Combine(mirror, ProductBrandManager.ROOT_DEST, profile, "Mirror", "Latest", Path.Combine(fixture.Root, "Mirror").TrimStart('/'));
             Assert.Equal(File.ReadAllBytes(Path.Combine(Latest("Mirror"), "a.txt")), File.ReadAllBytes(Path.Combine(mirrored, "a.txt")));
             Assert.Equal(File.ReadAllBytes(Path.Combine(Latest("Mirror"), "sub", "b.txt")), File.ReadAllBytes(Path.Combine(mirrored, "sub", "b.txt")));
             Assert.Empty(SC.SyncGetErrors());
@@ -400,7 +401,7 @@ namespace Fenriro.Tests
                 XMLResults scheduled = Snapshots("Scheduled").Last();
                 Assert.Equal(1, scheduled.TotalChanges);
                 Assert.Equal("changed", File.ReadAllText(Path.Combine(Latest("Scheduled"), "a.txt")));
-                string history = Path.Combine(Path.GetDirectoryName(Latest("Scheduled")), "History");
+                string history = Latest("Scheduled").Replace("/Latest/", "/History/");
                 Assert.Equal("first Scheduled", File.ReadAllText(Directory.GetFiles(history, "a.txt-*.alt").Single()));
             }
             finally
@@ -422,7 +423,7 @@ namespace Fenriro.Tests
             Thread.Sleep(3000);
             File.WriteAllBytes(Path.Combine(source, "big.bin"), new byte[old.Length]);
             BackupNow("Trim", 2);
-            string history = Path.Combine(Path.GetDirectoryName(Latest("Trim")), "History");
+            string history = Latest("Trim").Replace("/Latest/", "/History/");
             Assert.Equal(old, File.ReadAllBytes(Directory.GetFiles(history, "big.bin-*.alt").Single()));
             // Once the engine's job list is done the oldest snapshot is marked for deletion.
             Until(() => Snapshots("Trim").First().Deleted, 30);
