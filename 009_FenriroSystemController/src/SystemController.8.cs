@@ -409,9 +409,10 @@ namespace Fenriro.SystemController
                 // Setup paths
                 string globalLatestPath = GetGlobalDestinationPath(xMaster.UNCBackupPath, xMaster.ProcessID, xMaster.ProcessName,xMaster.DestinationFolder) + "\\" + Module.ModuleName + "\\" + Fenriro.Common.Properties.FileNames.Default.LATEST_DIR;
                 string globalHistoryPath = GetGlobalDestinationPath(xMaster.UNCBackupPath, xMaster.ProcessID, xMaster.ProcessName,xMaster.DestinationFolder) + "\\" + Module.ModuleName + "\\" + Fenriro.Common.Properties.FileNames.Default.HISTORY_DIR;
-                // The drive colon is dropped so the source maps to a folder under Latest. For
-                // example, "C:\Docs\a.txt" becomes "<latest>\C\Docs\a.txt".
-                string fullLatestPath = WhCopyUtilities.AddFinalSlashToPath(globalLatestPath) + PathToSource.Replace(":", "");
+                // The source maps under Latest as the engine lays it out: its first character, then
+                // the path after its first '\'. For example, "C:\Docs\a.txt" becomes
+                // "<latest>\C\Docs\a.txt", and a mount point include's own folder is Latest itself.
+                string fullLatestPath = WhCopyUtilities.AddFinalSlashToPath(globalLatestPath) + PathToSource.Substring(0, 1) + "\\" + PathToSource.Substring(PathToSource.IndexOf('\\') + 1);
                 // The history path is the same relative path with the Latest root swapped for the
                 // History root.
                 string fullHistoryPath = fullLatestPath.Replace(globalLatestPath, globalHistoryPath);

@@ -1,0 +1,155 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Fenriro.Common;
+using Fenriro.SystemController;
+using Xunit;
+
+namespace Fenriro.Tests
+{
+    [Collection("Master path")]
+    public class SnapshotJobTests : IClassFixture<JobFixture>
+    {
+        private static SystemController.SystemController SC
+        {
+            get { return JobFixture.SC; }
+        }
+
+        private readonly JobFixture fixture;
+
+        public SnapshotJobTests(JobFixture fixture)
+        {
+            this.fixture = fixture;
+            Assert.Equal(Definitions.ReturnResult.SUCCESS, fixture.Result);
+        }
+
+        private static void Until(Func<bool> done, int seconds)
+        {
+            for (int i = 0; i < seconds * 4 && !done(); i++)
+            {
+                Thread.Sleep(250);
+                SC.PollStatus();
+            }
+            Assert.True(done());
+        }
+
+        /// <summary>A module of one folder (a.txt, sub/b.txt), started and backed up once, as JobTests does.</summary>
+        private string AddModule(string name)
+        {
+            string source = Directory.CreateDirectory(Path.Combine(fixture.Root, name, "sub")).Parent.FullName;
+            File.WriteAllText(Path.Combine(source, "a.txt"), "first " + name);
+            File.WriteAllText(Path.Combine(source, "sub", "b.txt"), "second " + name);
+            XMLModule module = new XMLModule();
+            module.ModuleName = name;
+            module.IncludeList.Add(new XMLInclude { Path = WhCopyUtilities.AddFinalSlashToPath(source) });
+            module.Frequency = Definitions.Frequencies.MANUAL;
+            MessageEventArgs message;
+            Assert.Equal(Definitions.ReturnResult.SUCCESS, SC.AddModule(ref module, true, out message));
+            Assert.Equal(Definitions.ReturnResult.SUCCESS, SC.StartModule(new List<string> { name }, out message));
+            Until(() => { lock (fixture.Enabled) return fixture.Enabled.Contains(name); }, 30);
+            BackupNow(name, 1);
+            return source;
+        }
+
+        private static List<XMLResults> Snapshots(string name)
+        {
+            XMLResultsCollection results;
+            SC.GetSnapshotList(out results, name, -1);
+            return results.ResultsList.Where(r => r.SnapshotResult == Definitions.OperationResults.SUCCESS).ToList();
+        }
+
+        private static void BackupNow(string name, int count)
+        {
+            MessageEventArgs message;
+            Assert.Equal(Definitions.ReturnResult.SUCCESS, SC.StartSnapshot(name, true, out message));
+            Until(() => Snapshots(name).Count == count && !SC.IsAnyModuleBusy(), 60);
+        }
+
+        private string ModuleFolder(string name)
+        {
+            return Path.Combine(fixture.Backup, ProductBrandManager.ROOT_DEST, SC.GetProcessName() + "_" + SC.GetProcessID(), name);
+        }
+
+        /// <summary>The engine takes a file within 2 s of its backed-up copy as unchanged.</summary>
+        private static void Change(string file, string text)
+        {
+            Thread.Sleep(2500);
+            File.WriteAllText(file, text);
+        }
+
+        [Fact]
+        public void DeletedSnapshotsAreUndoneOrTheirVersionsGoThroughTheTrashAtMaintenance()
+        {
+            string source = AddModule("Delete");
+            Change(Path.Combine(source, "a.txt"), "second");
+            BackupNow("Delete", 2);
+            Change(Path.Combine(source, "a.txt"), "third");
+            BackupNow("Delete", 3);
+            List<XMLResults> taken = Snapshots("Delete");
+            string history = Path.Combine(ModuleFolder("Delete"), "History");
+            Assert.Equal(2, Directory.GetFiles(history, "a.txt-*.alt").Length);
+
+            // The browser's timeline menu: delete the oldest, then undo; then delete the newest,
+            // which the code moves back to the one before it (the latest snapshot stays).
+            Assert.Equal(Definitions.ReturnResult.SUCCESS, SC.DeleteSnapshot("Delete", taken[0].SnapshotTime));
+            Assert.Equal(new[] { true, false, false }, Snapshots("Delete").Select(r => r.Deleted));
+            Assert.Equal(Definitions.ReturnResult.SUCCESS, SC.UnDeleteSnapshots("Delete"));
+            Assert.All(Snapshots("Delete"), r => Assert.False(r.Deleted));
+            Assert.Equal(Definitions.ReturnResult.SUCCESS, SC.DeleteSnapshot("Delete", taken[2].SnapshotTime));
+            Assert.Equal(new[] { true, true, false }, Snapshots("Delete").Select(r => r.Deleted));
+
+            SC.StartMaintenance(false);
+            Until(() => !SC.MaintenanceActive(), 60);
+
+            Assert.Empty(Directory.GetFiles(history, "a.txt-*.alt"));
+            Assert.False(Directory.Exists(Path.Combine(ModuleFolder("Delete"), "Trash")));
+            Assert.Equal(new[] { true, true, false }, Snapshots("Delete").Select(r => r.Maintained));
+            Assert.Equal("third", File.ReadAllText(Path.Combine(ModuleFolder("Delete"), "Latest", "a.txt")));
+            // Maintained snapshots are not undeleted.
+            SC.UnDeleteSnapshots("Delete");
+            Assert.Equal(new[] { true, true, false }, Snapshots("Delete").Select(r => r.Deleted));
+        }
+
+        [Fact]
+        public void PurgeRemovesAFolderFromTheBackupWithAllItsVersions()
+        {
+            string source = AddModule("Purge");
+            Change(Path.Combine(source, "a.txt"), "second");
+            BackupNow("Purge", 2);
+            XMLModule module = SC.GetModuleList().Single(m => m.ModuleName == "Purge");
+            int finished = 0;
+            EventHandler counted = delegate { Interlocked.Increment(ref finished); };
+            SC.FinishedPurge += counted;
+            try
+            {
+                MessageEventArgs message;
+                Assert.Equal(Definitions.ReturnResult.SUCCESS, SC.RemoveFileOrFolderCompletely(module, module.IncludeList[0].Path, false, false, out message));
+                Until(() => finished == 1, 30);
+            }
+            finally
+            {
+                SC.FinishedPurge -= counted;
+            }
+
+            // A top-level folder laid out as Latest itself has no parent metadata: that is reported, nothing else.
+            Assert.DoesNotContain(SC.GetPurgeErrors(), e => !e.StartsWith("Error while updating versioning data"));
+            Assert.False(File.Exists(Path.Combine(ModuleFolder("Purge"), "Latest", "a.txt")));
+            Assert.Empty(Directory.Exists(Path.Combine(ModuleFolder("Purge"), "History")) ? Directory.GetFiles(Path.Combine(ModuleFolder("Purge"), "History"), "*", SearchOption.AllDirectories) : new string[0]);
+            Assert.Equal("second", File.ReadAllText(Path.Combine(source, "a.txt")));
+        }
+
+        [Fact]
+        public void APurgePathLeavingTheBackupIsRefused()
+        {
+            AddModule("Refused");
+            XMLModule module = SC.GetModuleList().Single(m => m.ModuleName == "Refused");
+            MessageEventArgs message;
+
+            Assert.Equal(Definitions.ReturnResult.FAILURE, SC.RemoveFileOrFolderCompletely(module, module.IncludeList[0].Path + "..", false, false, out message));
+            Assert.Equal(9800, message.ErrorNumber);
+            Assert.True(File.Exists(Path.Combine(ModuleFolder("Refused"), "Latest", "a.txt")));
+        }
+    }
+}
