@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Windows.Forms;
 using Fenriro.Common;
 using Fenriro.SystemController;
 using Xunit;
@@ -150,6 +151,54 @@ namespace Fenriro.Tests
             Assert.Equal(Definitions.ReturnResult.FAILURE, SC.RemoveFileOrFolderCompletely(module, module.IncludeList[0].Path + "..", false, false, out message));
             Assert.Equal(9800, message.ErrorNumber);
             Assert.True(File.Exists(Path.Combine(ModuleFolder("Refused"), "Latest", "a.txt")));
+        }
+
+        /// <summary>
+        /// The debug script as the manager runs it once DEBUGINSTRUCTIONS is in the master folder:
+        /// the poll timer (a Windows Forms timer, so messages are pumped here) reads DEBUGSCRIPT.dat
+        /// and the controller's events write DEBUGSCRIPT_RESPONSE.dat.
+        /// </summary>
+        [Fact]
+        public void DebugScriptStartsABackupAndARestoreAndTheResponseFileSaysSo()
+        {
+            string source = AddModule("Script");
+            DateTime first = Snapshots("Script").Single().SnapshotTime;
+            Change(Path.Combine(source, "a.txt"), "changed");
+            string folder = Directory.CreateDirectory(Path.Combine(XMLMasterFile.GetMasterPath().Replace('\\', '/'), "DEBUGINSTRUCTIONS")).FullName;
+            string script = Path.Combine(folder, "DEBUGSCRIPT.dat");
+            string response = Path.Combine(folder, "DEBUGSCRIPT_RESPONSE.dat");
+            Func<string[]> lines = () => File.Exists(response) ? File.ReadAllLines(response) : new string[0];
+            Assert.True(Fenriro.Manager.Debugger.DebugController.Start());
+
+            File.WriteAllLines(script, new[] { "STARTBAK|Script", "STARTBAK|Script|" });
+            Pump(() => lines().Any(l => l.StartsWith("FINISHEDBAK|Script|")) && !SC.IsAnyModuleBusy(), 60);
+            Assert.Equal(2, Snapshots("Script").Count);
+
+            string include = SC.GetModuleList().Single(m => m.ModuleName == "Script").IncludeList[0].Path;
+            string target = Path.Combine(fixture.Root, "scripted.txt");
+            File.WriteAllLines(script, new[] {
+                "STARTRESTORE|Script|" + first.ToString("yyyy-MM-dd HH-mm-ss") + "|" + include + "a.txt|" + target,
+                "STARTRESTORE|Script|" + first.ToString("o") + "|" + include + "a.txt|" + target + "2" });
+            Pump(() => lines().Count(l => l.StartsWith("FINISHEDRESTORE|Script|")) >= 2 && File.Exists(target), 60);
+
+            // One line a finished run; the malformed time label is refused at once; the short line is skipped.
+            Assert.Equal(new[] { "FINISHEDBAK|Script|0", "FINISHEDRESTORE|Script|0", "FINISHEDRESTORE|Script|1" },
+                lines().Select(l => l.Split('|')).Select(p => p[0] + "|" + p[1] + "|" + p[3]).OrderBy(l => l));
+            Assert.Equal("first Script", File.ReadAllText(target));
+            Assert.False(File.Exists(target + "2"));
+            Assert.False(File.Exists(script));
+        }
+
+        private static void Pump(Func<bool> done, int seconds)
+        {
+            for (int i = 0; i < seconds * 10 && !done(); i++)
+            {
+                Application.DoEvents();
+                Thread.Sleep(100);
+                if (i % 5 == 0) SC.PollStatus();
+            }
+            string r = Path.Combine(XMLMasterFile.GetMasterPath().Replace('\\', '/'), "DEBUGINSTRUCTIONS", "DEBUGSCRIPT_RESPONSE.dat");
+            Assert.True(done(), File.Exists(r) ? File.ReadAllText(r) : "none");
         }
     }
 }

@@ -324,8 +324,10 @@ namespace Fenriro.Manager.Debugger
             {
                 MessageEventArgs mea = null;
 
+                // A backup that cannot start gets its error line now; one that starts, its line
+                // from the finish events.
                 if (
-                SystemController.SystemController.Instance.StartSnapshot(ModuleName, true, out mea) == Definitions.ReturnResult.Success)
+                SystemController.SystemController.Instance.StartSnapshot(ModuleName, true, out mea) != Definitions.ReturnResult.Success)
                 {
                     SubmitResponse(ModuleName, "FINISHEDBAK", 1);
                 }
@@ -431,11 +433,7 @@ namespace Fenriro.Manager.Debugger
                 xrp.OverWrite = true;
                 parameterList.Add(xrp);
 
-                if (SystemController.SystemController.Instance.RestoreModule(ModuleName, parameterList, ref mea) == Definitions.ReturnResult.Success)
-                {
-                    SubmitResponse(ModuleName, "FINISHEDRESTORE", 1);
-                }
-                else
+                if (SystemController.SystemController.Instance.RestoreModule(ModuleName, parameterList, ref mea) != Definitions.ReturnResult.Success)
                 {
                     SubmitResponse(ModuleName, "FINISHEDRESTORE", 1);
                 }
