@@ -527,9 +527,9 @@ namespace Fenriro.SystemController
             }
             if (UNCPath == "")
             {
-                // DeviceID is used as it stands, so it is expected to end with a colon, as in
-                // "E:".
-                return ChosenDrive.DeviceID + @"\" + (DestinationFolder != "" ? DestinationFolder + @"\" : "") + ProductBrandManager.ROOT_DEST + @"\" + strProcess + "_" + ProcessID;
+                // DeviceID is a drive ("E:") or a mount point ("/"), which takes no second
+                // separator: "/\" would read as the start of a UNC path.
+                return WhCopyUtilities.AddFinalSlashToPath(ChosenDrive.DeviceID) + (DestinationFolder != "" ? DestinationFolder + @"\" : "") + ProductBrandManager.ROOT_DEST + @"\" + strProcess + "_" + ProcessID;
             }
             else
             {
@@ -557,7 +557,7 @@ namespace Fenriro.SystemController
             }
             if (UNCPath == "")
             {
-                return DeviceID + @"\" + (DestinationFolder != "" ? DestinationFolder + @"\" : "") + ProductBrandManager.ROOT_DEST + @"\" + strProcess + "_" + ProcessID;
+                return WhCopyUtilities.AddFinalSlashToPath(DeviceID) + (DestinationFolder != "" ? DestinationFolder + @"\" : "") + ProductBrandManager.ROOT_DEST + @"\" + strProcess + "_" + ProcessID;
             }
             else
             {

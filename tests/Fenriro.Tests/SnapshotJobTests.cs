@@ -154,6 +154,18 @@ namespace Fenriro.Tests
         }
 
         /// <summary>
+        /// A profile at the top of the drive, as the setup wizard makes it: its folder is listed
+        /// (maintenance, trash and the folders review list it), also on the mount point "/".
+        /// </summary>
+        [Fact]
+        public void AProfileFolderAtTheTopOfTheDriveIsNotTakenForANetworkPath()
+        {
+            string profile = SC.GetGlobalDestinationPath("", "1", "tester", "");
+
+            Assert.Equal(Path.Combine(fixture.Drive.DeviceID, ProductBrandManager.ROOT_DEST, "tester_1"), Path.GetFullPath(profile));
+        }
+
+        /// <summary>
         /// The debug script as the manager runs it once DEBUGINSTRUCTIONS is in the master folder:
         /// the poll timer (a Windows Forms timer, so messages are pumped here) reads DEBUGSCRIPT.dat
         /// and the controller's events write DEBUGSCRIPT_RESPONSE.dat.
