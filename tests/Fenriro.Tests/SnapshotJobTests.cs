@@ -26,14 +26,14 @@ namespace Fenriro.Tests
             Assert.Equal(Definitions.ReturnResult.SUCCESS, fixture.Result);
         }
 
-        private static void Until(Func<bool> done, int seconds)
+        private static void Until(Func<bool> done, int seconds, Func<string> seen = null)
         {
             for (int i = 0; i < seconds * 4 && !done(); i++)
             {
                 Thread.Sleep(250);
                 SC.PollStatus();
             }
-            Assert.True(done());
+            Assert.True(done(), seen?.Invoke());
         }
 
         /// <summary>A module of one folder (a.txt, sub/b.txt), started and backed up once, as JobTests does.</summary>
@@ -167,8 +167,8 @@ namespace Fenriro.Tests
 
         /// <summary>
         /// The debug script as the manager runs it once DEBUGINSTRUCTIONS is in the master folder:
-        /// the poll timer (a Windows Forms timer, so messages are pumped here) reads DEBUGSCRIPT.dat
-        /// and the controller's events write DEBUGSCRIPT_RESPONSE.dat.
+        /// the poll timer (a Windows Forms timer, so a thread of its own pumps its messages) reads
+        /// DEBUGSCRIPT.dat and the controller's events write DEBUGSCRIPT_RESPONSE.dat.
         /// </summary>
         [Fact]
         public void DebugScriptStartsABackupAndARestoreAndTheResponseFileSaysSo()
@@ -180,37 +180,36 @@ namespace Fenriro.Tests
             string script = Path.Combine(folder, "DEBUGSCRIPT.dat");
             string response = Path.Combine(folder, "DEBUGSCRIPT_RESPONSE.dat");
             Func<string[]> lines = () => File.Exists(response) ? File.ReadAllLines(response) : new string[0];
-            Assert.True(Fenriro.Manager.Debugger.DebugController.Start());
-
-            File.WriteAllLines(script, new[] { "STARTBAK|Script", "STARTBAK|Script|" });
-            Pump(() => lines().Any(l => l.StartsWith("FINISHEDBAK|Script|")) && !SC.IsAnyModuleBusy(), 60);
-            Assert.Equal(2, Snapshots("Script").Count);
-
-            string include = SC.GetModuleList().Single(m => m.ModuleName == "Script").IncludeList[0].Path;
-            string target = Path.Combine(fixture.Root, "scripted.txt");
-            File.WriteAllLines(script, new[] {
-                "STARTRESTORE|Script|" + first.ToString("yyyy-MM-dd HH-mm-ss") + "|" + include + "a.txt|" + target,
-                "STARTRESTORE|Script|" + first.ToString("o") + "|" + include + "a.txt|" + target + "2" });
-            Pump(() => lines().Count(l => l.StartsWith("FINISHEDRESTORE|Script|")) >= 2 && File.Exists(target), 60);
-
-            // One line a finished run; the malformed time label is refused at once; the short line is skipped.
-            Assert.Equal(new[] { "FINISHEDBAK|Script|0", "FINISHEDRESTORE|Script|0", "FINISHEDRESTORE|Script|1" },
-                lines().Select(l => l.Split('|')).Select(p => p[0] + "|" + p[1] + "|" + p[3]).OrderBy(l => l));
-            Assert.Equal("first Script", File.ReadAllText(target));
-            Assert.False(File.Exists(target + "2"));
-            Assert.False(File.Exists(script));
-        }
-
-        private static void Pump(Func<bool> done, int seconds)
-        {
-            for (int i = 0; i < seconds * 10 && !done(); i++)
+            bool started = false, stop = false;
+            // The thread has its message queue before the timer starts, as the manager's UI thread has.
+            Thread manager = new Thread(() => { Application.DoEvents(); started = Fenriro.Manager.Debugger.DebugController.Start(); while (!stop) { Application.DoEvents(); Thread.Sleep(100); } });
+            manager.Start();
+            try
             {
-                Application.DoEvents();
-                Thread.Sleep(100);
-                if (i % 5 == 0) SC.PollStatus();
+                File.WriteAllLines(script, new[] { "STARTBAK|Script", "STARTBAK|Script|" });
+                Until(() => lines().Any(l => l.StartsWith("FINISHEDBAK|Script|")) && !SC.IsAnyModuleBusy(), 60, () => started + " " + File.Exists(script) + " " + string.Join(";", lines()) + " " + SC.GetModuleStatus("Script"));
+                Assert.True(started);
+                Assert.Equal(2, Snapshots("Script").Count);
+
+                string include = SC.GetModuleList().Single(m => m.ModuleName == "Script").IncludeList[0].Path;
+                string target = Path.Combine(fixture.Root, "scripted.txt");
+                File.WriteAllLines(script, new[] {
+                    "STARTRESTORE|Script|" + first.ToString("yyyy-MM-dd HH-mm-ss") + "|" + include + "a.txt|" + target,
+                    "STARTRESTORE|Script|" + first.ToString("o") + "|" + include + "a.txt|" + target + "2" });
+                Until(() => lines().Count(l => l.StartsWith("FINISHEDRESTORE|Script|")) >= 2 && File.Exists(target), 60, () => string.Join(";", lines()) + " " + SC.GetModuleStatus("Script"));
+
+                // One line a finished run; the malformed time label is refused at once; the short line is skipped.
+                Assert.Equal(new[] { "FINISHEDBAK|Script|0", "FINISHEDRESTORE|Script|0", "FINISHEDRESTORE|Script|1" },
+                    lines().Select(l => l.Split('|')).Select(p => p[0] + "|" + p[1] + "|" + p[3]).OrderBy(l => l));
+                Assert.Equal("first Script", File.ReadAllText(target));
+                Assert.False(File.Exists(target + "2"));
+                Assert.False(File.Exists(script));
             }
-            string r = Path.Combine(XMLMasterFile.GetMasterPath().Replace('\\', '/'), "DEBUGINSTRUCTIONS", "DEBUGSCRIPT_RESPONSE.dat");
-            Assert.True(done(), File.Exists(r) ? File.ReadAllText(r) : "none");
+            finally
+            {
+                stop = true;
+                manager.Join();
+            }
         }
     }
 }
