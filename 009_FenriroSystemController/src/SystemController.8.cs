@@ -410,9 +410,9 @@ namespace Fenriro.SystemController
                 string globalLatestPath = GetGlobalDestinationPath(xMaster.UNCBackupPath, xMaster.ProcessID, xMaster.ProcessName,xMaster.DestinationFolder) + "\\" + Module.ModuleName + "\\" + Fenriro.Common.Properties.FileNames.Default.LATEST_DIR;
                 string globalHistoryPath = GetGlobalDestinationPath(xMaster.UNCBackupPath, xMaster.ProcessID, xMaster.ProcessName,xMaster.DestinationFolder) + "\\" + Module.ModuleName + "\\" + Fenriro.Common.Properties.FileNames.Default.HISTORY_DIR;
                 // The source maps under Latest as the engine lays it out: its first character, then
-                // the path after its first '\'. For example, "C:\Docs\a.txt" becomes
-                // "<latest>\C\Docs\a.txt", and a mount point include's own folder is Latest itself.
-                string fullLatestPath = WhCopyUtilities.AddFinalSlashToPath(globalLatestPath) + PathToSource.Substring(0, 1) + "\\" + PathToSource.Substring(PathToSource.IndexOf('\\') + 1);
+                // the path after its root, the first '\' or '/'. For example, "C:\Docs\a.txt"
+                // becomes "<latest>\C\Docs\a.txt", and "/data/a.txt" "<latest>\/\data/a.txt".
+                string fullLatestPath = WhCopyUtilities.AddFinalSlashToPath(globalLatestPath) + PathToSource.Substring(0, 1) + "\\" + PathToSource.Substring(PathToSource.IndexOfAny(new[] { '\\', '/' }) + 1);
                 // The history path is the same relative path with the Latest root swapped for the
                 // History root.
                 string fullHistoryPath = fullLatestPath.Replace(globalLatestPath, globalHistoryPath);

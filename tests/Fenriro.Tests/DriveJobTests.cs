@@ -160,7 +160,9 @@ namespace Fenriro.Tests
                     Find<Button>(migrator, "btnOK").PerformClick();
                     Pump(() => Find<Button>(migrator, "btnFinish").Enabled, 60);
                 }
-                Assert.Equal("first Move", File.ReadAllText(Path.Combine(newSet, "Move", "Latest", "a.txt")));
+                // The folder lies in Latest at its path after the root.
+                string copy = Path.Combine("Move", "Latest", source.TrimStart('/'), "a.txt");
+                Assert.Equal("first Move", File.ReadAllText(Path.Combine(newSet, copy)));
 
                 MessageEventArgs message;
                 Assert.Equal(Definitions.ReturnResult.SUCCESS, SC.ModifyHardwareDetails(SC.GetProcessID(), SC.GetProcessName(), customRoot, false, false, "", fixture.Drive, 0, out message));
@@ -168,8 +170,8 @@ namespace Fenriro.Tests
                 File.WriteAllText(Path.Combine(source, "a.txt"), "second Move");
                 BackupNow("Move", 2);
 
-                Assert.Equal("second Move", File.ReadAllText(Path.Combine(newSet, "Move", "Latest", "a.txt")));
-                Assert.Equal("first Move", File.ReadAllText(Path.Combine(oldSet, "Move", "Latest", "a.txt")));
+                Assert.Equal("second Move", File.ReadAllText(Path.Combine(newSet, copy)));
+                Assert.Equal("first Move", File.ReadAllText(Path.Combine(oldSet, copy)));
                 Assert.Empty(messageBoxes);
             });
         }

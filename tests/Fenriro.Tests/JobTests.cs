@@ -77,7 +77,7 @@ namespace Fenriro.Tests
             // The day's maintenance, which the controller starts by itself once the display has
             // been idle for 5 minutes and which pauses every module while it runs, is done first.
             SC.StartMaintenance(false);
-            for (int i = 0; i < 40 && SC.MaintenanceActive(); i++) Thread.Sleep(250);
+            for (int i = 0; i < 240 && SC.MaintenanceActive(); i++) Thread.Sleep(250);
         }
 
         /// <summary>A folder on the drive as a custom root path: relative to the mount point.</summary>

@@ -73,6 +73,12 @@ namespace Fenriro.Tests
             return Path.Combine(fixture.Backup, ProductBrandManager.ROOT_DEST, SC.GetProcessName() + "_" + SC.GetProcessID(), name);
         }
 
+        /// <summary>The module's folder in its Latest or History folder: at its path after the root.</summary>
+        private string InBackup(string name, string dir)
+        {
+            return Path.Combine(ModuleFolder(name), dir, Path.Combine(fixture.Root, name).TrimStart('/'));
+        }
+
         /// <summary>The engine takes a file within 2 s of its backed-up copy as unchanged.</summary>
         private static void Change(string file, string text)
         {
@@ -89,7 +95,7 @@ namespace Fenriro.Tests
             Change(Path.Combine(source, "a.txt"), "third");
             BackupNow("Delete", 3);
             List<XMLResults> taken = Snapshots("Delete");
-            string history = Path.Combine(ModuleFolder("Delete"), "History");
+            string history = InBackup("Delete", "History");
             Assert.Equal(2, Directory.GetFiles(history, "a.txt-*.alt").Length);
 
             // The browser's timeline menu: delete the oldest, then undo; then delete the newest,
@@ -107,7 +113,7 @@ namespace Fenriro.Tests
             Assert.Empty(Directory.GetFiles(history, "a.txt-*.alt"));
             Assert.False(Directory.Exists(Path.Combine(ModuleFolder("Delete"), "Trash")));
             Assert.Equal(new[] { true, true, false }, Snapshots("Delete").Select(r => r.Maintained));
-            Assert.Equal("third", File.ReadAllText(Path.Combine(ModuleFolder("Delete"), "Latest", "a.txt")));
+            Assert.Equal("third", File.ReadAllText(Path.Combine(InBackup("Delete", "Latest"), "a.txt")));
             // Maintained snapshots are not undeleted.
             SC.UnDeleteSnapshots("Delete");
             Assert.Equal(new[] { true, true, false }, Snapshots("Delete").Select(r => r.Deleted));
@@ -136,7 +142,7 @@ namespace Fenriro.Tests
 
             // A top-level folder laid out as Latest itself has no parent metadata: that is reported, nothing else.
             Assert.DoesNotContain(SC.GetPurgeErrors(), e => !e.StartsWith("Error while updating versioning data"));
-            Assert.False(File.Exists(Path.Combine(ModuleFolder("Purge"), "Latest", "a.txt")));
+            Assert.False(File.Exists(Path.Combine(InBackup("Purge", "Latest"), "a.txt")));
             Assert.Empty(Directory.Exists(Path.Combine(ModuleFolder("Purge"), "History")) ? Directory.GetFiles(Path.Combine(ModuleFolder("Purge"), "History"), "*", SearchOption.AllDirectories) : new string[0]);
             Assert.Equal("second", File.ReadAllText(Path.Combine(source, "a.txt")));
         }
@@ -150,7 +156,7 @@ namespace Fenriro.Tests
 
             Assert.Equal(Definitions.ReturnResult.FAILURE, SC.RemoveFileOrFolderCompletely(module, module.IncludeList[0].Path + "..", false, false, out message));
             Assert.Equal(9800, message.ErrorNumber);
-            Assert.True(File.Exists(Path.Combine(ModuleFolder("Refused"), "Latest", "a.txt")));
+            Assert.True(File.Exists(Path.Combine(InBackup("Refused", "Latest"), "a.txt")));
         }
 
         /// <summary>
