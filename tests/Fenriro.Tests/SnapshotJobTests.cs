@@ -140,10 +140,10 @@ namespace Fenriro.Tests
                 SC.FinishedPurge -= counted;
             }
 
-            // A top-level folder laid out as Latest itself has no parent metadata: that is reported, nothing else.
+            // A missing versioning data file of the parent folder is reported, nothing else.
             Assert.DoesNotContain(SC.GetPurgeErrors(), e => !e.StartsWith("Error while updating versioning data"));
             Assert.False(File.Exists(Path.Combine(InBackup("Purge", "Latest"), "a.txt")));
-            Assert.Empty(Directory.Exists(Path.Combine(ModuleFolder("Purge"), "History")) ? Directory.GetFiles(Path.Combine(ModuleFolder("Purge"), "History"), "*", SearchOption.AllDirectories) : new string[0]);
+            Assert.Empty(Directory.Exists(InBackup("Purge", "History")) ? Directory.GetFiles(InBackup("Purge", "History"), "*", SearchOption.AllDirectories) : new string[0]);
             Assert.Equal("second", File.ReadAllText(Path.Combine(source, "a.txt")));
         }
 
