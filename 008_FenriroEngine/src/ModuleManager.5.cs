@@ -81,8 +81,9 @@ namespace Fenriro.Engine
                     {
                         // The part of the key up to and including its first backslash is removed.
                         // The rest is added below the include's latest path. For example,
-                        // "C:\Docs\a.txt" becomes "<latest>\Docs\a.txt".
-                        NewLatestDest = WhCopyUtilities.AddFinalSlashToPath(NewLatestDest) + pair.Key.Substring(pair.Key.IndexOf('\\') + 1);
+                        // "C:\Docs\a.txt" becomes "<latest>\Docs\a.txt". A folder's final backslash
+                        // is not looked at: "/data/Docs/new\" of an include "/data/Docs/" is kept whole.
+                        NewLatestDest = WhCopyUtilities.AddFinalSlashToPath(NewLatestDest) + pair.Key.Substring(WhCopyUtilities.RemoveFinalSlashFromPath(pair.Key).IndexOf('\\') + 1);
                         // The history path mirrors the latest path, with the latest root replaced
                         // by the history root.
                         NewHistoryDest = NewLatestDest.Replace(PurePathToLatest, PurePathToHistory);

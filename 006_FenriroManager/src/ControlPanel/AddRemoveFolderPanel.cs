@@ -291,7 +291,8 @@ namespace Fenriro.Manager.ControlPanel
 		/// </summary>
 		private bool DriveFolderContainsInclude(string BackupDestination)
 		{
-			BackupDestination = Fenriro.Common.WhCopyUtilities.AddFinalSlashToPath(BackupDestination);
+			// In the form of the include list: on Mono (MONO_IOMAP) "/" + "\\" + "tmp\\Dest" is "/tmp/Dest/".
+			BackupDestination = Path.GetFullPath(Fenriro.Common.WhCopyUtilities.AddFinalSlashToPath(BackupDestination));
 
             foreach (string include in fileSystemBrowser1.IncludeList)
 			{

@@ -101,7 +101,8 @@ namespace Fenriro.Manager.ControlPanel
 
             XMLExclude exclusion = new XMLExclude();
             exclusion.FileFilter = txtFileFilter.Text.Trim();
-            exclusion.Path = txtFolder.Text.Trim() == "" ? "" : PathTools.PreparePath(txtFolder.Text);
+            // As the plan's folders are kept: on Mono (MONO_IOMAP) "/data/x" is "/data/x/", not "/data/x\\".
+            exclusion.Path = txtFolder.Text.Trim() == "" ? "" : System.IO.Path.GetFullPath(PathTools.PreparePath(txtFolder.Text));
             exclusion.Recursive = chkRecursive.Checked;
 
             exclusionsToAdd.Add(exclusion);
