@@ -291,8 +291,8 @@ namespace Fenriro.Manager.ControlPanel
 		/// </summary>
 		private bool DriveFolderContainsInclude(string BackupDestination)
 		{
-			// In the form of the include list: on Mono (MONO_IOMAP) "/" + "\\" + "tmp\\Dest" is "/tmp/Dest/".
-			BackupDestination = Path.GetFullPath(Fenriro.Common.WhCopyUtilities.AddFinalSlashToPath(BackupDestination));
+			// In the form of the include list, whose separator is this system's ("/tmp/Dest\\" is "/tmp/Dest/").
+			BackupDestination = Fenriro.Common.WhCopyUtilities.AddFinalSlashToPath(BackupDestination).Replace('\\', Path.DirectorySeparatorChar);
 
             foreach (string include in fileSystemBrowser1.IncludeList)
 			{
@@ -317,7 +317,7 @@ namespace Fenriro.Manager.ControlPanel
                 // With DeviceID "E:" and folder "Backups" this is "E:\Backups\" + ROOT_DEST; with
                 // an empty folder it is "E:\" + ROOT_DEST. The check is skipped when no chosen
                 // drive can be read.
-                string destinationFolderPath = chosenDrive.DeviceID + (Fenriro.SystemController.SystemController.Instance.GetDestinationFolder().Length > 0 ? "\\" : "") + Fenriro.SystemController.SystemController.Instance.GetDestinationFolder() + "\\" + Fenriro.Common.ProductBrandManager.ROOT_DEST;
+                string destinationFolderPath = Fenriro.Common.WhCopyUtilities.AddFinalSlashToPath(chosenDrive.DeviceID) + (Fenriro.SystemController.SystemController.Instance.GetDestinationFolder().Length > 0 ? Fenriro.SystemController.SystemController.Instance.GetDestinationFolder() + "\\" : "") + Fenriro.Common.ProductBrandManager.ROOT_DEST;
                 if (DriveFolderContainsInclude(destinationFolderPath))
 				{
 				    MessageBox.Show(this, "You cannot backup a folder which contains the folder where " + Fenriro.Common.ProductBrandManager.ProductName + " is backing up your files to.", "The selected folder cannot be backed up.", MessageBoxButtons.OK, MessageBoxIcon.Error);

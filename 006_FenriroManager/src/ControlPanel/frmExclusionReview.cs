@@ -101,8 +101,8 @@ namespace Fenriro.Manager.ControlPanel
 
             XMLExclude exclusion = new XMLExclude();
             exclusion.FileFilter = txtFileFilter.Text.Trim();
-            // As the plan's folders are kept: on Mono (MONO_IOMAP) "/data/x" is "/data/x/", not "/data/x\\".
-            exclusion.Path = txtFolder.Text.Trim() == "" ? "" : System.IO.Path.GetFullPath(PathTools.PreparePath(txtFolder.Text));
+            // With this system's separator, as the plan's folders are kept: "/data/x/", not "/data/x\\".
+            exclusion.Path = txtFolder.Text.Trim() == "" ? "" : PathTools.PreparePath(txtFolder.Text).Replace('\\', System.IO.Path.DirectorySeparatorChar);
             exclusion.Recursive = chkRecursive.Checked;
 
             exclusionsToAdd.Add(exclusion);
