@@ -156,12 +156,13 @@ namespace Fenriro.Engine
             {
                 bool NewFolder = false;
                 // Trailing separators are added only after the rename mapping, because the file
-                // and folder names below are joined straight onto these paths.
-                if (!Destination.EndsWith("\\"))
+                // and folder names below are joined straight onto these paths. A folder of an
+                // include saved with '/' ("/data/Docs/") already ends with one.
+                if (!Destination.EndsWith("\\") && !Destination.EndsWith("/"))
                 {
                     Destination += Path.DirectorySeparatorChar;
                 }
-                if (!Source.EndsWith("\\"))
+                if (!Source.EndsWith("\\") && !Source.EndsWith("/"))
                 {
                     Source += Path.DirectorySeparatorChar;
                 }

@@ -63,7 +63,7 @@ namespace Fenriro.Tests
             node.Checked = Check;
         }
 
-        /// <summary>Answers the next dialog of type T the program opens, from inside its modal loop.</summary>
+        /// <summary>Answers the next dialog the program opens that Match takes, from inside its modal loop.</summary>
         private static void WhenShown(Func<Form, bool> Match, Action<Form> Answer)
         {
             System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
@@ -101,6 +101,13 @@ namespace Fenriro.Tests
             return Path.Combine(fixture.Backup, ProductBrandManager.ROOT_DEST, SC.GetProcessName() + "_" + SC.GetProcessID(), Name, "Latest");
         }
 
+        /// <summary>The files of Folder in the module's Latest, below Folder, sorted.</summary>
+        private string[] Files(string Name, string Folder)
+        {
+            string latest = Latest(Name) + Folder;
+            return Directory.Exists(latest) ? Directory.GetFiles(latest, "*", SearchOption.AllDirectories).Select(f => f.Substring(latest.Length + 1)).OrderBy(f => f, StringComparer.Ordinal).ToArray() : new string[0];
+        }
+
         private string NewFolder(string Name)
         {
             string folder = Directory.CreateDirectory(Path.Combine(fixture.Root, Name)).FullName;
@@ -134,8 +141,8 @@ namespace Fenriro.Tests
         [Fact]
         public void FoldersAndExclusionsSavedInTheAddRemovePageAreFollowedByTheNextBackup()
         {
+            string first = NewFolder("First");
             string kept = NewFolder("Kept");
-            string dropped = NewFolder("Dropped");
             string elsewhere = Path.Combine(fixture.Root, "Elsewhere");
             using (Form form = new Form())
             {
@@ -143,14 +150,13 @@ namespace Fenriro.Tests
                 form.Controls.Add(panel);
                 form.Show();
                 panel.SetupFileSystemBrowser();
-                Tick(panel, dropped, true);
+                Tick(panel, first, true);
                 Save(panel);
                 BackupNow("Main Module");
-                Assert.Equal("a of Dropped", File.ReadAllText(Latest("Main Module") + dropped + "/a.txt"));
+                Assert.Equal(new string[] { "a.txt", "b.tmp", "sub/c.txt" }, Files("Main Module", first));
 
-                // The other folder instead, without its subfolder and without its *.tmp files;
-                // a filter for a folder outside the plan is not kept.
-                Tick(panel, dropped, false);
+                // Another folder, without its subfolder and without its *.tmp files; a filter for
+                // a folder outside the plan is not kept.
                 Tick(panel, kept, true);
                 Tick(panel, Path.Combine(kept, "sub"), false);
                 WhenShown(f => f is frmExclusionReview, delegate(Form review)
@@ -166,15 +172,19 @@ namespace Fenriro.Tests
                 });
                 Click(Find<Label>(panel, "lblExclusions"));
                 Save(panel);
-            }
-            File.WriteAllText(Path.Combine(dropped, "a.txt"), "changed");
-            BackupNow("Main Module");
+                BackupNow("Main Module");
+                Assert.DoesNotContain(SC.GetModuleList().Single(m => m.ModuleName == "Main Module").ExcludeList, e => e.Path.StartsWith(elsewhere));
+                Assert.Equal(new string[] { "a.txt" }, Files("Main Module", kept));
 
-            XMLModule module = SC.GetModuleList().Single(m => m.ModuleName == "Main Module");
-            Assert.Equal(new string[] { kept + "/" }, module.IncludeList.Select(i => i.Path));
-            Assert.DoesNotContain(module.ExcludeList, e => e.Path.StartsWith(elsewhere));
-            string[] files = Directory.GetFiles(Latest("Main Module"), "*", SearchOption.AllDirectories);
-            Assert.Equal(new string[] { Latest("Main Module") + kept + "/a.txt" }, files);
+                // The first folder taken out.
+                Tick(panel, first, false);
+                Save(panel);
+            }
+            File.WriteAllText(Path.Combine(first, "a.txt"), "changed");
+            BackupNow("Main Module");
+            Assert.Equal(new string[] { kept + "/" }, SC.GetModuleList().Single(m => m.ModuleName == "Main Module").IncludeList.Select(i => i.Path));
+            Assert.Empty(Files("Main Module", first));
+            Assert.Equal(new string[] { "a.txt" }, Files("Main Module", kept));
         }
 
         [Fact]
@@ -198,8 +208,8 @@ namespace Fenriro.Tests
 
         /// <summary>
         /// A module of one folder as the Add / Remove page saves it (final '/'), started as the
-        /// manager starts it and backed up once; then a file changed, one made, one that cannot
-        /// be backed up (a name Windows refuses) and a new folder.
+        /// manager starts it and backed up once; then a file changed, one made, one that cannot be
+        /// backed up (a name Windows refuses) and a new folder.
         /// </summary>
         private string AddModuleAndChanges(string Name)
         {
