@@ -37,7 +37,6 @@ namespace Fenriro.Tests
             for (int i = 0; i < seconds * 4 && !done(); i++)
             {
                 Thread.Sleep(250);
-                Application.DoEvents();
                 SC.PollStatus();
             }
             Assert.True(done());
@@ -63,21 +62,34 @@ namespace Fenriro.Tests
             node.Checked = Check;
         }
 
-        /// <summary>Answers the next dialog the program opens that Match takes, from inside its modal loop.</summary>
+        /// <summary>
+        /// Answers the next dialog the program opens that Match takes: from another thread, which
+        /// hands the answer to the dialog's own message loop.
+        /// </summary>
         private static void WhenShown(Func<Form, bool> Match, Action<Form> Answer)
         {
-            System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
-            timer.Interval = 100;
-            timer.Tick += delegate
+            Thread thread = new Thread(delegate()
             {
-                Form form = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && Match(f));
-                if (form != null)
+                for (int i = 0; i < 600; i++)
                 {
-                    timer.Dispose();
-                    Answer(form);
+                    Thread.Sleep(100);
+                    Form form = null;
+                    try
+                    {
+                        form = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.IsHandleCreated && f.Visible && Match(f));
+                    }
+                    catch (InvalidOperationException)
+                    {
+                    }
+                    if (form != null)
+                    {
+                        form.BeginInvoke(Answer, form);
+                        return;
+                    }
                 }
-            };
-            timer.Start();
+            });
+            thread.IsBackground = true;
+            thread.Start();
         }
 
         private static List<XMLResults> Snapshots(string Name)
@@ -118,8 +130,10 @@ namespace Fenriro.Tests
             return folder;
         }
 
+        /// <summary>Save, once no backup runs (else the page first tells that the change waits for it).</summary>
         private static void Save(AddRemoveFolderPanel Panel)
         {
+            Until(() => !SC.IsAnyModuleBusy(), 60);
             Click(Find<PictureBox>(Find<Control>(Panel, "btnSave"), "pbIcon"));
         }
 
@@ -135,7 +149,7 @@ namespace Fenriro.Tests
 
         private static void Answer(Form Box, string Button)
         {
-            Box.Controls.OfType<Button>().First(b => b.Text.Replace("&", "") == Button).PerformClick();
+            Click(Box.Controls.OfType<Button>().First(b => b.Text.Replace("&", "") == Button));
         }
 
         [Fact]
@@ -166,9 +180,9 @@ namespace Fenriro.Tests
                         Find<TextBox>(review, "txtFileFilter").Text = "*.tmp";
                         Find<TextBox>(review, "txtFolder").Text = folder;
                         Find<CheckBox>(review, "chkRecursive").Checked = true;
-                        Find<Button>(review, "btnAdd").PerformClick();
+                        Click(Find<Button>(review, "btnAdd"));
                     }
-                    Find<Button>(review, "btnOK").PerformClick();
+                    Click(Find<Button>(review, "btnOK"));
                 });
                 Click(Find<Label>(panel, "lblExclusions"));
                 Save(panel);
