@@ -101,7 +101,8 @@ namespace Fenriro.Manager.ControlPanel
 
             XMLExclude exclusion = new XMLExclude();
             exclusion.FileFilter = txtFileFilter.Text.Trim();
-            exclusion.Path = txtFolder.Text.Trim() == "" ? "" : PathTools.PreparePath(txtFolder.Text);
+            // With this system's separator, as the plan's folders are kept: "/data/x/", not "/data/x\\".
+            exclusion.Path = txtFolder.Text.Trim() == "" ? "" : PathTools.PreparePath(txtFolder.Text).Replace('\\', System.IO.Path.DirectorySeparatorChar);
             exclusion.Recursive = chkRecursive.Checked;
 
             exclusionsToAdd.Add(exclusion);
