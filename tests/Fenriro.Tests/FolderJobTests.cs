@@ -37,6 +37,8 @@ namespace Fenriro.Tests
             for (int i = 0; i < seconds * 4 && !done(); i++)
             {
                 Thread.Sleep(250);
+                // The dialogs' answers come by this thread's timers.
+                Application.DoEvents();
                 SC.PollStatus();
             }
             Assert.True(done());
@@ -62,34 +64,21 @@ namespace Fenriro.Tests
             node.Checked = Check;
         }
 
-        /// <summary>
-        /// Answers the next dialog the program opens that Match takes: from another thread, which
-        /// hands the answer to the dialog's own message loop.
-        /// </summary>
+        /// <summary>Answers the next dialog the program opens that Match takes, from inside its modal loop.</summary>
         private static void WhenShown(Func<Form, bool> Match, Action<Form> Answer)
         {
-            Thread thread = new Thread(delegate()
+            System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
+            timer.Interval = 100;
+            timer.Tick += delegate
             {
-                for (int i = 0; i < 600; i++)
+                Form form = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && Match(f));
+                if (form != null)
                 {
-                    Thread.Sleep(100);
-                    Form form = null;
-                    try
-                    {
-                        form = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.IsHandleCreated && f.Visible && Match(f));
-                    }
-                    catch (InvalidOperationException)
-                    {
-                    }
-                    if (form != null)
-                    {
-                        form.BeginInvoke(Answer, form);
-                        return;
-                    }
+                    timer.Dispose();
+                    Answer(form);
                 }
-            });
-            thread.IsBackground = true;
-            thread.Start();
+            };
+            timer.Start();
         }
 
         private static List<XMLResults> Snapshots(string Name)
