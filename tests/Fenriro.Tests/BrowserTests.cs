@@ -104,6 +104,8 @@ namespace Fenriro.Tests
                 items[1].InstantiatedSliderItem.FireItemSelectedEvent();
                 Assert.Equal(ActiveModeType.History, UISystemController.ActiveMode);
                 Assert.Equal(new[] { "a.txt" }, Listed());
+                // As the host does before it disposes the browser: its timers stop.
+                ((LannotoBrowserControl)form.Controls[0]).DisposeControls();
             }
         }
     }
