@@ -1982,8 +1982,8 @@ namespace Fenriro.Interface
         //stop the menu
         private void ctxSliderItem_Opening(object sender, CancelEventArgs e)
         {
-            // Since this always cancels, the strip never opens through a normal right-click.
-            e.Cancel = true;
+            // Only a snapshot of the timeline has the menu; "On My PC" and group headers have none.
+            e.Cancel = !(ctxSliderItem.Tag is XMLResults);
         }
 
 

@@ -339,8 +339,14 @@ namespace Fenriro.Interface
             parentSlider.SliderItemSelected(snapshot, this.Label, snapshotRootPath, Mode);
         }
 
+        /// <summary>
+        /// Opens the timeline menu (delete, undo) for this item's snapshot; the menu's handlers
+        /// read the snapshot from its Tag.
+        /// </summary>
         public void ShowContextMenu(Point P)
         {
+            UISystemController.SliderItemContextMenu.Tag = snapshot;
+            UISystemController.SliderItemContextMenu.Show(System.Windows.Forms.Cursor.Position);
         }
 
         public void Dispose()

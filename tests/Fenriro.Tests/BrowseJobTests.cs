@@ -163,6 +163,18 @@ namespace Fenriro.Tests
             Assert.True(false, label);
         }
 
+        /// <summary>The point of the timeline, drawn by the browser itself, where an item that Found takes is.</summary>
+        private static Point OnTimeline(Func<SliderItem, bool> Found)
+        {
+            SliderItem first = UISystemController.SliderControl.SliderItems[0].InstantiatedSliderItem, hit;
+            for (Point at = new Point(first.Left + first.Width / 2, 0); at.Y < 1000; at.Y += 4)
+            {
+                if (UISystemController.SliderControl.HitTest(at, out hit, false, false, at) && hit != null && Found(hit))
+                    return at;
+            }
+            throw new Xunit.Sdk.XunitException("Not on the timeline");
+        }
+
         private static void Click(string item, string menu)
         {
             Click(UISystemController.FolderBrowserControl.ListView, i => i.Text == item, menu);
@@ -170,7 +182,7 @@ namespace Fenriro.Tests
 
         /// <summary>
         /// Answers the restore dialog when it opens: overwrite, into Folder, or to the original
-        /// place when Folder is null. A message that opens instead is closed and its title kept
+        /// place when Folder is null. The delete dialog is answered OK. A message that opens instead is closed and its title kept
         /// in Closed.
         /// </summary>
         private readonly List<string> Closed = new List<string>();
@@ -185,6 +197,11 @@ namespace Fenriro.Tests
                 Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal);
                 if (box == null) return;
                 timer.Dispose();
+                if (box is frmWhDeleteDialogBox)
+                {
+                    ((Button)box.Controls.Find("btnOK", true)[0]).PerformClick();
+                    return;
+                }
                 if (!(box is frmWhRestoreDialogBox))
                 {
                     Closed.Add(box.Text);
@@ -231,6 +248,23 @@ namespace Fenriro.Tests
                 Assert.Equal(ActiveModeType.History, UISystemController.ActiveMode);
                 Assert.Equal(new[] { "sub", "letter.docx", "notes.txt", "page.htm", "pic.png" }, Listed());
                 items[0].InstantiatedSliderItem.FireItemSelectedEvent();
+
+                // A right-click on the older backup, in its day's group of the timeline, opens
+                // the timeline's menu: delete it (and any before it), then undo.
+                SliderItem hit;
+                Pump(0.5);
+                Point at = OnTimeline(i => i.Snapshot == null && i.Mode != ActiveModeType.Current);
+                UISystemController.SliderControl.HitTest(at, out hit, true, false, at);
+                Pump(0.5);
+                at = OnTimeline(i => i.Snapshot != null && i.Snapshot.SnapshotTime == items[1].Snapshot.SnapshotTime);
+                UISystemController.SliderControl.HitTest(at, out hit, false, true, at);
+                Assert.True(UISystemController.SliderItemContextMenu.Visible);
+                Answer(null);
+                UISystemController.SliderItemContextMenu.Items["deleteSnapshotMenuItem"].PerformClick();
+                Assert.Equal(new[] { true, false }, Snapshots("Browse").Select(r => r.Deleted));
+                UISystemController.SliderControl.HitTest(at, out hit, false, true, at);
+                UISystemController.SliderItemContextMenu.Items["undoPendingDeleteToolStripMenuItem"].PerformClick();
+                Assert.All(Snapshots("Browse"), r => Assert.False(r.Deleted));
 
                 Click("sub", "mnuPreview");
                 Assert.Equal(new[] { "b.txt" }, Listed());

@@ -269,7 +269,15 @@ namespace Fenriro.Tests
                 Until(delegate { changes.Reload(); return list.Items.Count == 3; }, 30);
                 Assert.Equal(new string[] { "a.txt", "newdir\\", "notes.txt" }, list.Items.Cast<ListViewItem>().Select(i => i.Tag.ToString().Substring(source.Length + 1)).OrderBy(t => t));
             }
-            BackupNow("Changes");
+            // The dashboard, open while the backup runs, lists it when it finishes.
+            using (frmControlPanel panel = new frmControlPanel())
+            {
+                panel.Show();
+                BackupNow("Changes");
+                ListView history = Find<ListView>(panel, "lstHistory");
+                Until(() => ((XMLResults)history.Items[0].Tag).SnapshotTime == Snapshots("Changes").Last().SnapshotTime, 10);
+                panel.DisposeControls();
+            }
             string latest = Latest("Changes") + source;
             Assert.True(Directory.Exists(latest + "/newdir"));
 

@@ -91,6 +91,7 @@ namespace Fenriro.Manager.ControlPanel
             addRemoveFolderPanel.CancelEvent += new EventHandler(addRemoveFolderPanel_Closed);
             addRemoveFolderPanel.ReviewButtonClicked += new EventHandler(addRemoveFolderPanel_Closed);
             backupDeviceControl.RefreshRequired += new EventHandler(backupDeviceControl_RefreshRequired);
+            Fenriro.SystemController.SystemController.Instance.SnapshotFinished += new ModuleEventHandler(Instance_SnapshotFinished);
 
             ShowPage(mnuDashboard);
             ShowMode();
@@ -179,6 +180,7 @@ namespace Fenriro.Manager.ControlPanel
                 menuItem.UnregisterSystemControllerEventHandlers();
             }
             backupDeviceControl.UnregisterSystemControllerEventHandlers();
+            Fenriro.SystemController.SystemController.Instance.SnapshotFinished -= new ModuleEventHandler(Instance_SnapshotFinished);
 
             if (lannotoBrowserControl1 != null)
             {
@@ -194,6 +196,24 @@ namespace Fenriro.Manager.ControlPanel
         private void menuItem_ButtonClicked(object sender, EventArgs e)
         {
             ShowPage((MenuItem)sender);
+        }
+
+        /// <summary>
+        /// A finished backup is added to the dashboard while it is shown. The system controller
+        /// raises its events off the UI thread.
+        /// </summary>
+        private void Instance_SnapshotFinished(object sender, string ModuleName)
+        {
+            if (IsHandleCreated)
+            {
+                BeginInvoke(new MethodInvoker(delegate
+                {
+                    if (mnuDashboard.Active)
+                    {
+                        dashboardControl.Reload();
+                    }
+                }));
+            }
         }
 
         /// <summary>
