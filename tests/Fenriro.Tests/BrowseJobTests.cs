@@ -13,6 +13,7 @@ using Fenriro.UICommon;
 using Fenriro.Manager.ControlPanel;
 using Fenriro.SystemController;
 using Xunit;
+using static Fenriro.Tests.JobFixture;
 
 namespace Fenriro.Tests
 {
@@ -60,6 +61,7 @@ namespace Fenriro.Tests
         /// </summary>
         private XMLModule Backup(string name, params string[] folders)
         {
+            Until(() => !SC.IsAnyModuleBusy(), 60);
             XMLModule module = new XMLModule();
             module.ModuleName = name;
             module.Frequency = Definitions.Frequencies.MANUAL;
@@ -84,13 +86,6 @@ namespace Fenriro.Tests
             Assert.Equal(Definitions.ReturnResult.SUCCESS, SC.StartSnapshot(name, true, out message));
             Until(() => Snapshots(name).Count == 1 && !SC.IsAnyModuleBusy(), 60);
             return SC.GetModuleList().Single(m => m.ModuleName == name);
-        }
-
-        private static List<XMLResults> Snapshots(string name)
-        {
-            XMLResultsCollection results;
-            SC.GetSnapshotList(out results, name, -1);
-            return results.ResultsList.Where(r => r.SnapshotResult == Definitions.OperationResults.SUCCESS).ToList();
         }
 
         private static string[] Listed()

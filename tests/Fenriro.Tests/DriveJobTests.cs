@@ -10,6 +10,7 @@ using Fenriro.Manager.ControlPanel;
 using Fenriro.SystemController;
 using Fenriro.UICommon;
 using Xunit;
+using static Fenriro.Tests.JobFixture;
 
 namespace Fenriro.Tests
 {
@@ -85,13 +86,6 @@ namespace Fenriro.Tests
             return (T)Parent.Controls.Find(Name, true)[0];
         }
 
-        private static int Snapshots(string name)
-        {
-            XMLResultsCollection results;
-            SC.GetSnapshotList(out results, name, -1);
-            return results.ResultsList.Count(r => r.SnapshotResult == Definitions.OperationResults.SUCCESS);
-        }
-
         /// <summary>A module of one folder, started as the manager starts it, with its first backup.</summary>
         private string AddModule(string name)
         {
@@ -113,7 +107,7 @@ namespace Fenriro.Tests
         {
             MessageEventArgs message;
             Assert.Equal(Definitions.ReturnResult.SUCCESS, SC.StartSnapshot(name, true, out message));
-            Pump(() => Snapshots(name) == count && !SC.IsAnyModuleBusy(), 60);
+            Pump(() => Snapshots(name).Count == count && !SC.IsAnyModuleBusy(), 60);
         }
 
         private static string CurrentSet()

@@ -9,6 +9,7 @@ using Fenriro.Common;
 using Fenriro.Manager.ControlPanel;
 using Fenriro.SystemController;
 using Xunit;
+using static Fenriro.Tests.JobFixture;
 
 namespace Fenriro.Tests
 {
@@ -79,13 +80,6 @@ namespace Fenriro.Tests
                 }
             };
             timer.Start();
-        }
-
-        private static List<XMLResults> Snapshots(string Name)
-        {
-            XMLResultsCollection results;
-            SC.GetSnapshotList(out results, Name, -1);
-            return results.ResultsList.Where(r => r.SnapshotResult == Definitions.OperationResults.SUCCESS).ToList();
         }
 
         private void BackupNow(string Name)

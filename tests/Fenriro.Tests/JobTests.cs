@@ -7,6 +7,7 @@ using System.Threading;
 using Fenriro.Common;
 using Fenriro.SystemController;
 using Xunit;
+using static Fenriro.Tests.JobFixture;
 
 namespace Fenriro.Tests
 {
@@ -32,6 +33,14 @@ namespace Fenriro.Tests
         public static SystemController.SystemController SC
         {
             get { return SystemController.SystemController.Instance; }
+        }
+
+        /// <summary>The module's successful backups, oldest first.</summary>
+        public static List<XMLResults> Snapshots(string name)
+        {
+            XMLResultsCollection results;
+            SC.GetSnapshotList(out results, name, -1);
+            return results.ResultsList.Where(r => r.SnapshotResult == Definitions.OperationResults.SUCCESS).ToList();
         }
 
         public JobFixture() : this(true)
@@ -157,13 +166,6 @@ namespace Fenriro.Tests
             Until(() => { lock (fixture.Enabled) return fixture.Enabled.Contains(name); }, 30);
             BackupNow(name, 1);
             return source;
-        }
-
-        private static List<XMLResults> Snapshots(string name)
-        {
-            XMLResultsCollection results;
-            SC.GetSnapshotList(out results, name, -1);
-            return results.ResultsList.Where(r => r.SnapshotResult == Definitions.OperationResults.SUCCESS).ToList();
         }
 
         private void BackupNow(string name, int count)

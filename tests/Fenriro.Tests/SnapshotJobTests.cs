@@ -7,6 +7,7 @@ using System.Windows.Forms;
 using Fenriro.Common;
 using Fenriro.SystemController;
 using Xunit;
+using static Fenriro.Tests.JobFixture;
 
 namespace Fenriro.Tests
 {
@@ -52,13 +53,6 @@ namespace Fenriro.Tests
             Until(() => { lock (fixture.Enabled) return fixture.Enabled.Contains(name); }, 30);
             BackupNow(name, 1);
             return source;
-        }
-
-        private static List<XMLResults> Snapshots(string name)
-        {
-            XMLResultsCollection results;
-            SC.GetSnapshotList(out results, name, -1);
-            return results.ResultsList.Where(r => r.SnapshotResult == Definitions.OperationResults.SUCCESS).ToList();
         }
 
         private static void BackupNow(string name, int count)
