@@ -157,7 +157,8 @@ namespace Fenriro.Engine
                 bool NewFolder = false;
                 // Trailing separators are added only after the rename mapping, because the file
                 // and folder names below are joined straight onto these paths. A folder of an
-                // include saved with '/' ("/data/Docs/") already ends with one.
+                // include saved with '/' ("/data/Docs/") already ends with one. The events below
+                // take Source as their folder, so their paths keep the include's own separator.
                 if (!Destination.EndsWith("\\") && !Destination.EndsWith("/"))
                 {
                     Destination += Path.DirectorySeparatorChar;
@@ -222,7 +223,7 @@ namespace Fenriro.Engine
                             if (!BackupFiles.ContainsKey(BackupFN))
                             {
                                 WormWatcher_GeneralChange(WhCopyUtilities.FileTime2DateTime(kvp.Value.FileTime),
-                                    new FileSystemEventArgs(WatcherChangeTypes.Created, WhCopyUtilities.PathGetDirectoryName(key), WhCopyUtilities.PathGetFileName(key)));
+                                    new FileSystemEventArgs(WatcherChangeTypes.Created, Source, WhCopyUtilities.PathGetFileName(key)));
                             }
                             else
                             {
@@ -292,7 +293,7 @@ namespace Fenriro.Engine
                                 if (Add)
                                 {
                                     WormWatcher_GeneralChange(WhCopyUtilities.FileTime2DateTime(kvp.Value.FileTime),
-                                        new FileSystemEventArgs(WatcherChangeTypes.Changed, WhCopyUtilities.PathGetDirectoryName(key), WhCopyUtilities.PathGetFileName(key)));
+                                        new FileSystemEventArgs(WatcherChangeTypes.Changed, Source, WhCopyUtilities.PathGetFileName(key)));
                                 }
                                 // Matched entries are taken out, so the later loop only sees
                                 // backup files that had no match in this source listing.
@@ -302,7 +303,7 @@ namespace Fenriro.Engine
                         else
                         {
                             WormWatcher_GeneralChange(WhCopyUtilities.FileTime2DateTime(kvp.Value.FileTime),
-                                new FileSystemEventArgs(WatcherChangeTypes.Created, WhCopyUtilities.PathGetDirectoryName(key), WhCopyUtilities.PathGetFileName(key)));
+                                new FileSystemEventArgs(WatcherChangeTypes.Created, Source, WhCopyUtilities.PathGetFileName(key)));
                         }
                         // Counts every non-excluded file, whether or not it raised an event.
                         Progress[0]++;
@@ -334,7 +335,7 @@ namespace Fenriro.Engine
                         if (!WhCopyUtilities.DirectoryExists(BackupDirName))
                         {
                             WormWatcher_GeneralChange(DateTime.MinValue,
-                                new FileSystemEventArgs(WatcherChangeTypes.Deleted, WhCopyUtilities.PathGetDirectoryName(BackupDirName),
+                                new FileSystemEventArgs(WatcherChangeTypes.Deleted, Source,
                                 WhCopyUtilities.PathGetFileName(BackupDirName) + "\\"));
                         }
                     }
@@ -353,7 +354,7 @@ namespace Fenriro.Engine
                         if (!File.Exists(BackupFN) && !key.EndsWith(".csdsig"))
                         {
                             WormWatcher_GeneralChange(DateTime.MinValue,
-                                new FileSystemEventArgs(WatcherChangeTypes.Deleted, WhCopyUtilities.PathGetDirectoryName(BackupFN),
+                                new FileSystemEventArgs(WatcherChangeTypes.Deleted, Source,
                                 WhCopyUtilities.PathGetFileName(BackupFN)));
                         }
                     }

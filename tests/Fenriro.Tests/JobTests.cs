@@ -396,6 +396,11 @@ namespace Fenriro.Tests
                 int total = 0;
                 Until(() => SC.GetNewChanges("Scheduled", 100, out total, ref changes) == Definitions.ReturnResult.SUCCESS && total > 0, 30);
                 Assert.Contains(changes.LogEntries, c => c.FileName.EndsWith("a.txt"));
+                // The Backup Settings page saves the module, which the engine then checks afresh.
+                XMLModule module = SC.GetModuleList().Single(m => m.ModuleName == "Scheduled");
+                module.FrequencyHoursOrMinutes = 2;
+                MessageEventArgs saved;
+                Assert.Equal(Definitions.ReturnResult.SUCCESS, SC.ModifyModuleDetails(ref module, true, out saved));
 
                 // The engine starts no scheduled backup in its first 5 minutes, then looks each minute.
                 Until(() => Snapshots("Scheduled").Count == 2 && !SC.IsAnyModuleBusy(), 7 * 60);
