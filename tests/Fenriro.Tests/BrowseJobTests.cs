@@ -24,11 +24,6 @@ namespace Fenriro.Tests
     [Collection("Master path")]
     public class BrowseJobTests : IClassFixture<JobFixture>
     {
-        private static SystemController.SystemController SC
-        {
-            get { return JobFixture.SC; }
-        }
-
         private readonly JobFixture fixture;
 
         public BrowseJobTests(JobFixture fixture)

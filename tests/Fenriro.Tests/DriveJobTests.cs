@@ -22,11 +22,6 @@ namespace Fenriro.Tests
     [Collection("Master path")]
     public class DriveJobTests : IClassFixture<JobFixture>
     {
-        private static SystemController.SystemController SC
-        {
-            get { return JobFixture.SC; }
-        }
-
         private readonly JobFixture fixture;
 
         /// <summary>The titles of the message boxes shown while the test ran; each is closed.</summary>

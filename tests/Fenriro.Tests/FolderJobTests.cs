@@ -20,11 +20,6 @@ namespace Fenriro.Tests
     [Collection("Master path")]
     public class FolderJobTests : IClassFixture<JobFixture>
     {
-        private static SystemController.SystemController SC
-        {
-            get { return JobFixture.SC; }
-        }
-
         private readonly JobFixture fixture;
 
         public FolderJobTests(JobFixture fixture)

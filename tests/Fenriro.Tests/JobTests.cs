@@ -113,11 +113,6 @@ namespace Fenriro.Tests
     [Collection("Master path")]
     public class JobTests : IClassFixture<JobFixture>
     {
-        private static SystemController.SystemController SC
-        {
-            get { return JobFixture.SC; }
-        }
-
         private readonly JobFixture fixture;
 
         public JobTests(JobFixture fixture)
@@ -450,11 +445,6 @@ namespace Fenriro.Tests
     [Collection("Master path")]
     public class EngineEndJobTests
     {
-        private static SystemController.SystemController SC
-        {
-            get { return JobFixture.SC; }
-        }
-
         private static void Until(Func<bool> done)
         {
             for (int i = 0; i < 120 && !done(); i++)

@@ -14,11 +14,6 @@ namespace Fenriro.Tests
     [Collection("Master path")]
     public class SnapshotJobTests : IClassFixture<JobFixture>
     {
-        private static SystemController.SystemController SC
-        {
-            get { return JobFixture.SC; }
-        }
-
         private readonly JobFixture fixture;
 
         public SnapshotJobTests(JobFixture fixture)
