@@ -27,13 +27,16 @@ namespace Fenriro.Tests
             alt = latest + "-2020-01-01 10-00-00.alt";
             oldSig = latest + "-2020-01-01 10-00-00.csdsig";
             File.WriteAllBytes(source, oldData);
+            File.SetLastWriteTimeUtc(source, new DateTime(2020, 1, 1, 10, 0, 0, DateTimeKind.Utc));
             bool abort = false;
             long progress = 0;
             Assert.Equal(Result.NO_ERROR, new Session(source, "", latest, false, source, null, ref logLock, new ReverseDeltaOptions(), 0).GenerateNewFileSignatureCopy(true, ref abort, ref progress));
+            Assert.Equal(File.GetLastWriteTimeUtc(source), File.GetLastWriteTimeUtc(latest));
             File.Move(latest, alt);
             File.Move(latest + ".csdsig", oldSig);
 
             File.WriteAllBytes(source, newData);
+            File.SetLastWriteTimeUtc(source, new DateTime(2020, 6, 1, 10, 0, 0, DateTimeKind.Utc));
             Session session = new Session(source, alt, latest, false, source, null, ref logLock, new ReverseDeltaOptions(), 0);
             Assert.Equal(Result.SUCCESS, SignatureFile.GetDocument(out session.SessionSignatureOld, oldSig));
             session.SessionSignatureOld.FileName = oldSig;
@@ -65,6 +68,7 @@ namespace Fenriro.Tests
 
             Assert.Equal(newData.Length, progress);
             Assert.Equal(newData, File.ReadAllBytes(latest));
+            Assert.Equal(new DateTime(2020, 6, 1, 10, 0, 0, DateTimeKind.Utc), File.GetLastWriteTimeUtc(latest));
             Assert.Equal(latest + "-2020-01-01 10-00-00.dlt", session.GetDeltaFileName());
             Assert.False(File.Exists(alt));
             Assert.False(File.Exists(oldSig));

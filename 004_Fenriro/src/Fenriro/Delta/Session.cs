@@ -329,6 +329,8 @@ namespace Fenriro.Delta
                     if (CopyFile)
                     {
                         Destination.FileClose();
+                        // The copy keeps the source's time, as the plain copies do, so the folder check does not see it as changed.
+                        File.SetLastWriteTimeUtc(DestinationFile, File.GetLastWriteTimeUtc(SourceFile));
                     }
                     LOG(0, "New signature block size " + NewSignature.BlockSize.ToString() + ((Found == null) ? "" : ", old blocks found: " + Found.Count.ToString()));
                     return ErrorList.Count == 0;
