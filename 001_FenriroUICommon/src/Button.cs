@@ -235,6 +235,7 @@ namespace Fenriro.UICommon
 			set
 			{
 				alpha = value;
+				alpha_Animated = value;
 				brush_fill = new SolidBrush(Color.FromArgb(alpha_Animated, fillColor));
 				brush_outline = new SolidBrush(Color.FromArgb(alpha_Animated, outlineColor));
 				brush_text = new SolidBrush(Color.FromArgb(textAlpha, textColor));
@@ -276,6 +277,8 @@ namespace Fenriro.UICommon
 			this.tmrUnHighlight.Interval = 50;
 			this.tmrUnHighlight.Tick += new System.EventHandler(tmrEndHighlight_Tick);
 			this.tmrUnHighlight.Enabled = false;
+			brush_fill = new SolidBrush(Color.FromArgb(alpha_Animated, fillColor));
+			brush_text = new SolidBrush(Color.FromArgb(textAlpha, textColor));
 		}
 
 		public Button(
@@ -487,13 +490,13 @@ namespace Fenriro.UICommon
 
 		private void tmrBeginHighlight_Tick(object sender, System.EventArgs e)
 		{
-			// Runs while the fill is below alpha + 100, or, with AnimateOnHighlight, while any
+			// Runs while the fill is below alpha + 100 (at most 255), or, with AnimateOnHighlight, while any
 			// edge is off its target. With alpha 150 and step 20 the fill goes 150, 170, ... 250
 			// in five ticks, about 250 ms at 50 ms each.
-			if (alpha_Animated < (alpha + 100) || ( animateOnHighlight && ((top_to != top_animated) || (left_to != left_animated) || (right_to != right_animated) || (bottom_to != bottom_animated))))
+			if (alpha_Animated < Math.Min(alpha + 100, 255) || ( animateOnHighlight && ((top_to != top_animated) || (left_to != left_animated) || (right_to != right_animated) || (bottom_to != bottom_animated))))
 			{
 				//alpha
-				if (alpha_Animated < (alpha + 100))
+				if (alpha_Animated < Math.Min(alpha + 100, 255))
 				{
 					alpha_Animated = alpha_Animated + alpha_Step;
 					int a = alpha_Animated;
