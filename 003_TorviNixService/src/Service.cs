@@ -662,6 +662,12 @@ namespace TorviNix.Service
 		{
 			try
 			{
+				if (Action == Fenriro.Common.Definitions.RemotingAction.ACTION_STOP)
+				{
+					OnStop();
+					Stop();
+					return Fenriro.Common.Definitions.ReturnResult.RESULT_ERROR;
+				}
 				lock (this.ModifyCollectionLock)
 				{
 					switch (Action)
