@@ -15,7 +15,7 @@ namespace Fenriro.Delta {
                 if (File.Exists(FileName)) {
                     File.Delete(FileName);
                 }
-                if (!Directory.Exists(Path.GetDirectoryName(FileName))) {
+                if (!string.IsNullOrEmpty(Path.GetDirectoryName(FileName)) && !Directory.Exists(Path.GetDirectoryName(FileName))) {
                     Directory.CreateDirectory(Path.GetDirectoryName(FileName));
                 }
                 FS = new FileStream(FileName, FileMode.CreateNew, FileAccess.Write, FileShare.None);
