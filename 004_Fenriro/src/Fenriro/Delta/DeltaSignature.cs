@@ -92,8 +92,8 @@ namespace Fenriro.Delta {
                     File.Delete(FileName);
                 }
                 // Path.GetDirectoryName returns null for a root path or empty for a bare file
-                // name; either throws here and yields FAILURE.
-                if (!Directory.Exists(Path.GetDirectoryName(FileName))) {
+                // name; in either case no directory is created here.
+                if (!string.IsNullOrEmpty(Path.GetDirectoryName(FileName)) && !Directory.Exists(Path.GetDirectoryName(FileName))) {
                     Directory.CreateDirectory(Path.GetDirectoryName(FileName));
                 }
                 FS = new FileStream(FileName, FileMode.CreateNew, FileAccess.Write, FileShare.None);
