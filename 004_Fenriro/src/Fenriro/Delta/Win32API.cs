@@ -182,6 +182,7 @@ namespace Fenriro.Delta
                     FileSize += (long)FileData.nFileSizeLow;
 
                     FindClose(FilePointer);
+                    FilePointer.SetHandleAsInvalid();
                 }
             }
             catch
