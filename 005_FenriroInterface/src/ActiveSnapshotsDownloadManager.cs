@@ -19,8 +19,8 @@ namespace Fenriro.Interface
         #region Members
 
         /// <summary>
-        /// Handlers of SnapshotsWithChangesObtained; raised once for each worker run that finishes
-        /// with a result.
+        /// Handlers of SnapshotsWithChangesObtained; raised once for each run of the current worker
+        /// that finishes with a result.
         /// </summary>
         private static OnActiveSnapshotsDownloadManagerFinished ac;
         private static BackgroundWorker downloaderThread;
@@ -76,8 +76,8 @@ namespace Fenriro.Interface
         public static void GetShapshotsWithChanges(string FilePath, DateTime? LatestSnapshotTime)
         {
             // Starts collecting in the background. A busy worker is not stopped but swapped for a
-            // fresh one so this request starts at once; the old worker keeps its completion
-            // handler, so its result can still arrive after a newer one.
+            // fresh one so this request starts at once; the old worker's result is ignored when it
+            // arrives.
             downloaderThread.WorkerSupportsCancellation = true;
             
             if (downloaderThread.IsBusy)
@@ -119,8 +119,7 @@ namespace Fenriro.Interface
 
         /// <summary>
         /// Returns snapshot times and change percentages as parallel lists: history versions in
-        /// name order, then the latest copy. Any exception is logged and the lists are returned as
-        /// filled so far, so the two may differ in length.
+        /// name order, then the latest copy. Any exception is logged and null is returned.
         /// </summary>
         private static ActiveSnapshotsWithChanges GetSnapshots(string FilePath, DateTime? LatestSnapshotTime)
         {
@@ -279,6 +278,7 @@ namespace Fenriro.Interface
             {
                 UILogProvider.WriteToLog("ActiveSnapshotsDownloadManager - GetSnapshots - failed");
                 UILogProvider.WriteToLog(ex.Message);
+                return null;
             }
 
             return new ActiveSnapshotsWithChanges(remoteSnapshotTimes, changePercentages);
@@ -298,6 +298,11 @@ namespace Fenriro.Interface
 
         private static void downloaderThread_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            // Only the current worker's result is published.
+            if (!object.ReferenceEquals(sender, downloaderThread))
+            {
+                return;
+            }
             try
             {
                 // Reading e.Result rethrows if DoWork failed, and the catch logs that case. When
