@@ -107,6 +107,7 @@ namespace Fenriro.Interface.Controls
             this.width = Width;
             this.height = Height;            
             this.label = Label;
+            this.alpha_Animated = Alpha;
             this.FillColor = Color;
             this.OutlineColor = OutlineColor;
             this.TextColor = TextColor;
@@ -132,6 +133,7 @@ namespace Fenriro.Interface.Controls
             this.width = Width;
             this.height = Height;
             this.label = Label;
+            this.alpha_Animated = Alpha;
             this.FillColor = Color;
             this.OutlineColor = OutlineColor;
             this.TextColor = TextColor;
@@ -694,15 +696,15 @@ namespace Fenriro.Interface.Controls
         #region highlight, start and end events
 
         /// <summary>
-        /// Runs until alpha_Animated reaches alpha + 100. When AnimateOnHighlight is set, it also
+        /// Runs until alpha_Animated reaches alpha + 100 (at most 255). When AnimateOnHighlight is set, it also
         /// runs until all four edges reach their targets. Without AnimateOnHighlight the edges
         /// still step during the fade but stop wherever they are once the fade ends.
         /// </summary>
         private void tmrBeginHighlight_Tick(object sender, EventArgs e)
         {
-            if (alpha_Animated < alpha + 100 || animateOnHighlight==true && (top_to != top_animated || left_to != left_animated || right_to != right_animated || bottom_to != bottom_animated))
+            if (alpha_Animated < Math.Min(alpha + 100, 255) || animateOnHighlight==true && (top_to != top_animated || left_to != left_animated || right_to != right_animated || bottom_to != bottom_animated))
             {
-                if (alpha_Animated < alpha + 100)
+                if (alpha_Animated < Math.Min(alpha + 100, 255))
                 {
                     alpha_Animated = alpha_Animated + alpha_Step;
                     int a = alpha_Animated;
