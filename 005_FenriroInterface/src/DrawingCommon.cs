@@ -64,6 +64,8 @@ namespace Fenriro.Interface
             // The reflectivity runs from 0 to 255 and sets the fraction of the image height that
             // is mirrored, e.g. 200 px at 128 gives 100 px.
             int height = (_Image.Height * _Reflectivity) / 0xff;
+            if (height <= 0)
+                return;
             Image image = new Bitmap(_Image.Width, height);
             using (Graphics graphics = Graphics.FromImage(image))
             {
@@ -168,9 +170,8 @@ namespace Fenriro.Interface
             if ((Width <= MaxWidth) || (Height <= MaxHeight))
                 return new Size(MaxWidth, MaxHeight);
             // Both sides are too large. The dimension with the larger overshoot is fitted first,
-            // and the other is reduced in steps of 50 until it also fits. The result can be
-            // smaller than needed, and a step that reaches zero or below gives a size of zero or
-            // less.
+            // and if the other still does not fit, it is fitted instead and the first is scaled
+            // to match.
             if (Width - MaxWidth <= Height - MaxHeight)
             {
                 int newHeight = MaxHeight;
@@ -178,9 +179,9 @@ namespace Fenriro.Interface
                 int newWidth = (int)(Width * ratio);
                 while (newWidth > MaxWidth)
                 {
-                    newHeight -= 50;
-                    ratio = ((double)newHeight) / ((double)Height);
-                    newWidth = (int)(Width * ratio);
+                    newWidth = MaxWidth;
+                    ratio = ((double)newWidth) / ((double)Width);
+                    newHeight = Math.Max(1, (int)(Height * ratio));
                 }
                 return new Size(newWidth, newHeight);
             }
@@ -189,9 +190,9 @@ namespace Fenriro.Interface
             int fitHeight = (int)(Height * fitRatio);
             while (fitHeight > MaxHeight)
             {
-                fitWidth -= 50;
-                fitRatio = ((double)fitWidth) / ((double)Width);
-                fitHeight = (int)(Height * fitRatio);
+                fitHeight = MaxHeight;
+                fitRatio = ((double)fitHeight) / ((double)Height);
+                fitWidth = Math.Max(1, (int)(Width * fitRatio));
             }
             return new Size(fitWidth, fitHeight);
         }
