@@ -62,14 +62,18 @@ namespace Fenriro.Interface2
         private void DBPanel_Paint(object sender, PaintEventArgs e)
         {
             // Kept for Render; until the first Paint, Render draws nothing.
-            mainGraphics = e.Graphics;
+            if (mainGraphics != null)
+            {
+                mainGraphics.Dispose();
+            }
+            mainGraphics = this.CreateGraphics();
         }
 
         public void Render()
         {
             if (mainGraphics != null)
             {
-                // Copies the buffer onto the Graphics from the last Paint.
+                // Copies the buffer onto the panel Graphics obtained at the last Paint.
                 ManagedBackBuffer.Render(mainGraphics);
             }
         }
@@ -102,13 +106,17 @@ namespace Fenriro.Interface2
         }
 
         /// <summary>
-        /// Graphics, buffer and context are released in that order, each in its own try so one
+        /// The panel and buffer Graphics, the buffer and (if not the shared one) context are released in that order, each in its own try so one
         /// failure does not skip the rest; base.Dispose always runs.
         /// </summary>
         protected override void Dispose(bool disposing)
         {
             try
             {
+                if (mainGraphics != null)
+                {
+                    mainGraphics.Dispose();
+                }
                 if (ManagedBackBuffer != null && ManagedBackBuffer.Graphics != null)
                 {
                     ManagedBackBuffer.Graphics.Dispose();
@@ -136,7 +144,7 @@ namespace Fenriro.Interface2
 
             try
             {
-                if (GraphicManager != null)
+                if (GraphicManager != null && GraphicManager != BufferedGraphicsManager.Current)
                 {
                     GraphicManager.Dispose();
                     GraphicManager = null;
