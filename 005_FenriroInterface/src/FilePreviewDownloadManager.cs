@@ -176,7 +176,7 @@ namespace Fenriro.Interface
                                     }                                    
                                     // The stored clone is independent of CurrentImage, which is
                                     // disposed next.
-                                    Source.BitmapImage = (Image)CurrentImage.Clone();
+                                    Source.BitmapImage = new Bitmap(CurrentImage);
                                     Source.PreviewLoaded = true;
                                     Source.DrawRequired = true;                                    
                                     CurrentImage.Dispose();
