@@ -386,9 +386,10 @@ namespace Fenriro.Interface
 
             noBackupAvailable = false;
 
-            // Only the thumbnail queue is cleared. itemsPendingAttributes keeps any items still
-            // waiting, and these have already been disposed by the loop below.
+            // Both pending queues are cleared, because the loop below disposes the items they
+            // may still hold.
             itemsPendingIcon.Clear();
+            itemsPendingAttributes.Clear();
 
             UISystemController.ThumbnailMemorySize = 0;
             foreach (FolderBrowserItem i in folderItems.Values)
