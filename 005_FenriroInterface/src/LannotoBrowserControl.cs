@@ -208,12 +208,15 @@ namespace Fenriro.Interface
 			UISystemController.MainTaskBox = taskBoxControl;
 
 			// Only shows the progress panel when the parent form is a frmLannotoBrowser.
-			if (ParentForm is frmLannotoBrowser)
+			this.Load += delegate
 			{
-				//Setup progress form tovisible after calling
-				frmProgress.SetupLocation(this.pnlGraphics);
-				frmProgress.Show(ParentForm);
-			}
+				if (ParentForm is frmLannotoBrowser)
+				{
+					//Setup progress form tovisible after calling
+					frmProgress.SetupLocation(this.pnlGraphics);
+					frmProgress.Show(ParentForm);
+				}
+			};
 
 			this.Resize += new EventHandler(LannotoBrowserControl_Resize);
 		}
