@@ -280,22 +280,22 @@ namespace Fenriro.Interface
 
                 if (TimeSpan.TotalMinutes < 1)
                 {
-                    String.Format("{0} second{1} ago", TimeSpan.TotalSeconds, TimeSpan.TotalSeconds == 1 ? "" : "s");
+                    Label = String.Format("{0} second{1} ago", TimeSpan.TotalSeconds, TimeSpan.TotalSeconds == 1 ? "" : "s");
                 }
                 else
                     if (TimeSpan.TotalHours < 1)
                     {
-                        String.Format("{0} minute{1} ago", TimeSpan.TotalMinutes, TimeSpan.TotalMinutes == 1 ? "" : "s");
+                        Label = String.Format("{0} minute{1} ago", TimeSpan.TotalMinutes, TimeSpan.TotalMinutes == 1 ? "" : "s");
                     }
                     else
                         if (TimeSpan.TotalDays < 1)
                         {
-                            String.Format("{0} hour{1} ago", TimeSpan.TotalHours, TimeSpan.TotalHours == 1 ? "" : "s");
+                            Label = String.Format("{0} hour{1} ago", TimeSpan.TotalHours, TimeSpan.TotalHours == 1 ? "" : "s");
                         }
                         else
                             if (TimeSpan.TotalDays < 1)
                             {
-                                String.Format("{0} hour{1} ago", TimeSpan.TotalHours, TimeSpan.TotalHours == 1 ? "" : "s");
+                                Label = String.Format("{0} hour{1} ago", TimeSpan.TotalHours, TimeSpan.TotalHours == 1 ? "" : "s");
                             }
             }
         }
