@@ -521,7 +521,7 @@ namespace Fenriro.Interface
                                 }
 
                                 TopLevelFolderItem tlItem = new TopLevelFolderItem(module, item.Include);
-                                tlItem.BackupPath = item.Include.Path;
+                                tlItem.BackupPath = item.Include.LatestDestPath;
                                 tlItem.ItemSelectedEvent += new EventHandler(this.itemCtrl_ItemSelectedEvent);
 
                                 tlItem.Width = this.item_width;
