@@ -70,9 +70,9 @@ namespace Fenriro.Interface
                 }
                 else
                 {
-                    // The offset is the thumb's distance from the track top divided by the thumb
-                    // height.
-                    offset = ((bar_top - top) / (bar_height));
+                    // The offset is the thumb's distance from the track top divided by the free
+                    // track length.
+                    offset = ((bar_top - top) / (height - bar_height));
                 }
                 return offset;
             }
