@@ -487,6 +487,7 @@ namespace Fenriro.Manager.ControlPanel
             this.lblConfigureDevice.Size = new System.Drawing.Size(177, 13);
             this.lblConfigureDevice.TabIndex = 18;
             this.lblConfigureDevice.Text = "Click here to setup a Backup Drive...";
+            this.lblConfigureDevice.Click += new System.EventHandler(this.lblChooseDevice_Click);
             // 
             // pictureBox1
             // 
