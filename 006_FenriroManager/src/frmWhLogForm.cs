@@ -23,6 +23,7 @@ namespace Fenriro.Manager
         private byte[] ReadArray;
         private int NumberRead;
         private bool HasVerbosity;
+        private bool LastEntryHidden;
         private System.ComponentModel.IContainer components;
         private System.IO.FileSystemWatcher LogFileSystemWatcher;
         private System.Windows.Forms.Panel panel1;
@@ -98,6 +99,7 @@ namespace Fenriro.Manager
             fStream = new FileStream(FileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
 
             fStream.Seek(0, SeekOrigin.Begin);
+            LastEntryHidden = false;
             DoReadNow();
             
         }
@@ -139,6 +141,24 @@ namespace Fenriro.Manager
 
 
         /// <summary>
+        /// Returns how many of the first count bytes end on a whole UTF-8 character.
+        /// </summary>
+        private static int CompleteLength(byte[] buffer, int count)
+        {
+            int i = count - 1;
+            while (i > 0 && i > count - 4 && (buffer[i] & 0xC0) == 0x80)
+            {
+                i--;
+            }
+            if (i < 0 || (buffer[i] & 0x80) == 0)
+            {
+                return count;
+            }
+            int need = (buffer[i] & 0xE0) == 0xC0 ? 2 : (buffer[i] & 0xF0) == 0xE0 ? 3 : 4;
+            return (count - i < need) ? i : count;
+        }
+
+        /// <summary>
         /// Reads from the current stream position to the end in 2048-byte chunks, so a call from
         /// the watcher adds only what was written since the last read.
         /// </summary>
@@ -166,9 +186,12 @@ namespace Fenriro.Manager
                 while (NumberRead > 0)
                 {
                     System.Text.UTF8Encoding uniEncoding = new System.Text.UTF8Encoding(true);
-                    // The whole buffer is decoded, not only NumberRead bytes. The unused tail is
-                    // zero, and segments starting with '\0' are skipped below.
-                    string src = uniEncoding.GetString(ReadArray);
+                    // Only the NumberRead bytes are decoded. A character cut at the chunk end is
+                    // handed back to the stream and decoded whole with the next chunk.
+                    int used = CompleteLength(ReadArray, NumberRead);
+                    bool handedBack = used < NumberRead;
+                    fStream.Seek(used - NumberRead, SeekOrigin.Current);
+                    string src = uniEncoding.GetString(ReadArray, 0, used);
 
                     // Splitting on '\n' leaves the '\r' of CRLF lines on each piece, so a piece
                     // without a trailing '\r' is the last one of a chunk and may be cut off.
@@ -189,12 +212,13 @@ namespace Fenriro.Manager
                                 if (ss != null && ss != "" && ss[0] != '\0' && DetailComboBox1.SelectedItem.ToString() != "")
                                 {
                                     //if there is nothin valid here, move back (ie. there is a "\r\n" split only
-                                    if (ss.Length < 4 && ss != "\r")
+                                    if (ss.Length < 4 && ss != "\r" && !ss.EndsWith("\r"))
                                     {
                                         // Short fragments at a chunk edge are handed back to the
                                         // stream so they are reread at the start of the next
                                         // chunk.
-                                        fStream.Seek(-(ss.Length), SeekOrigin.Current);
+                                        fStream.Seek(-uniEncoding.GetByteCount(ss), SeekOrigin.Current);
+                                        handedBack = true;
                                     }
                                     else if (ss[0] >= '1' && ss[0] <= '6' && ss[1] == '|')
                                     {
@@ -239,6 +263,7 @@ namespace Fenriro.Manager
 
                                         if (int.Parse(ss[0].ToString()) <= level)
                                         {
+                                            LastEntryHidden = false;
                                             string Printstr;
                                             Printstr = ss;
 
@@ -269,13 +294,14 @@ namespace Fenriro.Manager
                                         }
                                         else
                                         {
+                                            LastEntryHidden = true;
                                             if (!ss.EndsWith("\r"))
                                             {
                                                 _FlagSkip = true;
                                             }
                                         }
                                     }
-                                    else
+                                    else if (!LastEntryHidden)
                                     {
                                         string Printstr;
                                         Printstr = ss;
@@ -301,7 +327,7 @@ namespace Fenriro.Manager
                                         {
                                             lstLog.Items.Insert(0, Printstr.Substring(3).Replace("\r", "").Replace("\n", ""), 0);
 
-                                            if (int.Parse(ss[0].ToString()) == 1)
+                                            if (ss[0] == '1')
                                             {
                                                 lstLog.Items[0].ImageIndex = 1;
                                             }
@@ -322,13 +348,19 @@ namespace Fenriro.Manager
                             {
                                 lstLog.Items.Insert(0, ss + "\n", 0);
                             }
-                            else
+                            else if (ss != "")
                             {
                                 lstLog.Items.Insert(0, ss, 0);
                             }
                         }
                     }
 
+
+                    // At the end of the file, bytes handed back wait for the next change event.
+                    if (handedBack && NumberRead < ReadArray.Length)
+                    {
+                        break;
+                    }
 
                     //reset readarray
                     for (int k = 0; k < ReadArray.Length; k++)
