@@ -120,6 +120,25 @@ namespace Fenriro.Common
             }
         }
 
+        /// <summary>
+        /// Returns how many of the first count bytes form whole UTF-8 characters, leaving out a
+        /// sequence cut off at the end.
+        /// </summary>
+        private static int CompleteUtf8Length(byte[] buffer, int count)
+        {
+            int lead = count - 1;
+            while (lead >= 0 && lead > count - 4 && (buffer[lead] & 0xC0) == 0x80)
+            {
+                lead--;
+            }
+            if (lead < 0 || buffer[lead] < 0xC0)
+            {
+                return count;
+            }
+            int needed = buffer[lead] >= 0xF0 ? 4 : (buffer[lead] >= 0xE0 ? 3 : 2);
+            return (count - lead < needed) ? lead : count;
+        }
+
         private void DoReadNow()
         {
             try
@@ -131,8 +150,8 @@ namespace Fenriro.Common
                 // the start of the next chunk is hidden too.
                 Boolean RepeatLine = false;
 
-                // Zeroing makes bytes past NumberRead decode as NUL characters, and in verbosity
-                // mode a piece starting with NUL is skipped.
+                // Zeroing clears the previous contents; only the bytes read are decoded, and in
+                // verbosity mode a piece starting with NUL is skipped.
                 ReadArray = new Byte[2048];
 
                 for (int x = 0; x < ReadArray.Length; x++)
@@ -145,10 +164,14 @@ namespace Fenriro.Common
                 while (NumberRead > 0)
                 {
                     UTF8Encoding temp = new UTF8Encoding(true);
-                    // All 2048 bytes are decoded, and a chunk boundary can split a line. Pieces
+                    // Only whole characters among the bytes read are decoded, and an unfinished
+                    // one is left in the stream. A chunk boundary can split a line. Pieces
                     // without a trailing '\r' are appended without a newline so the next chunk
                     // continues them.
-                    Data = temp.GetString(ReadArray);
+                    int Complete = CompleteUtf8Length(ReadArray, NumberRead);
+                    fStream.Seek(Complete - NumberRead, SeekOrigin.Current);
+                    long ChunkStart = fStream.Position - Complete;
+                    Data = temp.GetString(ReadArray, 0, Complete);
 
                     lines = Data.Split(delimiter);
 
@@ -162,12 +185,12 @@ namespace Fenriro.Common
                             }
                             else if (s != null && s != "" && s[0] != 0 && DetailComboBox1.SelectedItem.ToString() != "")
                             {
-                                if (s.Length < 4 && s != "\r")
+                                if (s.Length < 4 && !s.EndsWith("\r"))
                                 {
-                                    // A fragment shorter than four characters is given back to the
-                                    // stream so the next read starts with it. s.Length counts
-                                    // characters, which match bytes only for single-byte text.
-                                    fStream.Seek(-s.Length, SeekOrigin.Current);
+                                    // A piece cut off at the end of the chunk and shorter than four
+                                    // characters is given back to the stream so the next read
+                                    // starts with it.
+                                    fStream.Seek(-temp.GetByteCount(s), SeekOrigin.Current);
                                 }
                                 else if (s[0] >= '1' && s[0] <= '6' && s[1] == '|')
                                 {
@@ -240,6 +263,11 @@ namespace Fenriro.Common
                                 LogTextBox.AppendText(s);
                             }
                         }
+                    }
+
+                    if (fStream.Position == ChunkStart)
+                    {
+                        break;
                     }
 
                     for (int x = 0; x < ReadArray.Length; x++)
