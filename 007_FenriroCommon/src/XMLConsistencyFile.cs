@@ -19,7 +19,7 @@ namespace Fenriro.Common
 					try
 						{
 						// make directory if it doesnt exist
-						if (!Directory.Exists(Path.GetDirectoryName(FileName)))
+						if (!string.IsNullOrEmpty(Path.GetDirectoryName(FileName)) && !Directory.Exists(Path.GetDirectoryName(FileName)))
 							{
 							Directory.CreateDirectory(Path.GetDirectoryName(FileName));
 
