@@ -399,9 +399,8 @@ namespace Fenriro.Common
             else processname = xMaster.ProcessName;
             if (processname.Length > 6) processname = processname.Substring(0, 6);
 
-                // Only an empty string picks the local branch, so a null UNCBackupPath goes to the
-                // share branch.
-                if (xMaster.UNCBackupPath == "")
+                // A null or empty UNCBackupPath picks the local branch, as in the lookups above.
+                if (xMaster.UNCBackupPath == null || xMaster.UNCBackupPath == "")
                     return WhCopyUtilities.AddFinalSlashToPath(LD.DeviceID) + (xMaster.DestinationFolder != "" ? xMaster.DestinationFolder + @"\" : "") + ProductBrandManager.ROOT_DEST + @"\" +
                             processname + "_" + xMaster.ProcessID + @"\" + ModuleName + @"\" + Properties.FileNames.Default.LATEST_DIR + @"\" + xInclude.Path.Substring(0, 1);
                 else
