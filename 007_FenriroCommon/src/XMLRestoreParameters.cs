@@ -26,8 +26,15 @@ namespace Fenriro.Common
         [XmlIgnore]
         private string restorePath;
 
-        [XmlElement("SnapshotTime")]
+        [XmlIgnore]
         private string snapshotTime;
+
+        [XmlElement("SnapshotTime")]
+        public string SnapshotTimeText
+        {
+            get { return snapshotTime; }
+            set { snapshotTime = value; }
+        }
 
         [XmlIgnore]
         private bool overWrite;
