@@ -35,7 +35,7 @@ namespace Fenriro.Common
                     if (snapshotTime != "" && DateTime.TryParseExact(snapshotTime, "yyyy-MM-dd HH-mm-ss", new CultureInfo("en-US"), DateTimeStyles.None, out dt)) { return dt; }
                     else if (snapshotTime != "" && DateTime.TryParse(snapshotTime, out dt))
                     {
-                        snapshotTime = dt.ToString("yyyy-MM-dd HH-mm-ss");
+                        snapshotTime = dt.ToString("yyyy-MM-dd HH-mm-ss", CultureInfo.InvariantCulture);
                         return dt;
                     }
                     else return DateTime.MinValue;
@@ -48,7 +48,7 @@ namespace Fenriro.Common
                 {
                     // Seconds are the finest unit kept, so a value read back can be up to a second
                     // earlier than the one set.
-                    snapshotTime = value.ToString("yyyy-MM-dd HH-mm-ss");
+                    snapshotTime = value.ToString("yyyy-MM-dd HH-mm-ss", CultureInfo.InvariantCulture);
                 }
                 catch { snapshotTime = ""; }
 
@@ -107,7 +107,7 @@ namespace Fenriro.Common
                     if (postponedFrom != "" && DateTime.TryParseExact(postponedFrom, "yyyy-MM-dd HH-mm-ss", new CultureInfo("en-US"), DateTimeStyles.None, out dt)) { return dt; }
                     else if (postponedFrom != "" && DateTime.TryParse(postponedFrom, out dt))
                     {
-                        postponedFrom = dt.ToString("yyyy-MM-dd HH-mm-ss");
+                        postponedFrom = dt.ToString("yyyy-MM-dd HH-mm-ss", CultureInfo.InvariantCulture);
                         return dt;
                     }
                     else return DateTime.MinValue;
@@ -118,7 +118,7 @@ namespace Fenriro.Common
             {
                 try
                 {
-                    postponedFrom = value.ToString("yyyy-MM-dd HH-mm-ss");
+                    postponedFrom = value.ToString("yyyy-MM-dd HH-mm-ss", CultureInfo.InvariantCulture);
                 }
                 catch { postponedFrom = ""; }
 

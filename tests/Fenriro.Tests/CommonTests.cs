@@ -1,6 +1,8 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Fenriro.Common;
 using Xunit;
 
@@ -153,6 +155,24 @@ namespace Fenriro.Tests
             Assert.Equal(@"\\nas\backup", entry.NetworkPath);
             Assert.Equal("p&ss <word>", XMLCredentialManagerEntry.DecryptPassword(entry.PasswordEncrypted));
             Assert.DoesNotContain("CredentialManager", File.ReadAllText(path));
+        }
+
+        [Fact]
+        public void TimesSetUnderACultureWithAnotherCalendarReadBackTheSame()
+        {
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            // th-TH counts years in the Buddhist era.
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("th-TH");
+            try
+            {
+                DateTime time = new DateTime(2020, 1, 2, 3, 4, 5);
+                Assert.Equal(time, new XMLResults { SnapshotTime = time }.SnapshotTime);
+                Assert.Equal(time, new XMLLog { SnapshotTime = time }.SnapshotTime);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
     }
 }
