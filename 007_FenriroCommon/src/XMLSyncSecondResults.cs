@@ -40,7 +40,7 @@ namespace Fenriro.Common
             {
                 try
                 {
-                    syncTime = value.ToString("yyyy-MM-dd HH-mm-ss");
+                    syncTime = value.ToString("yyyy-MM-dd HH-mm-ss", new CultureInfo("en-US"));
                 }
                 catch { syncTime = ""; }
             }
