@@ -50,6 +50,9 @@ namespace Fenriro.Engine
 				{
 					UpdateStatus((int)StatusTypes.Module, MethodBase.GetCurrentMethod().Name, null,
 						Definitions.Status.Logged, 3000, null);
+					this.ModuleFileCounts			= fileCountBefore;
+					this.LastSnapshotWasSuccess		= false;
+					this.WormWatcherStart();
 					return;
 				}
 			}
@@ -196,9 +199,9 @@ namespace Fenriro.Engine
 								try
 								{
 									LogicalDrive destDrive	= new LogicalDrive();
-									// This looks up the source drive (include.Path), not the
-									// backup drive.
-									Hardware.GetSingleLogicalDrive(ref destDrive, include.Path.Substring(0, 1) + ":");
+									// This looks up the backup drive (latestPath), not the
+									// source drive.
+									Hardware.GetSingleLogicalDrive(ref destDrive, latestPath.Substring(0, 1) + ":");
 									// mimicTimestamps is true only when the file system name
 									// starts with "FAT". A failed lookup or a null name ends in
 									// the catch and leaves it false.
