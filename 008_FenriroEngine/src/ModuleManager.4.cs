@@ -584,7 +584,7 @@ namespace Fenriro.Engine
                                     {
                                         UpdateStatus(Normal, System.Reflection.MethodBase.GetCurrentMethod().Name, null, Definitions.Status.Error, 4500, new Exception(filename));
                                         IllegalCharacterFiles.Add(filename);
-                                        return;
+                                        continue;
                                     }
 
                                     if (WhCopyUtilities.ExcludeEntry(filename, InternalModule.ExcludeList))

@@ -221,7 +221,12 @@ namespace Fenriro.Tests
             File.WriteAllText(Path.Combine(source, "what?.txt"), "skipped");
             File.WriteAllText(Path.Combine(source, "notes.txt"), "new");
             File.WriteAllText(Path.Combine(source, "a.txt"), "changed");
-            Directory.CreateDirectory(Path.Combine(source, "newdir"));
+            // The new folder, moved in whole, holds a file that cannot be backed up before a subfolder.
+            string made = Directory.CreateDirectory(Path.Combine(fixture.Root, Name + "-newdir")).FullName;
+            File.WriteAllText(Path.Combine(made, "odd?.txt"), "skipped");
+            Directory.CreateDirectory(Path.Combine(made, "in"));
+            File.WriteAllText(Path.Combine(made, "in", "c.txt"), "kept");
+            Directory.Move(made, Path.Combine(source, "newdir"));
             return source;
         }
 
@@ -269,6 +274,7 @@ namespace Fenriro.Tests
             }
             string latest = Latest("Changes") + source;
             Assert.True(Directory.Exists(latest + "/newdir"));
+            Assert.Equal("kept", File.ReadAllText(latest + "/newdir/in/c.txt"));
 
             using (Form form = new Form())
             {
@@ -276,7 +282,8 @@ namespace Fenriro.Tests
                 using (frmChangedFilesForBackup changed = OpenLastBackup(form, "Changes"))
                 {
                     ListView rows = Find<ListView>(changed, "lstChanges");
-                    Assert.Equal(3, rows.Items.Count);
+                    // a.txt, notes.txt, newdir and the file in its subfolder.
+                    Assert.Equal(4, rows.Items.Count);
                     Assert.All(rows.Items.Cast<ListViewItem>(), i => Assert.Equal("Backup Successful", i.SubItems[2].Text));
                     // The skipped files of that backup, as a failed row's double click opens them.
                     using (frmSkippedFilesForBackup skipped = new frmSkippedFilesForBackup(Snapshots("Changes").Last()))
