@@ -181,6 +181,22 @@ namespace Fenriro.Engine
                                             {
                                                 LOG(Verb.Low, "True Rename of a directory");
                                             }
+                                            if ((Simulate == false) && (JustAdded.Count > 0))
+                                            {
+                                                if (MoveFilesToHistory(JustAdded, PurePathToLatest, PurePathToHistory, true, ModuleErrors) == Definitions.ReturnResult.GenericError)
+                                                {
+                                                    Exception FirstModuleError = null;
+                                                    foreach (XMLError e in ModuleErrors.SnapshotErrors)
+                                                    {
+                                                        if (e.IsFatal == true)
+                                                        {
+                                                            FirstModuleError = new Exception(e.Path + ", " + e.ErrorCode + ", " + e.Description + ", " + e.ExceptionDetail);
+                                                        }
+                                                    }
+                                                    UpdateStatus(1, System.Reflection.MethodBase.GetCurrentMethod().Name, null, Definitions.Status.ModuleCopyInProgress, 4065, FirstModuleError);
+                                                    return Definitions.ReturnResult.GenericError;
+                                                }
+                                            }
                                             JustAdded = new List<String>();
                                             // Only the first directory of a nested rename keeps
                                             // history. Subdirectories under LastDirectoryRenamed
