@@ -468,10 +468,10 @@ namespace Fenriro.Engine {
                         // Counted before the test, so after the break longestmatch is the index of
                         // the matching include.
                         longestmatch++;
-                        // Matches the old name anywhere in the include path, ignoring case, so
-                        // renaming any parent of an include folder counts. Only the first matching
-                        // include is rewritten.
-                        if (inc.Path.IndexOf(e.OldFullPath, StringComparison.OrdinalIgnoreCase) > -1) {
+                        // Matches when the include path is the old folder or lies below it,
+                        // ignoring case and the kind of separator, so renaming any parent of an
+                        // include folder counts. Only the first matching include is rewritten.
+                        if (WhCopyUtilities.AddFinalSlashToPath(inc.Path).Replace('/', '\\').StartsWith(WhCopyUtilities.AddFinalSlashToPath(e.OldFullPath).Replace('/', '\\'), StringComparison.OrdinalIgnoreCase)) {
                             LOG(Verb.High, "RENAMED INCLUDE: " + e.OldFullPath + " to " + e.FullPath);
                             LOG(Verb.High, "OLD INCLUDE: " + inc.Path);
                             // Watchers are moved before inc.Path is rewritten, because they are
@@ -490,7 +490,7 @@ namespace Fenriro.Engine {
                     }
                     foreach (XMLExclude ex in InternalModule.ExcludeList) {
                         if (ex.Path != "") {
-                            if (ex.Path.IndexOf(e.OldFullPath, StringComparison.OrdinalIgnoreCase) > -1) {
+                            if (WhCopyUtilities.AddFinalSlashToPath(ex.Path).Replace('/', '\\').StartsWith(WhCopyUtilities.AddFinalSlashToPath(e.OldFullPath).Replace('/', '\\'), StringComparison.OrdinalIgnoreCase)) {
                                 LOG(Verb.High, "RENAMED EXCLUDE: " + e.OldFullPath + " to " + e.FullPath);
                                 LOG(Verb.High, "OLD EXCLUDE: " + ex.Path);
                                 ex.Path = ex.Path.Replace(e.OldFullPath, e.FullPath);
