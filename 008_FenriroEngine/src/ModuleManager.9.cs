@@ -633,6 +633,7 @@ namespace Fenriro.Engine
 
                 }
                 catch { };
+                ModuleLogFile = null;
                 ModuleStatus = Definitions.Status.UNINITIALISED;
             }
 
