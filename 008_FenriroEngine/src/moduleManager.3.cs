@@ -394,11 +394,20 @@ namespace Fenriro.Engine
                 }
                 Thread.Sleep(10);
                 ModuleLogFile.FileClose();
-                File.Copy(ModuleLogFile.FileName, ClosedFileName, true);
+                bool CopyDone = true;
+                try
+                {
+                    File.Copy(ModuleLogFile.FileName, ClosedFileName, true);
+                }
+                catch (Exception CopyEx)
+                {
+                    LOG(Verb.High, "CANNOT COPY LOG FILE: " + CopyEx.Message + ", " + CopyEx.StackTrace);
+                    CopyDone = false;
+                }
                 bool return_value = false;
-                // The copy did not produce the closed file, so the current log is reopened to
-                // carry on. If even that fails, the watcher is stopped.
-                if (!File.Exists(ClosedFileName))
+                // The copy failed or did not produce the closed file, so the current log is
+                // reopened to carry on. If even that fails, the watcher is stopped.
+                if (!CopyDone || !File.Exists(ClosedFileName))
                 {
                     if (ModuleLogFile.FileOpen(false, FileAccess.ReadWrite, FileShare.Read))
                     {
@@ -435,19 +444,19 @@ namespace Fenriro.Engine
                     }
                 }
                 Thread.Sleep(10);
-                WriteToTemp = false;
                 Thread.Sleep(10);
                 byte[] cBuffer = new byte[4096];
                 // Starting at 4096 forces the first read. The loop ends at the first read shorter
                 // than a full buffer, so a temp file that is an exact multiple of 4096 bytes takes
                 // one extra, empty read.
                 int cntRead = 4096;
-                TempLogFile.FileSeek(SeekOrigin.Begin);
-                TempLogFile.FlushFile();
                 // Holding FileWriteLock during the merge keeps new entries from interleaving with
                 // the copied temp entries.
                 lock (FileWriteLock)
                 {
+                    WriteToTemp = false;
+                    TempLogFile.FileSeek(SeekOrigin.Begin);
+                    TempLogFile.FlushFile();
                     while (cntRead >= 4096)
                     {
                         TempLogFile.FileRead(ref cBuffer, ref cntRead);
