@@ -104,7 +104,8 @@ namespace Fenriro.SystemController
         public bool IsProcessRunning()
         {
             if (WhProcess == null) return false;
-            return !WhProcess.HasExited;
+            try { return !WhProcess.HasExited; }
+            catch (InvalidOperationException) { return false; }
         }
 #endif
     }
