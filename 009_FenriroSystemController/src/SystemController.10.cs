@@ -823,9 +823,10 @@ namespace Fenriro.SystemController
                     tData.SizeChange = SizeChange;
                     tData.ModuleName = ModName;
                     // The list is keyed by snapshot time, so Values[0] is the earliest candidate.
-                    // Two modules offering the same SnapshotTime make Add throw an
-                    // ArgumentException, which escapes to the caller.
-                    GlobalList.Add(Xml.SnapshotTime, tData);
+                    // When two modules offer the same SnapshotTime, the first one is kept and the
+                    // other is considered on a later pass.
+                    if (!GlobalList.ContainsKey(Xml.SnapshotTime))
+                        GlobalList.Add(Xml.SnapshotTime, tData);
                 }
             }
             // No module has a deletable snapshot. The empty ModuleName tells TrimSize to stop.
