@@ -923,8 +923,8 @@ namespace Fenriro.SystemController
         /// </returns>
         private int XMLMasterSendReceive(Timeouts PassedTimeout, out SortedList<string, int> PassResult, out String Exception)
         {
-            // Returns 0 after a push even if the push timed out and was aborted; PassResult then
-            // stays empty.
+            // Returns 2 if the push timed out and was aborted; xMaster then keeps its previous
+            // contents.
             Exception = "";
             PassResult = new SortedList<string, int>();
             
@@ -975,6 +975,7 @@ namespace Fenriro.SystemController
                         catch
                         {
                         }
+                        return 2;
                     }
                     // PassResult stays null if the push thread did not finish.
                     if (m_XMLSendReceiveClass.PassResult != null)
