@@ -128,15 +128,28 @@ namespace Fenriro.SystemController
                 if (NewMaster.ModuleList[i].ModuleName == XMLModule.ModuleName)
                 {
                     // After this assignment NewMaster.ModuleList[i] is XMLModule itself, so the
-                    // comparison below is against xMaster at the same index. That relies on
-                    // NewMaster, xMaster and xStatus.StatusList sharing index order for existing
-                    // modules.
+                    // comparison below is against the committed xMaster module of the same name.
+                    // That relies on xMaster and xStatus.StatusList sharing index order.
                     NewMaster.ModuleList[i] = XMLModule;
+                    int c = -1;
+                    for (int k = 0; k < xMaster.ModuleList.Count; k++)
+                    {
+                        if (xMaster.ModuleList[k].ModuleName == XMLModule.ModuleName)
+                        {
+                            c = k;
+                            break;
+                        }
+                    }
                     // A module in JobListAttached status is never marked Modify, even if its
                     // details differ from the committed copy; its Action is set to Nothing
-                    // instead.
-                    if ((xStatus.StatusList[i].Status != Status.JobListAttached) && 
-                        !XMLModule.IsEqual(NewMaster.ModuleList[i], xMaster.ModuleList[i]))
+                    // instead. A module not yet committed keeps the Stop action of an addition.
+                    if (c == -1)
+                    {
+                        ChangeDetected = true;
+                        NewMaster.ModuleList[i].Action = ModuleActions.Stop;
+                    }
+                    else if ((xStatus.StatusList[c].Status != Status.JobListAttached) && 
+                        !XMLModule.IsEqual(NewMaster.ModuleList[i], xMaster.ModuleList[c]))
                     {
                         ChangeDetected = true;
                         NewMaster.ModuleList[i].Action = ModuleActions.Modify;
