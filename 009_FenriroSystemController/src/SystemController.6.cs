@@ -468,7 +468,7 @@ namespace Fenriro.SystemController
                     DriveDetectorEventArgs driveargs = new DriveDetectorEventArgs();
                     LogicalDrive arrivingdrive = new LogicalDrive();
                     GetChosenDrive(ref arrivingdrive, out ReturnMessage);
-                    driveargs.Drive = arrivingdrive.DeviceID;
+                    driveargs.Drive = arrivingdrive.DeviceID.TrimEnd(':');
                     LOG("Drive Arrived 2 - DriveFireIfStale");
                     OnDriveArrived(this, driveargs);
                 }
@@ -968,7 +968,7 @@ namespace Fenriro.SystemController
                             {
                                 // A true return means the fresh read failed. The stale list entry
                                 // is then left in place.
-                                if (Hardware.GetSingleLogicalDrive(ref ConnectedDrive, lg.DeviceID + ":"))
+                                if (Hardware.GetSingleLogicalDrive(ref ConnectedDrive, lg.DeviceID.TrimEnd(':') + ":"))
                                     return ReturnResult.Failure;
 
                                 foundMatch = true;
