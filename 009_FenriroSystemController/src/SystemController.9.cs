@@ -649,9 +649,9 @@ namespace Fenriro.SystemController
         }
 
         /// <summary>
-        /// Clears the deleted flag in the cache from the oldest entry forward. It stops at the
-        /// first entry that is not deleted or is already maintained, since maintained data can no
-        /// longer be restored.
+        /// Clears the deleted flag in the cache from the oldest entry forward. It skips entries
+        /// already maintained, since maintained data can no longer be restored, and stops at the
+        /// first entry that is not deleted.
         /// </summary>
         public ReturnResult UnDeleteSnapshots(string ModuleName)
         {
@@ -666,7 +666,11 @@ namespace Fenriro.SystemController
                         {
                             foreach (XMLResults xResults in GlobalResultsCache[ModuleName].ResultsList)
                             {
-                                if (xResults.Deleted == false || xResults.Maintained == true)
+                                if (xResults.Maintained == true)
+                                {
+                                    continue;
+                                }
+                                if (xResults.Deleted == false)
                                 {
                                     break;
                                 }
@@ -795,7 +799,7 @@ namespace Fenriro.SystemController
                         if (GlobalResultsCache.ContainsKey(ModuleName) && GlobalResultsCache[ModuleName].ResultsList.Count > 0)
                         {
                             // If we are trimming by age, get the datetime required to be deleted up to. This is quicker to do once ahead of time.
-                            if (xMod.Details.TrimSnapshotsTime != 0)
+                            if (xMod.Details.TrimSnapshotsTime > 0)
                             {
                                 LOG("Trimming Snapshots by AGE");
                                 for (int i = GlobalResultsCache[ModuleName].ResultsList.Count - 1; i > -1; i--)
@@ -824,7 +828,7 @@ namespace Fenriro.SystemController
                                 LOG("Trimming Snapshots by COUNT");
                             }
                             // If we are trimming by size, calculate the maximum size amd keep deleting snapshots until this is met
-                            if (xMod.Details.TrimSnapshotsSize != 0)
+                            if (xMod.Details.TrimSnapshotsSize > 0)
                             {
                                 LOG("Trimming Snapshots by SIZE");
                                 // Firstly check if maintenance is already pending - don't take any other action until it's dealt with

@@ -437,6 +437,18 @@ namespace Fenriro.Tests
             Assert.Equal(new byte[old.Length], File.ReadAllBytes(Path.Combine(Latest("Trim"), "big.bin")));
             Assert.True(Snapshots("Trim").First().Maintained);
         }
+
+        [Fact]
+        public void ANegativeAgeLimitIsOffAndMarksNoSnapshotForDeletion()
+        {
+            string source = AddModule("Age", m => { m.Details.TrimSnapshotsTime = -1; m.Details.TrimSnapshotsSize = 1000; });
+            Thread.Sleep(2500);
+            File.WriteAllText(Path.Combine(source, "a.txt"), "changed");
+            BackupNow("Age", 2);
+            // The snapshots are trimmed once the engine's job list is done.
+            Thread.Sleep(5000);
+            Assert.All(Snapshots("Age"), r => Assert.False(r.Deleted));
+        }
     }
 
     /// <summary>
