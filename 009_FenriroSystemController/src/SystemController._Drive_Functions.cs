@@ -159,7 +159,7 @@ namespace Fenriro.SystemController
                     string strDeviceID = lDrive.DeviceID;
                     if (strDeviceID == null || strDeviceID == "")
                     {
-                        return;
+                        continue;
                     }
                     string strPath = strDeviceID + (strDeviceID.EndsWith(":") ? @"\" : @":\");
                     if (Directory.Exists(strPath))
