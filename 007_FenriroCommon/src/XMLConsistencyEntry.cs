@@ -52,7 +52,7 @@ namespace Fenriro.Common
                     }
                     else if (this.previousSnapshotTime != "" && DateTime.TryParse(this.previousSnapshotTime, out d))
                     {
-                        this.previousSnapshotTime = d.ToString("yyyy-MM-dd HH-mm-ss");
+                        this.previousSnapshotTime = d.ToString("yyyy-MM-dd HH-mm-ss", new System.Globalization.CultureInfo("en-US"));
                         return d;
                     }
                     else
@@ -69,7 +69,7 @@ namespace Fenriro.Common
             {
                 try
                 {
-                    this.previousSnapshotTime = value.ToString("yyyy-MM-dd HH-mm-ss");
+                    this.previousSnapshotTime = value.ToString("yyyy-MM-dd HH-mm-ss", new System.Globalization.CultureInfo("en-US"));
                 }
                 catch
                 {

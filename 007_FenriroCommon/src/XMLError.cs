@@ -91,7 +91,7 @@ namespace Fenriro.Common
                     {
                         // Text in any other form that still parses under the current culture is
                         // rewritten into the fixed format, so a read can change the stored string.
-                        this.timeOfError = d.ToString("yyyy-MM-dd HH-mm-ss");
+                        this.timeOfError = d.ToString("yyyy-MM-dd HH-mm-ss", new System.Globalization.CultureInfo("en-US"));
                         return d;
                     }
                     else
@@ -111,7 +111,7 @@ namespace Fenriro.Common
             {
                 try
                 {
-                    this.timeOfError = value.ToString("yyyy-MM-dd HH-mm-ss");
+                    this.timeOfError = value.ToString("yyyy-MM-dd HH-mm-ss", new System.Globalization.CultureInfo("en-US"));
                 }
                 catch
                 {

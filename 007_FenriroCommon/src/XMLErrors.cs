@@ -36,7 +36,7 @@ namespace Fenriro.Common
                     }
                     else if (this.snapshotTime != "" && DateTime.TryParse(this.snapshotTime, out d))
                     {
-                        this.snapshotTime = d.ToString("yyyy-MM-dd HH-mm-ss");
+                        this.snapshotTime = d.ToString("yyyy-MM-dd HH-mm-ss", new System.Globalization.CultureInfo("en-US"));
                         return d;
                     }
                     else
@@ -53,7 +53,7 @@ namespace Fenriro.Common
             {
                 try
                 {
-                    this.snapshotTime = value.ToString("yyyy-MM-dd HH-mm-ss");
+                    this.snapshotTime = value.ToString("yyyy-MM-dd HH-mm-ss", new System.Globalization.CultureInfo("en-US"));
                 }
                 catch
                 {

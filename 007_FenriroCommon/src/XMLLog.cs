@@ -58,7 +58,7 @@ namespace Fenriro.Common
                     }
                     else if (this.dateTime != "" && DateTime.TryParse(this.dateTime, out d))
                     {
-                        this.dateTime = d.ToString("yyyy-MM-dd HH-mm-ss");
+                        this.dateTime = d.ToString("yyyy-MM-dd HH-mm-ss", new System.Globalization.CultureInfo("en-US"));
                         return d;
                     }
                     else
@@ -75,7 +75,7 @@ namespace Fenriro.Common
             {
                 try
                 {
-                    this.dateTime = value.ToString("yyyy-MM-dd HH-mm-ss");
+                    this.dateTime = value.ToString("yyyy-MM-dd HH-mm-ss", new System.Globalization.CultureInfo("en-US"));
                 }
                 catch
                 {
@@ -164,7 +164,7 @@ namespace Fenriro.Common
                     }
                     else if (this.snapshotTime != "" && DateTime.TryParse(this.snapshotTime, out d))
                     {
-                        this.snapshotTime = d.ToString("yyyy-MM-dd HH-mm-ss");
+                        this.snapshotTime = d.ToString("yyyy-MM-dd HH-mm-ss", new System.Globalization.CultureInfo("en-US"));
                         return d;
                     }
                     else
@@ -181,7 +181,7 @@ namespace Fenriro.Common
             {
                 try
                 {
-                    this.snapshotTime = value.ToString("yyyy-MM-dd HH-mm-ss");
+                    this.snapshotTime = value.ToString("yyyy-MM-dd HH-mm-ss", new System.Globalization.CultureInfo("en-US"));
                 }
                 catch
                 {

@@ -95,7 +95,7 @@ namespace Fenriro.Common
                     else if (snapshotTime != "" && DateTime.TryParse(snapshotTime, out time))
                     {
                         // legacy date
-                        snapshotTime = time.ToString("yyyy-MM-dd HH-mm-ss");
+                        snapshotTime = time.ToString("yyyy-MM-dd HH-mm-ss", new CultureInfo("en-US"));
                         return time;
                     }
                     else
@@ -116,7 +116,7 @@ namespace Fenriro.Common
                 {
                     // Stores the canonical text form, so the next read takes the exact-format
                     // branch.
-                    snapshotTime = value.ToString("yyyy-MM-dd HH-mm-ss");
+                    snapshotTime = value.ToString("yyyy-MM-dd HH-mm-ss", new CultureInfo("en-US"));
                 }
                 catch
                 {

@@ -29,7 +29,7 @@ namespace Fenriro.Common
                     if (syncTime != "" && DateTime.TryParseExact(syncTime, "yyyy-MM-dd HH-mm-ss", new CultureInfo("en-US"), DateTimeStyles.None, out dt)) { return dt; }
                     else if (syncTime != "" && DateTime.TryParse(syncTime, out dt))
                     {
-                        syncTime = dt.ToString("yyyy-MM-dd HH-mm-ss");
+                        syncTime = dt.ToString("yyyy-MM-dd HH-mm-ss", new CultureInfo("en-US"));
                         return dt;
                     }
                     else return DateTime.MinValue;
