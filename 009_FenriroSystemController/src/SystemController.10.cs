@@ -120,12 +120,12 @@ namespace Fenriro.SystemController
         }
 
         // Backing delegates of the events below; the handlers also raise them directly.
-        private DriveEventHandler b, c, d, f;
-        private MessageEventHandler g, h;
-        private EventHandler i, j, k, l, m, n, o, p, av, aw, ax, ay, az;
-        private ModuleEventHandler q, r, s, t, u, v, w, x, y, z, aa, ab, ac, ad, ae, af, ag, ah, ai, aj, ak, al, am;
-        private ProgressEventHandler an, ao, ap, aq, ar;
-        private NewTimeEventHandler at, au;
+        private DriveEventHandler driveConnected, driveDisconnected, chosenDriveConnected, chosenDriveDisconnected;
+        private MessageEventHandler messageEvent, globalMessageEvent;
+        private EventHandler vssStarted, vssActive, vssStopped, doingMirror, finishedMirror, doingMaintenance, finishedMaintenance, finishedPurge, showConfigPanelRequest, hideConfigPanelRequest, endBusy, startBusy, refreshModuleStatus;
+        private ModuleEventHandler moduleDisabled, moduleEnabled, snapshotPostponed, snapshotQueued, restoreQueued, postponedCancelled, queuedCancelled, changeCheckStarted, calculatingSize, processingList, startedFirstSnapshot, startedSnapshot, startedRollback, startedRevert, finishedRevert, startedTreeviewUpdate, startedHistory, changeCheckFinished, snapshotFinished, snapshotFinishedWithErrors, startedRestore, finishedRestore, finishedRestoreWithErrors;
+        private ProgressEventHandler snapshotProgressChanged, treeViewProgressChanged, changeCheckProgressChanged, restoreProgressChanged, mirrorProgressChanged;
+        private NewTimeEventHandler newNextSnapshotTime, topLevelFolderRenamed;
         #endregion
         #region Event Definitions
 
@@ -138,143 +138,143 @@ namespace Fenriro.SystemController
         {
             [MethodImpl(MethodImplOptions.Synchronized)]
     
-            add { b += value; }
+            add { driveConnected += value; }
     
             [MethodImpl(MethodImplOptions.Synchronized)]
     
-            remove { b -= value; }
+            remove { driveConnected -= value; }
         }
         public event DriveEventHandler DriveDisconnected
         {
             [MethodImpl(MethodImplOptions.Synchronized)]
 
-            add { c += value; }
+            add { driveDisconnected += value; }
 
             [MethodImpl(MethodImplOptions.Synchronized)]
 
-            remove { c -= value; }
+            remove { driveDisconnected -= value; }
         }
         public event DriveEventHandler ChosenDriveConnected
         {
             [MethodImpl(MethodImplOptions.Synchronized)]
 
-            add { d += value; }
+            add { chosenDriveConnected += value; }
 
             [MethodImpl(MethodImplOptions.Synchronized)]
 
-            remove { d -= value; }
+            remove { chosenDriveConnected -= value; }
         }
         public event DriveEventHandler ChosenDriveDisconnected
         {
             [MethodImpl(MethodImplOptions.Synchronized)]
 
-            add { f += value; }
+            add { chosenDriveDisconnected += value; }
 
             [MethodImpl(MethodImplOptions.Synchronized)]
 
-            remove { f -= value; }
+            remove { chosenDriveDisconnected -= value; }
         }
 
         public event MessageEventHandler MessageEvent
         {
             [MethodImpl(MethodImplOptions.Synchronized)]
 
-            add { g += value; }
+            add { messageEvent += value; }
 
             [MethodImpl(MethodImplOptions.Synchronized)]
 
-            remove { g -= value; }
+            remove { messageEvent -= value; }
         }
         public event MessageEventHandler GlobalMessageEvent
         {
             [MethodImpl(MethodImplOptions.Synchronized)]
 
-            add { h += value; }
+            add { globalMessageEvent += value; }
 
             [MethodImpl(MethodImplOptions.Synchronized)]
 
-            remove { h -= value; }
+            remove { globalMessageEvent -= value; }
         }
 
         public event EventHandler VSSStarted
         {
             [MethodImpl(MethodImplOptions.Synchronized)]
 
-            add { i += value; }
+            add { vssStarted += value; }
 
             [MethodImpl(MethodImplOptions.Synchronized)]
 
-            remove { i -= value; }
+            remove { vssStarted -= value; }
         }
         public event EventHandler VSSActive
         {
             [MethodImpl(MethodImplOptions.Synchronized)]
 
-            add { j += value; }
+            add { vssActive += value; }
 
             [MethodImpl(MethodImplOptions.Synchronized)]
 
-            remove { j -= value; }
+            remove { vssActive -= value; }
         }
         public event EventHandler VSSStopped
         {
             [MethodImpl(MethodImplOptions.Synchronized)]
 
-            add { k += value; }
+            add { vssStopped += value; }
 
             [MethodImpl(MethodImplOptions.Synchronized)]
 
-            remove { k -= value; }
+            remove { vssStopped -= value; }
         }
         public event EventHandler DoingMirror
         {
             [MethodImpl(MethodImplOptions.Synchronized)]
 
-            add { l += value; }
+            add { doingMirror += value; }
 
             [MethodImpl(MethodImplOptions.Synchronized)]
 
-            remove { l -= value; }
+            remove { doingMirror -= value; }
         }
         public event EventHandler FinishedMirror
         {
             [MethodImpl(MethodImplOptions.Synchronized)]
 
-            add { m += value; }
+            add { finishedMirror += value; }
 
             [MethodImpl(MethodImplOptions.Synchronized)]
 
-            remove { m -= value; }
+            remove { finishedMirror -= value; }
         }
         public event EventHandler DoingMaintenance
         {
             [MethodImpl(MethodImplOptions.Synchronized)]
 
-            add { n += value; }
+            add { doingMaintenance += value; }
 
             [MethodImpl(MethodImplOptions.Synchronized)]
 
-            remove { n -= value; }
+            remove { doingMaintenance -= value; }
         }
         public event EventHandler FinishedMaintenance
         {
             [MethodImpl(MethodImplOptions.Synchronized)]
 
-            add { o += value; }
+            add { finishedMaintenance += value; }
 
             [MethodImpl(MethodImplOptions.Synchronized)]
 
-            remove { o -= value; }
+            remove { finishedMaintenance -= value; }
         }
         public event EventHandler FinishedPurge
         {
             [MethodImpl(MethodImplOptions.Synchronized)]
 
-            add { p += value; }
+            add { finishedPurge += value; }
 
             [MethodImpl(MethodImplOptions.Synchronized)]
 
-            remove { p -= value; }
+            remove { finishedPurge -= value; }
         }
 
 
@@ -282,21 +282,21 @@ namespace Fenriro.SystemController
         {
             [MethodImpl(MethodImplOptions.Synchronized)]
 
-            add { q += value; }
+            add { moduleDisabled += value; }
 
             [MethodImpl(MethodImplOptions.Synchronized)]
 
-            remove { q -= value; }
+            remove { moduleDisabled -= value; }
         }
         public event ModuleEventHandler ModuleEnabled
         {
             [MethodImpl(MethodImplOptions.Synchronized)]
 
-            add { r += value; }
+            add { moduleEnabled += value; }
 
             [MethodImpl(MethodImplOptions.Synchronized)]
 
-            remove { r -= value; }
+            remove { moduleEnabled -= value; }
         }
 
 
@@ -304,31 +304,31 @@ namespace Fenriro.SystemController
         {
             [MethodImpl(MethodImplOptions.Synchronized)]
 
-            add { s += value; }
+            add { snapshotPostponed += value; }
 
             [MethodImpl(MethodImplOptions.Synchronized)]
 
-            remove { s -= value; }
+            remove { snapshotPostponed -= value; }
         }
         public event ModuleEventHandler SnapshotQueued
         {
             [MethodImpl(MethodImplOptions.Synchronized)]
 
-            add { t += value; }
+            add { snapshotQueued += value; }
 
             [MethodImpl(MethodImplOptions.Synchronized)]
 
-            remove { t -= value; }
+            remove { snapshotQueued -= value; }
         }
         public event ModuleEventHandler RestoreQueued
         {
             [MethodImpl(MethodImplOptions.Synchronized)]
 
-            add { u += value; }
+            add { restoreQueued += value; }
 
             [MethodImpl(MethodImplOptions.Synchronized)]
 
-            remove { u -= value; }
+            remove { restoreQueued -= value; }
         }
 
 
@@ -336,21 +336,21 @@ namespace Fenriro.SystemController
         {
             [MethodImpl(MethodImplOptions.Synchronized)]
 
-            add { v += value; }
+            add { postponedCancelled += value; }
 
             [MethodImpl(MethodImplOptions.Synchronized)]
 
-            remove { v -= value; }
+            remove { postponedCancelled -= value; }
         }
         public event ModuleEventHandler QueuedCancelled
         {
             [MethodImpl(MethodImplOptions.Synchronized)]
 
-            add { w += value; }
+            add { queuedCancelled += value; }
 
             [MethodImpl(MethodImplOptions.Synchronized)]
 
-            remove { w -= value; }
+            remove { queuedCancelled -= value; }
         }
 
         
@@ -358,161 +358,161 @@ namespace Fenriro.SystemController
         {
             [MethodImpl(MethodImplOptions.Synchronized)]
 
-            add { x += value; }
+            add { changeCheckStarted += value; }
 
             [MethodImpl(MethodImplOptions.Synchronized)]
 
-            remove { x -= value; }
+            remove { changeCheckStarted -= value; }
         }
         public event ModuleEventHandler CalculatingSize
         {
             [MethodImpl(MethodImplOptions.Synchronized)]
     
-            add { y += value; }
+            add { calculatingSize += value; }
     
             [MethodImpl(MethodImplOptions.Synchronized)]
     
-            remove { y -= value; }
+            remove { calculatingSize -= value; }
         }
         public event ModuleEventHandler ProcessingList
         {
             [MethodImpl(MethodImplOptions.Synchronized)]
 
-            add { z += value; }
+            add { processingList += value; }
 
             [MethodImpl(MethodImplOptions.Synchronized)]
 
-            remove { z -= value; }
+            remove { processingList -= value; }
         }
         public event ModuleEventHandler StartedFirstSnapshot
         {
             [MethodImpl(MethodImplOptions.Synchronized)]
 
-            add { aa += value; }
+            add { startedFirstSnapshot += value; }
 
             [MethodImpl(MethodImplOptions.Synchronized)]
 
-            remove { aa -= value; }
+            remove { startedFirstSnapshot -= value; }
         }
         public event ModuleEventHandler StartedSnapshot
         {
             [MethodImpl(MethodImplOptions.Synchronized)]
 
-            add { ab += value; }
+            add { startedSnapshot += value; }
 
             [MethodImpl(MethodImplOptions.Synchronized)]
 
-            remove { ab -= value; }
+            remove { startedSnapshot -= value; }
         }
         public event ModuleEventHandler StartedRollback
         {
             [MethodImpl(MethodImplOptions.Synchronized)]
 
-            add { ac += value; }
+            add { startedRollback += value; }
 
             [MethodImpl(MethodImplOptions.Synchronized)]
 
-            remove { ac -= value; }
+            remove { startedRollback -= value; }
         }
         public event ModuleEventHandler StartedRevert
         {
             [MethodImpl(MethodImplOptions.Synchronized)]
 
-            add { ad += value; }
+            add { startedRevert += value; }
 
             [MethodImpl(MethodImplOptions.Synchronized)]
 
-            remove { ad -= value; }
+            remove { startedRevert -= value; }
         }
         public event ModuleEventHandler FinishedRevert
         {
             [MethodImpl(MethodImplOptions.Synchronized)]
 
-            add { ae += value; }
+            add { finishedRevert += value; }
 
             [MethodImpl(MethodImplOptions.Synchronized)]
 
-            remove { ae -= value; }
+            remove { finishedRevert -= value; }
         }
         public event ModuleEventHandler StartedTreeviewUpdate
         {
             [MethodImpl(MethodImplOptions.Synchronized)]
 
-            add { af += value; }
+            add { startedTreeviewUpdate += value; }
 
             [MethodImpl(MethodImplOptions.Synchronized)]
 
-            remove { af -= value; }
+            remove { startedTreeviewUpdate -= value; }
         }
         public event ModuleEventHandler StartedHistory
         {
             [MethodImpl(MethodImplOptions.Synchronized)]
 
-            add { ag += value; }
+            add { startedHistory += value; }
 
             [MethodImpl(MethodImplOptions.Synchronized)]
 
-            remove { ag -= value; }
+            remove { startedHistory -= value; }
         }
         public event ModuleEventHandler ChangeCheckFinished
         {
             [MethodImpl(MethodImplOptions.Synchronized)]
 
-            add { ah += value; }
+            add { changeCheckFinished += value; }
 
             [MethodImpl(MethodImplOptions.Synchronized)]
 
-            remove { ah -= value; }
+            remove { changeCheckFinished -= value; }
         }
         public event ModuleEventHandler SnapshotFinished
         {
             [MethodImpl(MethodImplOptions.Synchronized)]
 
-            add { ai += value; }
+            add { snapshotFinished += value; }
 
             [MethodImpl(MethodImplOptions.Synchronized)]
 
-            remove { ai -= value; }
+            remove { snapshotFinished -= value; }
         }
         public event ModuleEventHandler SnapshotFinishedWithErrors
         {
             [MethodImpl(MethodImplOptions.Synchronized)]
 
-            add { aj += value; }
+            add { snapshotFinishedWithErrors += value; }
 
             [MethodImpl(MethodImplOptions.Synchronized)]
 
-            remove { aj -= value; }
+            remove { snapshotFinishedWithErrors -= value; }
         }
         public event ModuleEventHandler StartedRestore
         {
             [MethodImpl(MethodImplOptions.Synchronized)]
 
-            add { ak += value; }
+            add { startedRestore += value; }
 
             [MethodImpl(MethodImplOptions.Synchronized)]
 
-            remove { ak -= value; }
+            remove { startedRestore -= value; }
         }
         public event ModuleEventHandler FinishedRestore
         {
             [MethodImpl(MethodImplOptions.Synchronized)]
 
-            add { al += value; }
+            add { finishedRestore += value; }
 
             [MethodImpl(MethodImplOptions.Synchronized)]
 
-            remove { al -= value; }
+            remove { finishedRestore -= value; }
         }
         public event ModuleEventHandler FinishedRestoreWithErrors
         {
             [MethodImpl(MethodImplOptions.Synchronized)]
 
-            add { am += value; }
+            add { finishedRestoreWithErrors += value; }
 
             [MethodImpl(MethodImplOptions.Synchronized)]
 
-            remove { am -= value; }
+            remove { finishedRestoreWithErrors -= value; }
         }
 
 
@@ -520,51 +520,51 @@ namespace Fenriro.SystemController
         {
             [MethodImpl(MethodImplOptions.Synchronized)]
 
-            add { an += value; }
+            add { snapshotProgressChanged += value; }
 
             [MethodImpl(MethodImplOptions.Synchronized)]
 
-            remove { an -= value; }
+            remove { snapshotProgressChanged -= value; }
         }
         public event ProgressEventHandler TreeViewProgressChanged
         {
             [MethodImpl(MethodImplOptions.Synchronized)]
 
-            add { ao += value; }
+            add { treeViewProgressChanged += value; }
 
             [MethodImpl(MethodImplOptions.Synchronized)]
 
-            remove { ao -= value; }
+            remove { treeViewProgressChanged -= value; }
         }
         public event ProgressEventHandler ChangeCheckProgressChanged
         {
             [MethodImpl(MethodImplOptions.Synchronized)]
 
-            add { ap += value; }
+            add { changeCheckProgressChanged += value; }
 
             [MethodImpl(MethodImplOptions.Synchronized)]
 
-            remove { ap -= value; }
+            remove { changeCheckProgressChanged -= value; }
         }
         public event ProgressEventHandler RestoreProgressChanged
         {
             [MethodImpl(MethodImplOptions.Synchronized)]
 
-            add { aq += value; }
+            add { restoreProgressChanged += value; }
 
             [MethodImpl(MethodImplOptions.Synchronized)]
 
-            remove { aq -= value; }
+            remove { restoreProgressChanged -= value; }
         }
         public event ProgressEventHandler MirrorProgressChanged
         {
             [MethodImpl(MethodImplOptions.Synchronized)]
 
-            add { ar += value; }
+            add { mirrorProgressChanged += value; }
 
             [MethodImpl(MethodImplOptions.Synchronized)]
 
-            remove { ar -= value; }
+            remove { mirrorProgressChanged -= value; }
         }
 
 
@@ -572,21 +572,21 @@ namespace Fenriro.SystemController
         {
             [MethodImpl(MethodImplOptions.Synchronized)]
 
-            add { at += value; }
+            add { newNextSnapshotTime += value; }
 
             [MethodImpl(MethodImplOptions.Synchronized)]
 
-            remove { at -= value; }
+            remove { newNextSnapshotTime -= value; }
         }
         public event NewTimeEventHandler TopLevelFolderRenamed
         {
             [MethodImpl(MethodImplOptions.Synchronized)]
 
-            add { au += value; }
+            add { topLevelFolderRenamed += value; }
 
             [MethodImpl(MethodImplOptions.Synchronized)]
 
-            remove { au -= value; }
+            remove { topLevelFolderRenamed -= value; }
         }
 
 
@@ -594,73 +594,73 @@ namespace Fenriro.SystemController
         {
             [MethodImpl(MethodImplOptions.Synchronized)]
 
-            add { av += value; }
+            add { showConfigPanelRequest += value; }
 
             [MethodImpl(MethodImplOptions.Synchronized)]
 
-            remove { av -= value; }
+            remove { showConfigPanelRequest -= value; }
         }
         public event EventHandler HideConfigPanelRequest
         {
             [MethodImpl(MethodImplOptions.Synchronized)]
 
-            add { aw += value; }
+            add { hideConfigPanelRequest += value; }
 
             [MethodImpl(MethodImplOptions.Synchronized)]
 
-            remove { aw -= value; }
+            remove { hideConfigPanelRequest -= value; }
         }
         public event EventHandler EndBusy
         {
             [MethodImpl(MethodImplOptions.Synchronized)]
 
-            add { ax += value; }
+            add { endBusy += value; }
 
             [MethodImpl(MethodImplOptions.Synchronized)]
 
-            remove { ax -= value; }
+            remove { endBusy -= value; }
         }
         public event EventHandler StartBusy
         {
             [MethodImpl(MethodImplOptions.Synchronized)]
 
-            add { ay += value; }
+            add { startBusy += value; }
 
             [MethodImpl(MethodImplOptions.Synchronized)]
 
-            remove { ay -= value; }
+            remove { startBusy -= value; }
         }
         public event EventHandler RefreshModuleStatus
         {
             [MethodImpl(MethodImplOptions.Synchronized)]
 
-            add { az += value; }
+            add { refreshModuleStatus += value; }
 
             [MethodImpl(MethodImplOptions.Synchronized)]
 
-            remove { az -= value; }
+            remove { refreshModuleStatus -= value; }
         }
 
         // The status and master handlers (SystemController.3.cs) raise the events above under
         // these names.
-        private ModuleEventHandler StartedFirst { get { return aa; } }
-        private ModuleEventHandler StartedExplorer { get { return af; } }
-        private ModuleEventHandler StartedChangeCheck { get { return x; } }
-        private ModuleEventHandler StartedProcessingLog { get { return z; } }
-        private ModuleEventHandler QueuedSnapshot { get { return t; } }
-        private ModuleEventHandler QueuedPostponed { get { return s; } }
-        private ModuleEventHandler QueuedClear { get { return v; } }
-        private ModuleEventHandler FinishedSnapshot { get { return ai; } }
-        private ModuleEventHandler FinishedErrorSnapshot { get { return aj; } }
-        private ModuleEventHandler FinishedChangeCheck { get { return ah; } }
-        private ModuleEventHandler FinishedRestoreError { get { return am; } }
-        private ProgressEventHandler ChangeCheckProgress { get { return ap; } }
-        private ProgressEventHandler RevertProgressChanged { get { return ao; } }
-        private ProgressEventHandler GlobalRestoreProgressChanged { get { return ar; } }
-        private MessageEventHandler ErrorReady { get { return h; } }
-        private EventHandler onJoblistStarted { get { return ay; } }
-        private EventHandler onJoblistEnded { get { return ax; } }
-        private NewTimeEventHandler ReTargetting { get { return au; } }
+        private ModuleEventHandler StartedFirst { get { return startedFirstSnapshot; } }
+        private ModuleEventHandler StartedExplorer { get { return startedTreeviewUpdate; } }
+        private ModuleEventHandler StartedChangeCheck { get { return changeCheckStarted; } }
+        private ModuleEventHandler StartedProcessingLog { get { return processingList; } }
+        private ModuleEventHandler QueuedSnapshot { get { return snapshotQueued; } }
+        private ModuleEventHandler QueuedPostponed { get { return snapshotPostponed; } }
+        private ModuleEventHandler QueuedClear { get { return postponedCancelled; } }
+        private ModuleEventHandler FinishedSnapshot { get { return snapshotFinished; } }
+        private ModuleEventHandler FinishedErrorSnapshot { get { return snapshotFinishedWithErrors; } }
+        private ModuleEventHandler FinishedChangeCheck { get { return changeCheckFinished; } }
+        private ModuleEventHandler FinishedRestoreError { get { return finishedRestoreWithErrors; } }
+        private ProgressEventHandler ChangeCheckProgress { get { return changeCheckProgressChanged; } }
+        private ProgressEventHandler RevertProgressChanged { get { return treeViewProgressChanged; } }
+        private ProgressEventHandler GlobalRestoreProgressChanged { get { return mirrorProgressChanged; } }
+        private MessageEventHandler ErrorReady { get { return globalMessageEvent; } }
+        private EventHandler onJoblistStarted { get { return startBusy; } }
+        private EventHandler onJoblistEnded { get { return endBusy; } }
+        private NewTimeEventHandler ReTargetting { get { return topLevelFolderRenamed; } }
 
         // Raised by the status handler for states that no event above stands for.
         public event EventHandler DisabledMasterSwitch;

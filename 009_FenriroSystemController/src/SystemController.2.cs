@@ -504,7 +504,7 @@ namespace Fenriro.SystemController
                             MessageEventArgs ev = new MessageEventArgs(9999, new ModuleErrorStruct("", 9999), "", "", MessageSeverity.System_Event);
                             // The delegate is copied to a local so that it cannot become null
                             // between the check and the call.
-                            MessageEventHandler handler = g;
+                            MessageEventHandler handler = messageEvent;
                             if (handler != null)
                             {
                                 handler(this, ev);
@@ -601,12 +601,12 @@ namespace Fenriro.SystemController
         }
 
         /// <summary>
-        /// Returns Failed when nobody is subscribed to g.
+        /// Returns Failed when nobody is subscribed to MessageEvent.
         /// </summary>
         private ReturnResult SendMessage(MessageEventArgs EventArgs)
         {
             //Fire Event
-            MessageEventHandler handler = g;
+            MessageEventHandler handler = messageEvent;
             if (handler != null)
             {
                 handler(this, EventArgs);
@@ -686,41 +686,41 @@ namespace Fenriro.SystemController
                         // through BackgroundProcess_error counts as an interrupted module.
                         if ((int)a.Status >= (int)Status.Backup_in_queue && (int)a.Status <= (int)Status.BackgroundProcess_error)
                         {
-                            if (aj != null)
+                            if (snapshotFinishedWithErrors != null)
                             {
-                                aj(this, a.ModuleName);
+                                snapshotFinishedWithErrors(this, a.ModuleName);
                             }
                             x1 = true;
                         }
                         else if (a.Status == Status.Database_waiting)
                         {
-                            if (ah != null)
+                            if (changeCheckFinished != null)
                             {
-                                ah(this, a.ModuleName);
+                                changeCheckFinished(this, a.ModuleName);
                             }
                             x1 = true;
                         }
                         else if (a.Status == Status.Database_connecting)
                         {
-                            if (am != null)
+                            if (finishedRestoreWithErrors != null)
                             {
-                                am(this, a.ModuleName);
+                                finishedRestoreWithErrors(this, a.ModuleName);
                             }
                             x1 = true;
                         }
                         else if (a.Status == Status.Database_ready || a.Status == Status.Database_starting)
                         {
-                            if (ae != null)
+                            if (finishedRevert != null)
                             {
-                                ae(this, a.ModuleName);
+                                finishedRevert(this, a.ModuleName);
                             }
                             x1 = true;
                         }
                     }
-                    // ax is raised once, and only if at least one module was reported.
-                    if (x1 && ax != null)
+                    // EndBusy is raised once, and only if at least one module was reported.
+                    if (x1 && endBusy != null)
                     {
-                        ax(this, new EventArgs());
+                        endBusy(this, new EventArgs());
                     }
                     xStatus = new Fenriro.Common.XMLStatus();
                 }

@@ -137,8 +137,8 @@ namespace Fenriro.SystemController
                                 // Ready after RestoringBackup counts as the end of a restore.
                                 // Ready after any other state counts as plain idle, and after
                                 // Mirroring_Now also as the end of a mirror.
-                                if (aux.GlobalStatus == GlobalStatus.Mirroring_Now && this.m != null)
-                                    this.m(this, new EventArgs());
+                                if (aux.GlobalStatus == GlobalStatus.Mirroring_Now && this.finishedMirror != null)
+                                    this.finishedMirror(this, new EventArgs());
                                 if (aux.GlobalStatus == GlobalStatus.RestoringBackup)
                                 {
                                     if (this.RestoreCompleted != null)
@@ -307,9 +307,9 @@ namespace Fenriro.SystemController
                                             break;
 
                                         case Status.Disabled:
-                                            if (this.q != null)
+                                            if (this.moduleDisabled != null)
                                             {
-                                                this.q(this,sm.ModuleName);
+                                                this.moduleDisabled(this,sm.ModuleName);
                                                 LOG("** EVENT **: ModuleDisabled");
                                             }
                                             break;
@@ -329,9 +329,9 @@ namespace Fenriro.SystemController
                                                         break;
 
                                                     case Status.Disabled:
-                                                        if (this.r != null)
+                                                        if (this.moduleEnabled != null)
                                                         {
-                                                            this.r(this, sm.ModuleName);
+                                                            this.moduleEnabled(this, sm.ModuleName);
                                                             LOG("** EVENT **: ModuleEnabled");
                                                         }
                                                         break;
@@ -386,9 +386,9 @@ namespace Fenriro.SystemController
                                                    // as the end of a revert.
                                                    case Status.WaitingForElevation:
 
-                                                        if (this.ae != null)
+                                                        if (this.finishedRevert != null)
                                                         {
-                                                           this.ae(this, sm.ModuleName);
+                                                           this.finishedRevert(this, sm.ModuleName);
                                                            LOG("** EVENT **: FinishedRevert");
                                                         }
                                                         break;
@@ -400,10 +400,10 @@ namespace Fenriro.SystemController
                                                         // while 0 or 4031 raises FinishedRestore.
                                                         if ((sm.ErrNo < 4020) || (sm.ErrNo > 4030)) // if not a user cancelled restore to different location
                                                         {
-                                                            if (this.al != null)
+                                                            if (this.finishedRestore != null)
                                                             {
 
-                                                                this.al(this, sm.ModuleName);
+                                                                this.finishedRestore(this, sm.ModuleName);
                                                                 if (this.onJoblistEnded != null)
                                                                 {
                                                                     this.onJoblistEnded(this, new EventArgs());
@@ -477,33 +477,33 @@ namespace Fenriro.SystemController
                                             break;
                                         
                                        case Status.GeneratingHistory:
-                                            if (this.ag != null)
+                                            if (this.startedHistory != null)
                                             {
-                                                this.ag(this, sm.ModuleName);
+                                                this.startedHistory(this, sm.ModuleName);
                                                 LOG("** EVENT **: StartedHistory");
                                             }
                                             break;
                                        
                                        case Status.BackingUp:
-                                            if (this.ab != null)
+                                            if (this.startedSnapshot != null)
                                             {
-                                                this.ab(this, sm.ModuleName);
+                                                this.startedSnapshot(this, sm.ModuleName);
                                                 LOG("** EVENT **: StartedSnapshot");
                                             }
                                             break;
                                         
                                        case Status.RollingBack:
-                                            if (this.ac != null)
+                                            if (this.startedRollback != null)
                                             {
-                                                this.ac(this, sm.ModuleName);
+                                                this.startedRollback(this, sm.ModuleName);
                                                 LOG("** EVENT **: StartedRollback");
                                             }
                                             break;
                                         
                                        case Status.WaitingForElevation:
-                                           if (this.ad != null)
+                                           if (this.startedRevert != null)
                                            {
-                                               this.ad(this, sm.ModuleName);
+                                               this.startedRevert(this, sm.ModuleName);
                                                LOG("** EVENT **: StartedRevert");
                                            }
                                            break;
@@ -512,9 +512,9 @@ namespace Fenriro.SystemController
                                             // onJoblistStarted is nested under the StartedRestore
                                             // check, so it fires only when StartedRestore also has
                                             // a subscriber.
-                                            if (this.ak != null)
+                                            if (this.startedRestore != null)
                                             {
-                                               this.ak(this, sm.ModuleName);
+                                               this.startedRestore(this, sm.ModuleName);
                                                if (this.onJoblistStarted != null)
                                                {
                                                    this.onJoblistStarted(this, new EventArgs());
@@ -559,9 +559,9 @@ namespace Fenriro.SystemController
                                             // from any other pending state is reported as a clear.
                                             if ((sm1.PendingStatus == PendingStatus.SnapshotRequested) || (sm1.PendingStatus == PendingStatus.RollbackRequested))
                                             {
-                                                if (this.w != null)
+                                                if (this.queuedCancelled != null)
                                                 {
-                                                     this.w(this, sm.ModuleName);
+                                                     this.queuedCancelled(this, sm.ModuleName);
                                                      LOG("** EVENT **: QueuedCancelled");
                                                 }
                                             }
@@ -626,35 +626,35 @@ namespace Fenriro.SystemController
                                     break;
                                         
                                 case Status.GeneratingHistory:
-                                    if (this.ag != null)
-                                        this.ag(this, sm.ModuleName);
+                                    if (this.startedHistory != null)
+                                        this.startedHistory(this, sm.ModuleName);
                                     break;
 
                                 case Status.WaitingForElevation:
                                     {
-                                         if (this.ad != null)
-                                            this.ad(this, sm.ModuleName);
+                                         if (this.startedRevert != null)
+                                            this.startedRevert(this, sm.ModuleName);
                                         break;
                                     }
 
                                 case Status.RestoringBackup:
                                     {
-                                        if (this.ak != null)
-                                            this.ak(this, sm.ModuleName);
+                                        if (this.startedRestore != null)
+                                            this.startedRestore(this, sm.ModuleName);
                                         break;
                                     }
 
                                 case Status.RollingBack:
                                     {
-                                        if (this.ac != null)
-                                            this.ac(this, sm.ModuleName);
+                                        if (this.startedRollback != null)
+                                            this.startedRollback(this, sm.ModuleName);
                                         break;
                                     }
 
                                 case Status.BackingUp:
                                     {
-                                        if (this.ab != null)
-                                            this.ab(this, sm.ModuleName);
+                                        if (this.startedSnapshot != null)
+                                            this.startedSnapshot(this, sm.ModuleName);
                                         break;
                                     }
 
@@ -717,8 +717,8 @@ namespace Fenriro.SystemController
 
                                 case Status.BackingUp:
                                 case Status.ProcessLogBackup:
-                                     if (this.an != null)
-                                        this.an(this, new ProgressEventArgs(xStatus.StatusList[i].Progress[0], xStatus.StatusList[i].Progress[1], xStatus.StatusList[i].ModuleName, xStatus.StatusList[i].WritingFile));
+                                     if (this.snapshotProgressChanged != null)
+                                        this.snapshotProgressChanged(this, new ProgressEventArgs(xStatus.StatusList[i].Progress[0], xStatus.StatusList[i].Progress[1], xStatus.StatusList[i].ModuleName, xStatus.StatusList[i].WritingFile));
                                     
                                      break;
 
@@ -734,8 +734,8 @@ namespace Fenriro.SystemController
 
                                 case Status.RestoringBackup:
 
-                                    if (this.aq != null)
-                                        this.aq(this, new ProgressEventArgs(xStatus.StatusList[i].Progress[0], xStatus.StatusList[i].Progress[1], xStatus.StatusList[i].ModuleName, xStatus.StatusList[i].WritingFile));
+                                    if (this.restoreProgressChanged != null)
+                                        this.restoreProgressChanged(this, new ProgressEventArgs(xStatus.StatusList[i].Progress[0], xStatus.StatusList[i].Progress[1], xStatus.StatusList[i].ModuleName, xStatus.StatusList[i].WritingFile));
                                     break;
 
 

@@ -299,17 +299,17 @@ namespace Fenriro.SystemController
                     //determine which event to fire based on whether its the chosen drive or not, then fire it
                     if (drv.VolumeSerialNumber == xMaster.DeviceID)
                     {
-                        if (f != null)
+                        if (chosenDriveDisconnected != null)
                         {
-                            f(this, new DriveEventArgs(e.Drive));
+                            chosenDriveDisconnected(this, new DriveEventArgs(e.Drive));
                         }
 
                     }
                     else
                     {
-                        if (c != null)
+                        if (driveDisconnected != null)
                         {
-                            c(this, new DriveEventArgs(e.Drive));
+                            driveDisconnected(this, new DriveEventArgs(e.Drive));
                         }
                     }
 
@@ -371,16 +371,16 @@ namespace Fenriro.SystemController
                             if (xMaster.DeviceUNC == null || xMaster.DeviceUNC == "" || String.Compare(Hardware.Pathing.GetUNCPath(lg), xMaster.DeviceUNC, true) == 0)
                             {
 
-                                if (d != null)
+                                if (chosenDriveConnected != null)
                                 {
                                     LOG("Chosen drive connected: " + DriveArrivedArgs.Drive);
-                                    d.Invoke(this, new DriveEventArgs(DriveArrivedArgs.Drive));
+                                    chosenDriveConnected.Invoke(this, new DriveEventArgs(DriveArrivedArgs.Drive));
 
 
 
                                 }
-                                // The chosen drive raises only d. Falling through would also raise
-                                // the general arrival event b.
+                                // The chosen drive raises only ChosenDriveConnected. Falling through would also raise
+                                // the general arrival event DriveConnected.
                                 return;
                             }
                         }
@@ -388,9 +388,9 @@ namespace Fenriro.SystemController
 
                     // Reached for any drive that is not the chosen one, including a chosen serial
                     // whose UNC path does not match, or a drive with no serial.
-                    if (b != null)
+                    if (driveConnected != null)
                     {
-                        b.Invoke(this, new DriveEventArgs(DriveArrivedArgs.Drive));
+                        driveConnected.Invoke(this, new DriveEventArgs(DriveArrivedArgs.Drive));
 
                     }
 
@@ -480,9 +480,9 @@ namespace Fenriro.SystemController
                     // characters makes Substring throw.
                     driveargs.Drive = xMaster.DeviceName.Substring(0, 2);
                     LOG("Drive Removed 2 - DriveFireIfStale");
-                    if (f != null)
+                    if (chosenDriveDisconnected != null)
                     {
-                        f(this, new DriveEventArgs(driveargs.Drive));
+                        chosenDriveDisconnected(this, new DriveEventArgs(driveargs.Drive));
                     }
                 }
             
@@ -580,9 +580,9 @@ namespace Fenriro.SystemController
                     DriveDetectorEventArgs driveargs = new DriveDetectorEventArgs();
                     driveargs.Drive = xMaster.DeviceName.Substring(0, 2);
                     LOG("Drive Removed 2 - DriveFireIfStale");
-                    if (f != null)
+                    if (chosenDriveDisconnected != null)
                     {
-                        f(this, new DriveEventArgs(driveargs.Drive));
+                        chosenDriveDisconnected(this, new DriveEventArgs(driveargs.Drive));
                     }
                 
                 }
@@ -737,10 +737,10 @@ namespace Fenriro.SystemController
 
                     if (Hardware.GetUNCDrive(xMaster.UNCBackupPath, xMaster.DestinationFolder, "", out CachedUNCDrive, true) == ReturnResult.Success)
                     {
-                        if (d != null)
+                        if (chosenDriveConnected != null)
                         {
                             LOG("Chosen drive connected: " + xMaster.UNCBackupPath);
-                            d(this, new DriveEventArgs(xMaster.UNCBackupPath));
+                            chosenDriveConnected(this, new DriveEventArgs(xMaster.UNCBackupPath));
 
                         }
                         return;
@@ -763,10 +763,10 @@ namespace Fenriro.SystemController
                     // CachedUNCDrive is refreshed by this call either way.
                     if (Hardware.GetUNCDrive(xMaster.UNCBackupPath, xMaster.DestinationFolder, "", out CachedUNCDrive, true) == ReturnResult.Failure)
                     {
-                        if (f != null)
+                        if (chosenDriveDisconnected != null)
                         {
                             LOG("Chosen drive disconnected: " + xMaster.UNCBackupPath);
-                            f(this, new DriveEventArgs(xMaster.UNCBackupPath));
+                            chosenDriveDisconnected(this, new DriveEventArgs(xMaster.UNCBackupPath));
 
                         }
                         return;
@@ -775,16 +775,16 @@ namespace Fenriro.SystemController
                 }
                 else
                 {
-                    // A true return means the chosen drive could not be read. Listeners get f
+                    // A true return means the chosen drive could not be read. Listeners get ChosenDriveDisconnected
                     // first, then the drive is removed from the list.
                     if (Hardware.RetryLogicalDrive(ref newDrive, ref xMaster))
                     {
                         DriveDetectorEventArgs driveargs = new DriveDetectorEventArgs();
                         driveargs.Drive = xMaster.DeviceName.Substring(0, 2);
                         LOG("Drive Removed - DriveFireIfStale");
-                        if (f != null)
+                        if (chosenDriveDisconnected != null)
                         {
-                            f(this, new DriveEventArgs(driveargs.Drive));
+                            chosenDriveDisconnected(this, new DriveEventArgs(driveargs.Drive));
                         }
                         DriveDetectorEventArgs driveremove = new DriveDetectorEventArgs();
                         driveremove.Drive = newDrive.DeviceID;
@@ -801,9 +801,9 @@ namespace Fenriro.SystemController
                             DriveDetectorEventArgs driveargs = new DriveDetectorEventArgs();
                             driveargs.Drive = xMaster.DeviceName.Substring(0, 2);
                             LOG("Drive Removed - DriveFireIfStale");
-                            if (f != null)
+                            if (chosenDriveDisconnected != null)
                             {
-                                f(this, new DriveEventArgs(driveargs.Drive));
+                                chosenDriveDisconnected(this, new DriveEventArgs(driveargs.Drive));
                             }
                             DriveDetectorEventArgs driveremove = new DriveDetectorEventArgs();
                             driveremove.Drive = newDrive.DeviceID;
@@ -843,10 +843,10 @@ namespace Fenriro.SystemController
                     if (Hardware.GetUNCDrive(xMaster.UNCBackupPath, xMaster.DestinationFolder, "", out CachedUNCDrive, true) == ReturnResult.Success)
                     {
                         LOG("Connected");
-                        if (d != null)
+                        if (chosenDriveConnected != null)
                         {
                             LOG("Firing event: Chosen drive connected: " + xMaster.UNCBackupPath);
-                            d(this, new DriveEventArgs(xMaster.UNCBackupPath));
+                            chosenDriveConnected(this, new DriveEventArgs(xMaster.UNCBackupPath));
 
                         }
                         return;
@@ -876,10 +876,10 @@ namespace Fenriro.SystemController
                     if (Hardware.GetUNCDrive(xMaster.UNCBackupPath, xMaster.DestinationFolder, "", out CachedUNCDrive, true) == ReturnResult.Failure)
                     {
                         LOG("Not connected");
-                        if (f != null)
+                        if (chosenDriveDisconnected != null)
                         {
                             LOG("Firing event: Chosen drive disconnected: " + xMaster.UNCBackupPath);
-                            f(this, new DriveEventArgs(xMaster.UNCBackupPath));
+                            chosenDriveDisconnected(this, new DriveEventArgs(xMaster.UNCBackupPath));
 
                         }
                         return;
@@ -898,9 +898,9 @@ namespace Fenriro.SystemController
                         DriveDetectorEventArgs driveargs = new DriveDetectorEventArgs();
                         driveargs.Drive = xMaster.DeviceName.Substring(0, 2);
                         LOG("Drive Removed - DriveFireIfStale");
-                        if (f != null)
+                        if (chosenDriveDisconnected != null)
                         {
-                            f(this, new DriveEventArgs(driveargs.Drive));
+                            chosenDriveDisconnected(this, new DriveEventArgs(driveargs.Drive));
                         }
                         DriveDetectorEventArgs driveremove = new DriveDetectorEventArgs();
                         driveremove.Drive = newDrive.DeviceID;
@@ -915,9 +915,9 @@ namespace Fenriro.SystemController
                             DriveDetectorEventArgs driveargs = new DriveDetectorEventArgs();
                             driveargs.Drive = xMaster.DeviceName.Substring(0, 2);
                             LOG("Drive Removed - DriveFireIfStale");
-                            if (f != null)
+                            if (chosenDriveDisconnected != null)
                             {
-                                f(this, new DriveEventArgs(driveargs.Drive));
+                                chosenDriveDisconnected(this, new DriveEventArgs(driveargs.Drive));
                             }
                             DriveDetectorEventArgs driveremove = new DriveDetectorEventArgs();
                             driveremove.Drive = newDrive.DeviceID;

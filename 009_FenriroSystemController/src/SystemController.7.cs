@@ -88,11 +88,11 @@ namespace Fenriro.SystemController
             // so the caller never sees it.
             try
             {
-                if (d != null)
+                if (chosenDriveConnected != null)
                 {
                     LOG("Fire chosen drive connected: " + DriveLetter);
-                    // Notify any subscribers that DriveConnected event has fired
-                    d(this, new DriveEventArgs(DriveLetter));
+                    // Notify any subscribers that ChosenDriveConnected event has fired
+                    chosenDriveConnected(this, new DriveEventArgs(DriveLetter));
                 }
             }
             catch

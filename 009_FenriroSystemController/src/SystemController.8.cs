@@ -382,9 +382,9 @@ namespace Fenriro.SystemController
         {
             // Raised after every run, successful or not, because DoWork catches its own
             // exceptions.
-            if (p != null)
+            if (finishedPurge != null)
             {
-                p(this, new EventArgs());
+                finishedPurge(this, new EventArgs());
             }
         }
 
