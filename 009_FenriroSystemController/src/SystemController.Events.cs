@@ -641,7 +641,7 @@ namespace Fenriro.SystemController
             remove { refreshModuleStatus -= value; }
         }
 
-        // The status and master handlers (SystemController.3.cs) raise the events above under
+        // The status and master handlers (SystemController.StatusEvents.cs) raise the events above under
         // these names.
         private ModuleEventHandler StartedFirst { get { return startedFirstSnapshot; } }
         private ModuleEventHandler StartedExplorer { get { return startedTreeviewUpdate; } }
