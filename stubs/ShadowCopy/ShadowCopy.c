@@ -1,7 +1,7 @@
 /*
  * Stand-in for the Volume Shadow Copy wrappers TorviNix.ShadowCopy_XP.dll, TorviNix.ShadowCopy_2003.dll
  * and TorviNix.ShadowCopy_2003_64.dll (Windows only), which the service calls through
- * 007_FenriroCommon/src/WhShadowCopy_*.cs. Fenriro.Common.dll.config maps all three names to this
+ * Fenriro.Common/src/WhShadowCopy_*.cs. Fenriro.Common.dll.config maps all three names to this
  * library for Mono. Linux has no Volume Shadow Copy here: the "shadow copy" of a source is the
  * source itself, so a backup reads the live files.
  */
