@@ -221,6 +221,8 @@ namespace Fenriro.Tests
 
                     UILogProvider.WriteToLog("drive job: third entry");
                     Pump(() => Items().Any(t => t.Contains("third entry")), 10);
+                    // Each read ends short of the buffer; what lies past the last line is no entry.
+                    Assert.DoesNotContain(Items(), t => t.Trim('\0', '\r', '\n') == "");
                 }
             });
         }
