@@ -124,7 +124,7 @@ namespace Fenriro.Common
         /// Returns how many of the first count bytes form whole UTF-8 characters, leaving out a
         /// sequence cut off at the end.
         /// </summary>
-        private static int CompleteUtf8Length(byte[] buffer, int count)
+        public static int CompleteUtf8Length(byte[] buffer, int count)
         {
             int lead = count - 1;
             while (lead >= 0 && lead > count - 4 && (buffer[lead] & 0xC0) == 0x80)

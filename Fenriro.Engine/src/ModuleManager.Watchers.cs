@@ -462,6 +462,8 @@ namespace Fenriro.Engine {
             // foreach include, replace 
             bool changed = false;
             int longestmatch = -1;
+            // The old folder with a final separator, '/' read as '\', as the paths below are compared.
+            string oldFolder = WhCopyUtilities.AddFinalSlashToPath(e.OldFullPath).Replace('/', '\\');
             try {
                 if (WhCopyUtilities.DirectoryExists(e.FullPath)) {
                     foreach (XMLInclude inc in InternalModule.IncludeList) {
@@ -471,7 +473,7 @@ namespace Fenriro.Engine {
                         // Matches when the include path is the old folder or lies below it,
                         // ignoring case and the kind of separator, so renaming any parent of an
                         // include folder counts. Only the first matching include is rewritten.
-                        if (WhCopyUtilities.AddFinalSlashToPath(inc.Path).Replace('/', '\\').StartsWith(WhCopyUtilities.AddFinalSlashToPath(e.OldFullPath).Replace('/', '\\'), StringComparison.OrdinalIgnoreCase)) {
+                        if (WhCopyUtilities.AddFinalSlashToPath(inc.Path).Replace('/', '\\').StartsWith(oldFolder, StringComparison.OrdinalIgnoreCase)) {
                             LOG(Verb.High, "RENAMED INCLUDE: " + e.OldFullPath + " to " + e.FullPath);
                             LOG(Verb.High, "OLD INCLUDE: " + inc.Path);
                             // Watchers are moved before inc.Path is rewritten, because they are
@@ -490,7 +492,7 @@ namespace Fenriro.Engine {
                     }
                     foreach (XMLExclude ex in InternalModule.ExcludeList) {
                         if (ex.Path != "") {
-                            if (WhCopyUtilities.AddFinalSlashToPath(ex.Path).Replace('/', '\\').StartsWith(WhCopyUtilities.AddFinalSlashToPath(e.OldFullPath).Replace('/', '\\'), StringComparison.OrdinalIgnoreCase)) {
+                            if (WhCopyUtilities.AddFinalSlashToPath(ex.Path).Replace('/', '\\').StartsWith(oldFolder, StringComparison.OrdinalIgnoreCase)) {
                                 LOG(Verb.High, "RENAMED EXCLUDE: " + e.OldFullPath + " to " + e.FullPath);
                                 LOG(Verb.High, "OLD EXCLUDE: " + ex.Path);
                                 ex.Path = ex.Path.Replace(e.OldFullPath, e.FullPath);

@@ -141,24 +141,6 @@ namespace Fenriro.Manager
 
 
         /// <summary>
-        /// Returns how many of the first count bytes end on a whole UTF-8 character.
-        /// </summary>
-        private static int CompleteLength(byte[] buffer, int count)
-        {
-            int i = count - 1;
-            while (i > 0 && i > count - 4 && (buffer[i] & 0xC0) == 0x80)
-            {
-                i--;
-            }
-            if (i < 0 || (buffer[i] & 0x80) == 0)
-            {
-                return count;
-            }
-            int need = (buffer[i] & 0xE0) == 0xC0 ? 2 : (buffer[i] & 0xF0) == 0xE0 ? 3 : 4;
-            return (count - i < need) ? i : count;
-        }
-
-        /// <summary>
         /// Reads from the current stream position to the end in 2048-byte chunks, so a call from
         /// the watcher adds only what was written since the last read.
         /// </summary>
@@ -188,7 +170,7 @@ namespace Fenriro.Manager
                     System.Text.UTF8Encoding uniEncoding = new System.Text.UTF8Encoding(true);
                     // Only the NumberRead bytes are decoded. A character cut at the chunk end is
                     // handed back to the stream and decoded whole with the next chunk.
-                    int used = CompleteLength(ReadArray, NumberRead);
+                    int used = LogForm.CompleteUtf8Length(ReadArray, NumberRead);
                     bool handedBack = used < NumberRead;
                     fStream.Seek(used - NumberRead, SeekOrigin.Current);
                     string src = uniEncoding.GetString(ReadArray, 0, used);
