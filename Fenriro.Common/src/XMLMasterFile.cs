@@ -84,6 +84,25 @@ namespace Fenriro.Common {
         }
       }
     }
+    /// <summary>
+    /// The binary master is read back only as the types a master is made of: the classes of this
+    /// assembly, enums and lists of those. Any other type in the file fails the read.
+    /// </summary>
+    class MasterBinder : SerializationBinder {
+      public override Type BindToType(string assemblyName, string typeName) {
+        Type type = Type.GetType(typeName + ", " + assemblyName);
+        if (!IsMasterType(type)) {
+          throw new SerializationException("Not a type of the master file: " + typeName);
+        }
+        return type;
+      }
+
+      static bool IsMasterType(Type type) {
+        return type != null && (type.Assembly == typeof(XMLMaster).Assembly || type.IsEnum
+          || (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>) && IsMasterType(type.GetGenericArguments()[0])));
+      }
+    }
+
     static bool GetDocumentBinary(ref XMLMaster Master){
       FileStream fileReadStream = null;
       string str = null;
@@ -98,6 +117,7 @@ namespace Fenriro.Common {
         if (File.Exists(str2)){
           fileReadStream = new FileStream(str2, System.IO.FileMode.Open, FileAccess.Read, FileShare.None);
           IFormatter fmt = new BinaryFormatter();
+          fmt.Binder = new MasterBinder();
           Master = (XMLMaster)fmt.Deserialize(fileReadStream);
           fileReadStream.Close();
           fileReadStream = null;

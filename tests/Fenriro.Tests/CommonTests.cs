@@ -100,6 +100,49 @@ namespace Fenriro.Tests
             Assert.True(backModule.ExcludeList[0].Recursive);
         }
 
+        /// <summary>Marks its own deserialization, standing for a type that is no part of a master.</summary>
+        [Serializable]
+        public class ForeignInMaster
+        {
+            public static bool Read;
+
+            [System.Runtime.Serialization.OnDeserialized]
+            private void OnRead(System.Runtime.Serialization.StreamingContext context)
+            {
+                Read = true;
+            }
+        }
+
+        [Fact]
+        public void ADamagedMasterIsReadFromItsBinaryCopyWhichTakesOnlyTheMastersOwnTypes()
+        {
+            XMLMaster master = new XMLMaster { ProcessID = "8", ProcessName = "PC", DeviceID = "/media/backup" };
+            XMLModule module = new XMLModule { ModuleName = "Pictures" };
+            module.IncludeList.Add(new XMLInclude { Path = @"C:\Users\me\Pictures" });
+            module.Schedules.Add(new Schedule { ScheduleType = Definitions.ScheduleType.BLACKOUT });
+            master.ModuleList.Add(module);
+            string file = XMLMasterFile.GetMasterFile().Replace('\\', Path.DirectorySeparatorChar);
+            XMLMaster back = new XMLMaster();
+
+            // A binary copy holding another type is not read: its object is never made.
+            Assert.False(XMLMasterFile.SetDocument(ref master, out Exception saveError), saveError.ToString());
+            File.Delete(file + ".bak");
+            File.WriteAllText(file, "damaged");
+            using (FileStream bin = File.Create(Path.ChangeExtension(file, ".bin")))
+            {
+                new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter().Serialize(bin, new ForeignInMaster());
+            }
+            Assert.True(XMLMasterFile.GetDocument(ref back, false, out DateTime fallBack, out Exception readError));
+            Assert.False(ForeignInMaster.Read);
+
+            Assert.False(XMLMasterFile.SetDocument(ref master, out saveError), saveError.ToString());
+            File.Delete(file + ".bak");
+            File.WriteAllText(file, "damaged");
+            Assert.False(XMLMasterFile.GetDocument(ref back, true, out fallBack, out readError), readError.ToString());
+            Assert.True(XMLMaster.IsEqual(ref master, ref back));
+            Assert.Equal(Definitions.ScheduleType.BLACKOUT, Assert.Single(back.ModuleList).Schedules[0].ScheduleType);
+        }
+
         [Fact]
         public void MetaDataCatalogueIsWrittenAndReadBack()
         {
