@@ -36,13 +36,13 @@ namespace Fenriro.Manager
         public void CheckForUpdates(bool ManualCheck)
         {
             // If a check is already running, no new one starts, but the running one reports using
-            // the flag stored here.
+            // the flag stored here, with the versions it fetches.
             manualCheck = ManualCheck;
-            latestVersion = "";
-            minimumVersion = "";
 
             if (!bgWorker.IsBusy)
             {
+                latestVersion = "";
+                minimumVersion = "";
                 bgWorker.RunWorkerAsync();
             }
         }
