@@ -513,16 +513,15 @@ namespace Fenriro.Engine
 
             DateTime now = DateTime.Now;
 
-            // Inherit uses the master's default frequency and hours. The inherited frequency is
-            // then handled by the switch below, but starthour and endhour are only filled in for
-            // module-level Daily_Step_2 and Twice_Daily.
+            // Inherit uses the master's default frequency and hours. The inherited frequency then
+            // fills in starthour and endhour below as a module-level one does.
             if (freq == Frequencies.Inherit)
             {
                 freq = xMaster.DefaultFrequency;
                 h1 = xMaster.DefaultHour1;
                 h2 = xMaster.DefaultHour2;
             }
-            else if (freq == Frequencies.Daily_Step_2)
+            if (freq == Frequencies.Daily_Step_2)
             {
                 starthour = h1;
             }
