@@ -3624,6 +3624,12 @@ namespace Fenriro.Engine
                 }
             }
 
+            // A push that adds or removes a module shifts the indexes a running job list holds,
+            // so it waits for the job list as a restart does.
+            if (this.JobList.Count > 0 && (PassMaster.ModuleList.Count != this.ModuleManagerList.Count ||
+                this.ModuleManagerList.Exists(mm => !PassMaster.ModuleList.Exists(xm => xm.ModuleName == mm.InternalModule.ModuleName))))
+                ModuleRestartNeeded = true;
+
             if (ModuleRestartNeeded == true)
             {
                 if (this.JobList.Count > 0)
