@@ -52,6 +52,8 @@ namespace Fenriro.Tests
             // The service runs first, as the system starts it: mono-service on the program the
             // engine finds beside itself. Its folder is kept only if it was there before.
             serviceFolderExisted = Directory.Exists(serviceFolder);
+            // A lock left by a service that was killed keeps mono-service from starting.
+            if (File.Exists(serviceLock) && !Directory.Exists("/proc/" + File.ReadAllText(serviceLock).Trim())) File.Delete(serviceLock);
             if (service && !File.Exists(serviceLock))
             {
                 string program = typeof(TorviNix.Service.Service).Assembly.Location;
